@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Bowser.Experimental.SoundsCollider
+{
+    [CreateAssetMenu()]
+    public class SurfaceSoundSettings : ScriptableObject
+    {
+        public List<SurfaceSoundType> types;
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Bowser.Experimental.SoundsCollider
+{
+    [CreateAssetMenu()]
+    public class SurfaceSoundType : ScriptableObject
+    {
+        
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Bowser.Core
+{
+    public class GrabbableBlockerData : MonoBehaviour
+    {
+    }
+}

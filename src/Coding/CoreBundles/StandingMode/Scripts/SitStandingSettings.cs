@@ -1,0 +1,7 @@
+namespace Bowser
+{
+    public class SitStandingSettings
+    {
+        public const string SitStandingSettingsKey = "Bowser.StandingMode";
+    }
+}

@@ -1,0 +1,11 @@
+using TMPro;
+using UnityEngine;
+
+namespace Bowser
+{
+    public class DebugTabContentData : MonoBehaviour
+    {
+        public TextMeshProUGUI HeaderText;
+        public GameObject Content;
+    }
+}

@@ -1,0 +1,9 @@
+using Bowser.Core;
+
+namespace Bowser
+{
+    public interface IAvatarVisualsCreator
+    {
+        IBowserAvatarVisuals CreateVisuals(PlayerData avatar);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bowser.Core
+{
+    public interface IBlockManager
+    {
+        bool IsLocalPlayerBlockedByPlayer(string playerId);
+        bool HasLocalPlayerBlockedPlayer(string playerId);
+    }
+}

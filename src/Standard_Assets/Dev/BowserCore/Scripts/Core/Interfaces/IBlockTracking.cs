@@ -1,0 +1,7 @@
+namespace Bowser.Core
+{
+    public interface IBlockTracking
+    {
+        void OnBlockedPlayer(bool blocked);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bowser
+{
+    public interface IBowserNetworkParameters
+    {
+        string GetBowserApiBaseUrl();
+        string GetMultiplayerProtocolVersion();
+    }
+}

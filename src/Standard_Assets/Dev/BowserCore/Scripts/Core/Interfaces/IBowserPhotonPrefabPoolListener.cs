@@ -1,0 +1,9 @@
+namespace Bowser.Core
+{
+    public interface IBowserPhotonPrefabPoolListener
+    {
+        void OnPoolInstantiate();
+        void OnPoolDestroy();
+        void OnPoolUnload();
+    }
+}

@@ -1,0 +1,9 @@
+using Bowser.Core;
+
+namespace Bowser.GameIntegration
+{
+    public interface IEntrypoint
+    {
+        IGameState CurrentGameState { get; }
+    }
+}

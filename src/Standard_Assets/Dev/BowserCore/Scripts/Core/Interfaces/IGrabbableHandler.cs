@@ -1,0 +1,7 @@
+namespace Bowser.Core
+{
+    public interface IGrabbableHandler
+    {
+        void RegisterGrabTrigger(GrabTriggerData seatTrigger);
+    }
+}

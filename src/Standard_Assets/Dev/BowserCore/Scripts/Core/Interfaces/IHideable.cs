@@ -1,0 +1,8 @@
+namespace Bowser.Core
+{
+    public interface IHideable
+    {
+        void Hide(bool hide);
+    }
+
+}

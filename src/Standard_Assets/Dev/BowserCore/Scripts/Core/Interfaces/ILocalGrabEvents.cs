@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Bowser.Core
+{
+    public interface ILocalGrabEvents
+    {
+        public delegate void OnGrabBeginHandler(LocalPlayer localPlayer, TELDEREX_Device playerInputDevice);
+        public delegate void OnGrabEndHandler(Vector3 throwForce);
+
+        event OnGrabBeginHandler OnGrabBegin;
+        event OnGrabEndHandler OnGrabEnd;
+    }
+}

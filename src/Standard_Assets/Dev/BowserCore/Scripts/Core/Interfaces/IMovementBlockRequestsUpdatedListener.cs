@@ -1,0 +1,7 @@
+namespace Bowser
+{
+    public interface IMovementBlockRequestsUpdatedListener
+    {
+        void OnBlockRequestsUpdated();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bowser
+{
+    public interface IMultiplayerIntegrationListener
+    {
+        void LeaveCurrentOnlineSession();
+        void SendToHostGame(DeepLinkData deepLinkData);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bowser.Core
+{
+    public interface INetworkOwnedObject
+    {
+        bool IsMine { get;  }
+    }
+}

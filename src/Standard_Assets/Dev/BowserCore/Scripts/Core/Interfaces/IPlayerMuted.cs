@@ -1,0 +1,7 @@
+namespace Bowser.Core
+{
+    public interface IPlayerMuted
+    {
+        bool IsPlayerMuted(int actorNumber);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bowser.Core
+{
+    public interface IRegisterGrabbable
+    {
+        void RegisterGrabbableInstance(GrabbableData grabbableData);
+    }
+}

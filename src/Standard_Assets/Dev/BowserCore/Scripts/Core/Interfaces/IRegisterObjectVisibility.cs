@@ -1,0 +1,7 @@
+namespace Bowser
+{
+    public interface IRegisterObjectVisibility
+    {
+        void Register(ObjectVisibilityData objectVisibilityData);
+    }
+}

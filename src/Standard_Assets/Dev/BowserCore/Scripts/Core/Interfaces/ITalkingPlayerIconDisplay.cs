@@ -1,0 +1,7 @@
+namespace Bowser.Core
+{
+    public interface ITalkingPlayerIconDisplay
+    {
+        void SetTalkingIconActive(bool isActive);
+    }
+}

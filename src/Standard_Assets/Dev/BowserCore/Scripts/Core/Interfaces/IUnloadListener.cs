@@ -1,0 +1,7 @@
+namespace Bowser
+{
+    public interface IUnloadListener
+    {
+        void OnUnload();
+    }
+}

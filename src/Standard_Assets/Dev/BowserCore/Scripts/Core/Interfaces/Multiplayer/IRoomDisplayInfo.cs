@@ -1,0 +1,9 @@
+namespace Bowser
+{
+    public struct RoomDisplayInfo
+    {
+        public string roomNumber;
+        public int playerCount;
+        public int maxPlayers;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bowser.Core
+{
+    public enum PerformanceLevel
+    {
+        Level0,
+        Level1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bowser
+{
+    public enum SitStandingMode
+    {
+        Standing,
+        Sitting
+    }
+}

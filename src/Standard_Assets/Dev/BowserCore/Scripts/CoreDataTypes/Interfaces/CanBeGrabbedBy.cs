@@ -1,0 +1,9 @@
+namespace Bowser.Core
+{
+    public enum CanBeGrabbedBy
+    {
+        BothHands,
+        LeftHandOnly,
+        RightHandOnly
+    }
+}

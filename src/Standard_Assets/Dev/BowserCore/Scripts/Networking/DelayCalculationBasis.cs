@@ -1,0 +1,10 @@
+namespace Bowser.Networking
+{
+    public enum DelayCalculationBasis
+    {
+        Average,
+        MinMax,
+        Max,
+        Min
+    }
+}

@@ -1,0 +1,10 @@
+using Bowser.Core;
+using UnityEngine;
+
+namespace Bowser
+{
+    public class GrabbablePropHandlerData : MonoBehaviour
+    {
+        public GrabbableData[] grabbables;
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Bowser.Core {
+	public class GameStateData : MonoBehaviour {
+
+	}
+}
