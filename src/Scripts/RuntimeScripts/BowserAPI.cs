@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Bowser.Core;
 using Bowser.PrivateRooms;
-using Fidelity.Authentication.HttpClient;
+using Fidelity.Authentication;
 using InspectorToolkit;
 using Photon.Pun;
 namespace Bowser {

@@ -1,4 +1,3 @@
-using Authentication;
 using ExitGames.Client.Photon;
 using InspectorToolkit;
 using Photon.Pun;

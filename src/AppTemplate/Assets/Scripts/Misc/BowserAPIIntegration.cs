@@ -117,6 +117,7 @@ namespace Bowser.GameIntegration
                     if (i < joinPublicRoomButtons.Length) {
                         var roomButton = joinPublicRoomButtons[i];
                         var room = roomList[i];
+                        roomButton.onClick.RemoveAllListeners();
                         SetupButton(roomButton, () => {
                             bowserAPI.CreateOrJoinPublicRoom(room.roomNumber);
                         }, room.roomNumber);
@@ -237,7 +238,7 @@ namespace Bowser.GameIntegration
 
     public class SampleHostBowserNetworkParameters : IBowserNetworkParameters
     {
-        private const string BowserApiBaseUrl = "https://api-dev.example";
+        private static readonly string BowserApiBaseUrl = Environment.GetEnvironmentVariable("BOWSER_API_BASE_URL") ?? "https://api-dev.example";
         private const string MultiplayerProtocolVersion = "0.1.0_Development";
 
         public string GetBowserApiBaseUrl() {

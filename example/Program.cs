@@ -1,0 +1,156 @@
+// The example: Unity's and the host game's part. It starts the stand-in servers on 127.0.0.1, loads
+// the host lobby scene and runs the frame loop on the lines it reads from standard input:
+//   <button name>                     click that button (its GameObject name)
+//   <number>                          run that many frames (60 a second)
+//   <IBowserAPI method> [args]        a host game call the screen has no button for, e.g.
+//                                     QuickJoin | JoinWithCode 12345 | JoinPublicRoom 1003 |
+//                                     DeepLinkIntoBowser <destination> [roomId]
+//   payload | clearpayload            IExitBowserAPI: show / clear the payload for the host
+//   player join|leave|fill <room>     other players (remote clients) in a public room
+//   drop lobby                        the stand-in server drops the lobby's connection
+// It prints what the screen shows whenever that changes, and each transition and scene load.
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Bowser.Backend;
+using Bowser.GameIntegration;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Bowser.Example
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            using BowserBackendServer backend = new BowserBackendServer();
+            Environment.SetEnvironmentVariable("BOWSER_API_BASE_URL", backend.BaseUrl);
+            Debug.sink = (type, message) => Console.Error.WriteLine($"[{type}] {message}");
+            Host host = new Host();
+            Console.WriteLine($"backend stand-in at {backend.BaseUrl}");
+            host.Start();
+            host.Frames(1);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (line.Trim() == "quit") break;
+                host.Command(line.Trim());
+            }
+            Engine.Quit();
+        }
+    }
+
+    /// <summary>Drives the engine and the stand-in servers, and prints what changed.</summary>
+    public class Host
+    {
+        private readonly RemotePlayers remotePlayers = new RemotePlayers();
+        private string lastScreen;
+        private BowserTransitionRoutingInfo lastRouting;
+
+        public void Start()
+        {
+            Engine.Reset();
+            Photon.Realtime.PhotonServer.Reset();
+            Scenes.Register();
+            Engine.beforeUpdate += remotePlayers.Service;
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"scene loaded: {scene.name}");
+            SceneManager.LoadScene(Scenes.Lobby);
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Engine.RunFrame();
+                Thread.Sleep(16);
+                Report();
+            }
+        }
+
+        public void Command(string line)
+        {
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return;
+            if (int.TryParse(words[0], out int frames)) Frames(frames);
+            else if (words[0] == "player" && words.Length == 3) remotePlayers.Command(words[1], words[2]);
+            else if (line == "drop lobby") Photon.Realtime.PhotonServer.DropConnections(c => c.InLobby);
+            else if (words[0] == "payload") PrintPayload();
+            else if (words[0] == "clearpayload") ((IExitBowserAPI)LobbyApi()).ClearPayloadsForHostGame();
+            else if (!Click(words[0]) && !CallApi(words)) Console.WriteLine($"unknown input: {line}");
+            Report();
+        }
+
+        private static bool Click(string name)
+        {
+            Button button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name);
+            button?.onClick.Invoke();
+            return button != null;
+        }
+
+        /// <summary>The lobby screen's BowserAPI, as the host game holds it.</summary>
+        public static IBowserAPI LobbyApi()
+        {
+            BowserAPIIntegration screen = Object.FindObjectOfType<BowserAPIIntegration>();
+            return screen == null ? null : (IBowserAPI)typeof(BowserAPIIntegration)
+                .GetField("bowserAPI", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+        }
+
+        private static bool CallApi(string[] words)
+        {
+            IBowserAPI api = LobbyApi();
+            MethodInfo method = typeof(IBowserAPI).GetMethod(words[0]);
+            if (api == null || method == null) return false;
+            object[] args = method.GetParameters().Select((p, i) => i + 1 < words.Length
+                ? (p.ParameterType == typeof(int) ? int.Parse(words[i + 1]) : (object)words[i + 1]) : p.DefaultValue).ToArray();
+            if (method.Name == nameof(IBowserAPI.DeepLinkIntoBowser))
+            {
+                args = new object[] { new DeepLinkData(words.ElementAtOrDefault(1), words.ElementAtOrDefault(2), null) };
+            }
+            method.Invoke(api, args);
+            return true;
+        }
+
+        private static void PrintPayload()
+        {
+            IExitBowserAPI exit = new BowserAPI();
+            exit.Setup(Scenes.Integration);
+            BowserDataToHostGame payload = exit.HasPayloadForHost() ? exit.GetPayload() : null;
+            Console.WriteLine(payload == null ? "payload: none" :
+                $"payload: failure {payload.failureReason}, deep link {payload.returnDeepLinkData?.ToString() ?? "none"}");
+        }
+
+        private void Report()
+        {
+            string screen = Describe();
+            if (screen != lastScreen)
+            {
+                lastScreen = screen;
+                if (screen != null) Console.WriteLine(screen);
+            }
+            BowserTransitionRoutingInfo routing = Scenes.Integration.bowserRoutingInfo;
+            if (routing != null && routing != lastRouting)
+            {
+                Console.WriteLine($"transition: room {routing.enteringBowserInfo.roomName}" +
+                    (routing.enteringBowserInfo.privateRoomCode == null ? "" : $", private code {routing.enteringBowserInfo.privateRoomCode}"));
+            }
+            lastRouting = routing;
+        }
+
+        /// <summary>What the lobby screen shows, or null when it is not loaded.</summary>
+        public static string Describe()
+        {
+            BowserAPIIntegration screen = Object.FindObjectOfType<BowserAPIIntegration>();
+            if (screen == null) return null;
+            string rooms = string.Join(" ", screen.joinPublicRoomButtons.Where(b => b.gameObject.activeSelf)
+                .Select(b => $"[{b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text}]"));
+            return "lobby:" +
+                (screen.loadingPanel.activeSelf ? " loading |" : "") +
+                (screen.joinPublicRoomLabel.activeSelf ? $" rooms {rooms} |" : " no rooms |") +
+                $" {screen.joinPrivateRoomLabel.text ?? "Join:"}" +
+                (screen.errorMessageParent.activeSelf ? $" | error: {screen.errorMessage.text}" : "");
+        }
+    }
+}

@@ -1,0 +1,67 @@
+// Unity's part: builds each scene's GameObjects in code, with their inspector references, as the
+// scene file would, and registers it with the SceneManager under its name.
+using Bowser.GameIntegration;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Bowser.Example
+{
+    public static class Scenes
+    {
+        public const string Lobby = "BowserAPIIntegration";
+
+        /// <summary>The host game's BowserIntegration asset: it outlives scenes.</summary>
+        public static BowserIntegration Integration { get; private set; }
+
+        public static void Register()
+        {
+            Integration = ScriptableObject.CreateInstance<BowserIntegration>();
+            Integration.bowserConfig = new BowserConfiguration { bowserDeepLinkDestination = "bowser" };
+            SceneManager.RegisterScene(Lobby, BuildLobby);
+        }
+
+        private static void BuildLobby()
+        {
+            GameObject canvas = new GameObject("Canvas");
+            BowserAPIIntegration screen = new GameObject("BowserAPIIntegration").AddComponent<BowserAPIIntegration>();
+            screen.bowserIntegration = Integration;
+            screen.spinningVelocity = 180;
+            screen.joinPublicRoomLabel = Child(canvas, "joinPublicRoomLabel");
+            screen.createPublicRoomButton = NewButton(canvas, "createPublicRoomButton", "Create public room");
+            screen.joinPublicRoomButtons = new Button[6];
+            for (int i = 0; i < screen.joinPublicRoomButtons.Length; i++)
+            {
+                screen.joinPublicRoomButtons[i] = NewButton(canvas, $"joinPublicRoomButton{i}", "");
+            }
+            screen.joinPrivateRoomLabel = Child(canvas, "joinPrivateRoomLabel").AddComponent<TextMeshProUGUI>();
+            screen.createPrivateRoomButton = NewButton(canvas, "createPrivateRoomButton", "Create private room");
+            screen.joinPrivateRoomButton = NewButton(canvas, "joinPrivateRoomButton", "Join");
+            screen.clearRoomCodeButton = NewButton(canvas, "clearRoomCodeButton", "Clear");
+            screen.addNumberToRoomCodeButtons = new Button[10];
+            for (int i = 0; i < 10; i++)
+            {
+                screen.addNumberToRoomCodeButtons[i] = NewButton(canvas, $"addNumberToRoomCodeButton{i}", "");
+            }
+            screen.errorMessageParent = Child(canvas, "errorMessageParent");
+            screen.errorMessage = Child(screen.errorMessageParent, "errorMessage").AddComponent<TextMeshProUGUI>();
+            screen.loadingPanel = Child(canvas, "loadingPanel");
+            screen.loadingSpinner = Child(screen.loadingPanel, "loadingSpinner");
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        private static Button NewButton(GameObject parent, string name, string label)
+        {
+            GameObject go = Child(parent, name);
+            Child(go, "Label").AddComponent<TextMeshProUGUI>().text = label;
+            return go.AddComponent<Button>();
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using Bowser.Core;
+using Bowser.GameIntegration;
+using UnityEngine;
+namespace Bowser {
+    /// <summary>
+    /// The start of the entry scene: joins the network room of the routing info (offline without one)
+    /// and runs the game state in it.
+    /// </summary>
+    public class BowserEntrypoint : MonoBehaviour, IEntrypoint {
+        public BowserIntegration bowserIntegration;
+        public MultiplayerIntegrationData multiplayerIntegrationData;
+        private NetworkManager networkManager;
+        private BowserRouting bowserRouting;
+        public IGameState CurrentGameState { get; private set; }
+        private void Start() {
+            networkManager = new NetworkManager();
+            bowserRouting = new BowserRouting(networkManager, bowserIntegration).Start();
+            if (bowserIntegration.bowserRoutingInfo?.enteringBowserInfo == null) {
+                networkManager.SetupOfflineRoom();
+            }
+            bowserRouting.ConnectToNetworkRoomWithCallback(delegate {
+                CurrentGameState = new BowserGameState(this, networkManager, bowserRouting);
+            });
+        }
+        private void Update() {
+            networkManager.Tick();
+            CurrentGameState?.Tick();
+        }
+        private void LateUpdate() {
+            CurrentGameState?.LateTick();
+        }
+        private void FixedUpdate() {
+            CurrentGameState?.FixedTick();
+        }
+        private void OnDestroy() {
+            CurrentGameState?.Stop();
+            bowserRouting?.End();
+            networkManager?.Stop();
+        }
+    }
+}

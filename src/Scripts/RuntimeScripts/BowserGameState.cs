@@ -1,0 +1,60 @@
+using UnityEngine.SceneManagement;
+namespace Bowser {
+    /// <summary>
+    /// The game state of a Bowser room: builds the in-room systems from the entry scene's Data components,
+    /// ticks them, and leaves the room back to the host game.
+    /// </summary>
+    public class BowserGameState : Core.IGameState, IMultiplayerIntegrationListener {
+        private readonly BowserRouting bowserRouting;
+        private readonly BowserIntegration bowserIntegration;
+        private readonly MultiplayerIntegrationData multiplayerIntegrationData;
+        private readonly MultiplayerIntegrationManager multiplayerIntegrationManager;
+        private bool stopped;
+        public PlayerManager PlayerManager { get; }
+        public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
+            this.bowserRouting = bowserRouting;
+            bowserIntegration = entrypoint.bowserIntegration;
+            multiplayerIntegrationData = entrypoint.multiplayerIntegrationData;
+            PlayerManager = new PlayerManager(networkManager);
+            multiplayerIntegrationManager = new MultiplayerIntegrationManager(multiplayerIntegrationData, bowserIntegration, this);
+            multiplayerIntegrationManager.Setup();
+            multiplayerIntegrationData.bowserDebugExitSession = LeaveCurrentOnlineSession;
+            multiplayerIntegrationData.bowserDebugDeepLink = SendToHostGame;
+            networkManager.UnpauseNetworking();
+        }
+        public string GetSceneName() {
+            return SceneManager.GetActiveScene().name;
+        }
+        public void Tick() {
+            multiplayerIntegrationManager.Tick();
+        }
+        public void LateTick() {
+        }
+        public void FixedTick() {
+        }
+        public void Stop() {
+            if (stopped) {
+                return;
+            }
+            stopped = true;
+            multiplayerIntegrationData.bowserDebugExitSession = null;
+            multiplayerIntegrationData.bowserDebugDeepLink = null;
+            multiplayerIntegrationManager.Stop();
+            PlayerManager.Stop();
+        }
+        public void Exit(IBowserRoomTracking.ExitReason exitReason) {
+            Stop();
+            bowserRouting.LeaveRoomAndReturnToHost(exitReason);
+        }
+        public void ExitByDeepLink() {
+            Exit(IBowserRoomTracking.ExitReason.DeepLink);
+        }
+        public void LeaveCurrentOnlineSession() {
+            Exit(IBowserRoomTracking.ExitReason.None);
+        }
+        public void SendToHostGame(DeepLinkData deepLinkData) {
+            bowserIntegration.SetReturnDeepLinkInformation(deepLinkData);
+            ExitByDeepLink();
+        }
+    }
+}

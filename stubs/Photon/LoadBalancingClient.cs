@@ -1,0 +1,152 @@
+// Stand-in for Photon Realtime's LoadBalancingClient: a connection to the in-process PhotonServer.
+// Operations change the server at once; their results and the room's events are queued for this
+// client and dispatched (and its visible state updated) only when it is serviced.
+using System;
+using System.Collections.Generic;
+using ExitGames.Client.Photon;
+using UnityEngine;
+
+namespace Photon.Realtime
+{
+    public class LoadBalancingClient
+    {
+        private readonly List<object> callbackTargets = new List<object>();
+        private readonly Queue<Action> pending = new Queue<Action>();
+        private ClientState stateBeforeJoin;
+        /// <summary>The server's record of this connection; null while the server has none.</summary>
+        internal PhotonServer.Session session;
+        /// <summary>Called when something is queued (PhotonNetwork hooks its frame dispatch here).</summary>
+        internal Action posted;
+        /// <summary>While set, Service dispatches nothing (PhotonNetwork.IsMessageQueueRunning false).</summary>
+        internal bool holdQueue;
+
+        public LoadBalancingClient(ConnectionProtocol protocol = ConnectionProtocol.Udp)
+        {
+            LocalPlayer = new Player(this, -1, true, new Hashtable());
+        }
+
+        public string AppId { get; set; }
+        /// <summary>Clients see each other's rooms when their AppVersion strings are equal.</summary>
+        public string AppVersion { get; set; }
+        /// <summary>When set, OnLobbyStatisticsUpdate follows OnConnectedToMaster.</summary>
+        public bool EnableLobbyStatistics { get; set; }
+        public ClientState State { get; internal set; } = ClientState.PeerCreated;
+        public bool IsConnected => State != ClientState.PeerCreated && State != ClientState.Disconnected;
+        public bool IsConnectedAndReady => State == ClientState.ConnectedToMasterServer || State == ClientState.JoinedLobby || State == ClientState.Joined;
+        public bool InLobby => State == ClientState.JoinedLobby;
+        public bool InRoom => State == ClientState.Joined && CurrentRoom != null;
+        public Room CurrentRoom { get; internal set; }
+        public Player LocalPlayer { get; }
+
+        public void AddCallbackTarget(object target)
+        {
+            if (!callbackTargets.Contains(target)) callbackTargets.Add(target);
+        }
+
+        public void RemoveCallbackTarget(object target) => callbackTargets.Remove(target);
+
+        /// <summary>Connects to the master server (the region is not modelled: one server for all).</summary>
+        public bool ConnectToRegionMaster(string region)
+        {
+            if (IsConnected) return false;
+            State = ClientState.ConnectingToMasterServer;
+            PhotonServer.Connect(this);
+            return true;
+        }
+
+        public bool OpJoinLobby(TypedLobby lobby)
+        {
+            if (State != ClientState.ConnectedToMasterServer || !PhotonServer.JoinLobby(this, lobby)) return false;
+            State = ClientState.JoiningLobby;
+            return true;
+        }
+
+        public bool OpJoinOrCreateRoom(EnterRoomParams enterRoomParams) => EnterRoom(enterRoomParams, true, true);
+        public bool OpCreateRoom(EnterRoomParams enterRoomParams) => EnterRoom(enterRoomParams, false, true);
+        public bool OpJoinRoom(EnterRoomParams enterRoomParams) => EnterRoom(enterRoomParams, true, false);
+
+        private bool EnterRoom(EnterRoomParams enterRoomParams, bool join, bool create)
+        {
+            if (State != ClientState.ConnectedToMasterServer && State != ClientState.JoinedLobby) return false;
+            if (!PhotonServer.EnterRoom(this, enterRoomParams, join, create)) return false;
+            stateBeforeJoin = State;
+            State = ClientState.Joining;
+            return true;
+        }
+
+        public bool OpLeaveRoom()
+        {
+            if (!InRoom || CurrentRoom.server == null || session?.Room != CurrentRoom.server) return false;
+            PhotonServer.LeaveRoom(this, true);
+            State = ClientState.Leaving;
+            return true;
+        }
+
+        public void Disconnect()
+        {
+            if (!IsConnected || State == ClientState.Disconnecting) return;
+            if (session != null) PhotonServer.Disconnect(this, DisconnectCause.DisconnectByClientLogic);
+            State = ClientState.Disconnecting;
+        }
+
+        /// <summary>Dispatches what was queued for this client before the call (not what the callbacks queue).</summary>
+        public void Service()
+        {
+            for (int n = pending.Count; n > 0 && pending.Count > 0 && !holdQueue; n--) pending.Dequeue()();
+        }
+
+        /// <summary>Queues a result or event; it is dropped if the connection it came over has ended by then.</summary>
+        internal void Post(Action action)
+        {
+            PhotonServer.Session from = session;
+            pending.Enqueue(() => { if (session == from) action(); });
+            posted?.Invoke();
+        }
+
+        internal void Fire<T>(Action<T> call) where T : class
+        {
+            foreach (object target in callbackTargets.ToArray())
+            {
+                if (!(target is T typed) || !callbackTargets.Contains(target)) continue;
+                try { call(typed); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        internal void PostJoined(Room room, int actorNumber, bool created) => Post(() =>
+        {
+            LocalPlayer.ActorNumber = actorNumber;
+            room.players[actorNumber] = LocalPlayer;
+            CurrentRoom = room;
+            State = ClientState.Joined;
+            if (created) Fire<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
+            Fire<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
+        });
+
+        internal void PostJoinFailed(bool creating, short code, string message) => Post(() =>
+        {
+            State = stateBeforeJoin;
+            if (creating) Fire<IMatchmakingCallbacks>(t => t.OnCreateRoomFailed(code, message));
+            else Fire<IMatchmakingCallbacks>(t => t.OnJoinRoomFailed(code, message));
+        });
+
+        internal void PostLeftRoom() => Post(() =>
+        {
+            CurrentRoom = null;
+            LocalPlayer.ActorNumber = -1;
+            State = ClientState.ConnectedToMasterServer;
+            Fire<IMatchmakingCallbacks>(t => t.OnLeftRoom());
+            Fire<IConnectionCallbacks>(t => t.OnConnectedToMaster());
+        });
+
+        internal void PostDisconnected(DisconnectCause cause) => Post(() =>
+        {
+            bool wasInRoom = CurrentRoom != null;
+            CurrentRoom = null;
+            LocalPlayer.ActorNumber = -1;
+            State = ClientState.Disconnected;
+            if (wasInRoom) Fire<IMatchmakingCallbacks>(t => t.OnLeftRoom());
+            Fire<IConnectionCallbacks>(t => t.OnDisconnected(cause));
+        });
+    }
+}
