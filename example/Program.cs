@@ -6,15 +6,20 @@
 //                                     QuickJoin | JoinWithCode 12345 | JoinPublicRoom 1003 |
 //                                     DeepLinkIntoBowser <destination> [roomId]
 //   payload | clearpayload            IExitBowserAPI: show / clear the payload for the host
-//   player join|leave|fill <room>     other players (remote clients) in a public room
-//   drop lobby                        the stand-in server drops the lobby's connection
-// It prints what the screen shows whenever that changes, and each transition and scene load.
+//   player join|leave|fill <room>     other players (remote clients) in a room ("here": the room we are in)
+//   drop lobby | drop room            the stand-in server drops the lobby's / the room client's connection
+//   leave <ExitReason>                the game state exits the room (e.g. leave ExitDoor)
+//   leave deeplink <destination> [roomId]   leave by deep link (MultiplayerIntegrationData.DebugDeepLink)
+//   load <scene>                      loads a scene on its own, e.g. load BowserTestEntrypoint
+// It prints what the lobby screen shows, and in a Bowser room the room, the local actor number and the
+// players, whenever that changes; and each transition and scene load.
 using System;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Bowser.Backend;
 using Bowser.GameIntegration;
+using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -27,10 +32,13 @@ namespace Bowser.Example
         public static void Main()
         {
             using BowserBackendServer backend = new BowserBackendServer();
-            Environment.SetEnvironmentVariable("BOWSER_API_BASE_URL", backend.BaseUrl);
+            if (Environment.GetEnvironmentVariable("BOWSER_API_BASE_URL") == null)
+            {
+                Environment.SetEnvironmentVariable("BOWSER_API_BASE_URL", backend.BaseUrl);
+            }
             Debug.sink = (type, message) => Console.Error.WriteLine($"[{type}] {message}");
             Host host = new Host();
-            Console.WriteLine($"backend stand-in at {backend.BaseUrl}");
+            Console.WriteLine($"backend stand-in at {backend.BaseUrl}, BOWSER_API_BASE_URL={Environment.GetEnvironmentVariable("BOWSER_API_BASE_URL")}");
             host.Start();
             host.Frames(1);
             string line;
@@ -56,7 +64,11 @@ namespace Bowser.Example
             Photon.Realtime.PhotonServer.Reset();
             Scenes.Register();
             Engine.beforeUpdate += remotePlayers.Service;
-            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"scene loaded: {scene.name}");
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                Console.WriteLine($"scene loaded: {scene.name}");
+                if (scene.name == Scenes.Lobby) PrintPayload();
+            };
             SceneManager.LoadScene(Scenes.Lobby);
         }
 
@@ -75,8 +87,18 @@ namespace Bowser.Example
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return;
             if (int.TryParse(words[0], out int frames)) Frames(frames);
-            else if (words[0] == "player" && words.Length == 3) remotePlayers.Command(words[1], words[2]);
+            else if (words[0] == "player" && words.Length == 3) remotePlayers.Command(words[1], words[2] == "here" ? PhotonNetwork.CurrentRoom?.Name : words[2]);
             else if (line == "drop lobby") Photon.Realtime.PhotonServer.DropConnections(c => c.InLobby);
+            else if (line == "drop room") Photon.Realtime.PhotonServer.DropConnections(c => c == PhotonNetwork.NetworkingClient);
+            else if (words[0] == "load" && words.Length == 2) SceneManager.LoadScene(words[1]);
+            else if (words[0] == "leave" && words.Length > 1 && words[1] == "deeplink")
+            {
+                Object.FindObjectOfType<MultiplayerIntegrationData>()?.DebugDeepLink(new DeepLinkData(words.ElementAtOrDefault(2), words.ElementAtOrDefault(3), null));
+            }
+            else if (words[0] == "leave" && words.Length == 2)
+            {
+                Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState?.Exit(Enum.Parse<IBowserRoomTracking.ExitReason>(words[1]));
+            }
             else if (words[0] == "payload") PrintPayload();
             else if (words[0] == "clearpayload") ((IExitBowserAPI)LobbyApi()).ClearPayloadsForHostGame();
             else if (!Click(words[0]) && !CallApi(words)) Console.WriteLine($"unknown input: {line}");
@@ -139,11 +161,11 @@ namespace Bowser.Example
             lastRouting = routing;
         }
 
-        /// <summary>What the lobby screen shows, or null when it is not loaded.</summary>
+        /// <summary>What the lobby screen shows, or the Bowser room and its players; null when neither is there.</summary>
         public static string Describe()
         {
             BowserAPIIntegration screen = Object.FindObjectOfType<BowserAPIIntegration>();
-            if (screen == null) return null;
+            if (screen == null) return DescribeRoom();
             string rooms = string.Join(" ", screen.joinPublicRoomButtons.Where(b => b.gameObject.activeSelf)
                 .Select(b => $"[{b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text}]"));
             return "lobby:" +
@@ -151,6 +173,14 @@ namespace Bowser.Example
                 (screen.joinPublicRoomLabel.activeSelf ? $" rooms {rooms} |" : " no rooms |") +
                 $" {screen.joinPrivateRoomLabel.text ?? "Join:"}" +
                 (screen.errorMessageParent.activeSelf ? $" | error: {screen.errorMessage.text}" : "");
+        }
+
+        private static string DescribeRoom()
+        {
+            if (!(Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState is BowserGameState gameState)) return null;
+            PlayerManager players = gameState.PlayerManager;
+            return $"room: {PhotonNetwork.CurrentRoom?.Name}{(PhotonNetwork.OfflineMode ? " (offline)" : "")} | me: actor {players.LocalPlayerActorNumber} | players: " +
+                string.Join(", ", players.PlayersInRoom.OrderBy(p => p.actorNumber).Select(p => $"{p.playerName} #{p.actorNumber} rank {p.rank}"));
         }
     }
 }

@@ -1,5 +1,6 @@
 // Unity's part: builds each scene's GameObjects in code, with their inspector references, as the
 // scene file would, and registers it with the SceneManager under its name.
+using Bowser.Core;
 using Bowser.GameIntegration;
 using TMPro;
 using UnityEngine;
@@ -11,6 +12,7 @@ namespace Bowser.Example
     public static class Scenes
     {
         public const string Lobby = "BowserAPIIntegration";
+        public const string Entrypoint = "Assets/RG/Bowser/Scenes/BowserEntrypoint.unity";
 
         /// <summary>The host game's BowserIntegration asset: it outlives scenes.</summary>
         public static BowserIntegration Integration { get; private set; }
@@ -20,6 +22,19 @@ namespace Bowser.Example
             Integration = ScriptableObject.CreateInstance<BowserIntegration>();
             Integration.bowserConfig = new BowserConfiguration { bowserDeepLinkDestination = "bowser" };
             SceneManager.RegisterScene(Lobby, BuildLobby);
+            SceneManager.RegisterScene(Entrypoint, BuildEntrypoint);
+            SceneManager.RegisterScene(PlayModeTestData.SCENE_NAME, () =>
+            {
+                BuildEntrypoint();
+                new GameObject("PlayModeTestData").AddComponent<PlayModeTestData>();
+            });
+        }
+
+        private static void BuildEntrypoint()
+        {
+            BowserEntrypoint entrypoint = new GameObject("BowserEntrypoint").AddComponent<BowserEntrypoint>();
+            entrypoint.bowserIntegration = Integration;
+            entrypoint.multiplayerIntegrationData = new GameObject("MultiplayerIntegration").AddComponent<MultiplayerIntegrationData>();
         }
 
         private static void BuildLobby()

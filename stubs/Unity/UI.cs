@@ -27,9 +27,27 @@ namespace UnityEngine.Events
     }
 }
 
+namespace UnityEngine
+{
+    public class RectTransform : Transform { }
+
+    public class Camera : Behaviour { }
+
+    public class Canvas : Behaviour
+    {
+        public Camera worldCamera { get; set; }
+    }
+}
+
 namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour { }
+
+    public class EventSystem : UIBehaviour
+    {
+        public GameObject currentSelectedGameObject { get; private set; }
+        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+    }
 }
 
 namespace UnityEngine.UI
@@ -48,6 +66,23 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+        private bool on;
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public bool isOn
+        {
+            get => on;
+            set
+            {
+                if (on == value) return;
+                on = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
     public class Graphic : UIBehaviour
     {
         public Color color { get; set; } = Color.white;
@@ -61,6 +96,7 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
+    using System.Collections.Generic;
     using UnityEngine.UI;
 
     public class TMP_Text : Graphic
@@ -69,5 +105,27 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
+
+    public class TMP_InputField : Selectable
+    {
+        public string text { get; set; } = string.Empty;
+        public int caretPosition { get; private set; }
+        public void MoveTextEnd(bool shift) => caretPosition = text.Length;
+    }
+
+    public class TMP_Dropdown : Selectable
+    {
+        public class OptionData
+        {
+            public string text;
+            public OptionData(string text) { this.text = text; }
+        }
+
+        public class DropdownEvent : UnityEngine.Events.UnityEvent<int> { }
+        public List<OptionData> options { get; } = new List<OptionData>();
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+        public void ClearOptions() => options.Clear();
+        public void AddOptions(List<OptionData> newOptions) => options.AddRange(newOptions);
+    }
     public class TextMeshPro : TMP_Text { }
 }

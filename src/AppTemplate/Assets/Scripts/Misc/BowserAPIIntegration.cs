@@ -238,11 +238,11 @@ namespace Bowser.GameIntegration
 
     public class SampleHostBowserNetworkParameters : IBowserNetworkParameters
     {
-        private static readonly string BowserApiBaseUrl = Environment.GetEnvironmentVariable("BOWSER_API_BASE_URL") ?? "https://api-dev.example";
+        private const string BowserApiBaseUrl = "https://api-dev.example";
         private const string MultiplayerProtocolVersion = "0.1.0_Development";
 
         public string GetBowserApiBaseUrl() {
-            return BowserApiBaseUrl;
+            return Environment.GetEnvironmentVariable("BOWSER_API_BASE_URL") ?? BowserApiBaseUrl;
         }
 
         public string GetMultiplayerProtocolVersion() {

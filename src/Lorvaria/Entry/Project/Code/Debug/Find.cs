@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace Bowser
+{
+    /// <summary>
+    /// Looks up the components a script is built from, and says so in the log when one is missing.
+    /// </summary>
+    public static class Find
+    {
+        public static T ComponentInChildren<T>(Component root) where T : Component
+        {
+            T component = root.GetComponentInChildren<T>(true);
+            if (component == null)
+            {
+                BowserLog.LogError($"No {typeof(T).Name} found under {root.name}", root);
+            }
+            return component;
+        }
+    }
+}
