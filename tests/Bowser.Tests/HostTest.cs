@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using Bowser.Backend;
+using Bowser.Example;
+using Photon.Realtime;
+using UnityEngine;
+using Xunit;
+
+namespace Bowser.Tests
+{
+    /// <summary>Runs the example's host (engine, scenes, stand-in servers) for one test, starting in the lobby scene.</summary>
+    public abstract class HostTest
+    {
+        private static readonly BowserBackendServer backend = new BowserBackendServer();
+        protected readonly Host host = new Host();
+        protected readonly RecordingListener listener = new RecordingListener();
+
+        protected HostTest()
+        {
+            StartHost(backend.BaseUrl);
+        }
+
+        protected void StartHost(string backendUrl)
+        {
+            Environment.SetEnvironmentVariable("BOWSER_API_BASE_URL", backendUrl);
+            host.Start();
+        }
+
+        protected static string Screen => Host.Describe();
+        protected static EnteringBowser Routing => Scenes.Integration.bowserRoutingInfo?.enteringBowserInfo;
+
+        protected void RunUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++) host.Frames(1);
+            Assert.True(done(), $"still waiting; the screen shows: {Screen}");
+        }
+
+        /// <summary>Waits for the lobby's room list, then listens to the lobby's BowserAPI as the screen does.</summary>
+        protected void WaitForLobby()
+        {
+            RunUntil(() => Screen != null && Screen.Contains(" rooms ") && !Screen.Contains("loading"));
+            ((IBowserAPITest)Host.LobbyApi()).AddListener(listener);
+        }
+
+        protected static int LobbyClientsOnServer()
+        {
+            int count = 0;
+            PhotonServer.DropConnections(c => { if (c.InLobby) count++; return false; });
+            return count;
+        }
+
+        public class RecordingListener : IBowserAPIListener
+        {
+            public readonly List<string> events = new List<string>();
+            public void OnConnecting() => events.Add("connecting");
+            public void OnConnectionReady() => events.Add("ready");
+            public void OnConnectionLost() => events.Add("lost");
+            public void OnRoomListUpdate(List<RoomDisplayInfo> roomDisplayInfos) { }
+            public void OnRoomRequestError(IBowserAPI.FailureReason failureReason) => events.Add(failureReason.ToString());
+            public void OnServiceStopped() => events.Add("stopped");
+            public void OnWillStartTransition() => events.Add("transition");
+        }
+    }
+}
