@@ -61,24 +61,12 @@ namespace Photon.Realtime
             return true;
         }
 
-        public bool OpJoinOrCreateRoom(EnterRoomParams enterRoomParams) => EnterRoom(enterRoomParams, true, true);
-        public bool OpCreateRoom(EnterRoomParams enterRoomParams) => EnterRoom(enterRoomParams, false, true);
-        public bool OpJoinRoom(EnterRoomParams enterRoomParams) => EnterRoom(enterRoomParams, true, false);
-
-        private bool EnterRoom(EnterRoomParams enterRoomParams, bool join, bool create)
+        public bool OpJoinOrCreateRoom(EnterRoomParams enterRoomParams)
         {
             if (State != ClientState.ConnectedToMasterServer && State != ClientState.JoinedLobby) return false;
-            if (!PhotonServer.EnterRoom(this, enterRoomParams, join, create)) return false;
+            if (!PhotonServer.EnterRoom(this, enterRoomParams)) return false;
             stateBeforeJoin = State;
             State = ClientState.Joining;
-            return true;
-        }
-
-        public bool OpLeaveRoom()
-        {
-            if (!InRoom || CurrentRoom.server == null || session?.Room != CurrentRoom.server) return false;
-            PhotonServer.LeaveRoom(this, true);
-            State = ClientState.Leaving;
             return true;
         }
 
@@ -123,20 +111,10 @@ namespace Photon.Realtime
             Fire<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
         });
 
-        internal void PostJoinFailed(bool creating, short code, string message) => Post(() =>
+        internal void PostJoinFailed(short code, string message) => Post(() =>
         {
             State = stateBeforeJoin;
-            if (creating) Fire<IMatchmakingCallbacks>(t => t.OnCreateRoomFailed(code, message));
-            else Fire<IMatchmakingCallbacks>(t => t.OnJoinRoomFailed(code, message));
-        });
-
-        internal void PostLeftRoom() => Post(() =>
-        {
-            CurrentRoom = null;
-            LocalPlayer.ActorNumber = -1;
-            State = ClientState.ConnectedToMasterServer;
-            Fire<IMatchmakingCallbacks>(t => t.OnLeftRoom());
-            Fire<IConnectionCallbacks>(t => t.OnConnectedToMaster());
+            Fire<IMatchmakingCallbacks>(t => t.OnJoinRoomFailed(code, message));
         });
 
         internal void PostDisconnected(DisconnectCause cause) => Post(() =>

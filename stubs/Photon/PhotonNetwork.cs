@@ -111,16 +111,6 @@ namespace Photon.Pun
             return true;
         }
 
-        public static bool LeaveRoom()
-        {
-            LoadBalancingClient client = NetworkingClient;
-            if (!offlineMode) return client.OpLeaveRoom();
-            if (client.CurrentRoom == null) return false;
-            client.State = ClientState.Leaving;
-            client.PostLeftRoom();
-            return true;
-        }
-
         public static void Disconnect()
         {
             if (!offlineMode)

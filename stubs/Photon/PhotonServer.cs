@@ -85,7 +85,7 @@ namespace Photon.Realtime
 
         internal static void Disconnect(LoadBalancingClient client, DisconnectCause cause)
         {
-            if (client.session.Room != null) LeaveRoom(client, false);
+            if (client.session.Room != null) LeaveRoom(client);
             clients.Remove(client);
             client.session = null;
             client.PostDisconnected(cause);
@@ -106,15 +106,12 @@ namespace Photon.Realtime
             return true;
         }
 
-        internal static bool EnterRoom(LoadBalancingClient client, EnterRoomParams p, bool join, bool create)
+        internal static bool EnterRoom(LoadBalancingClient client, EnterRoomParams p)
         {
             Session session = client.session;
             if (session == null || session.Room != null || string.IsNullOrEmpty(p?.RoomName)) return false;
             ServerRoom room = rooms.Find(r => r.App == session.App && r.Name == p.RoomName);
-            if (room == null && !create) client.PostJoinFailed(false, ErrorCode.GameDoesNotExist, "Game does not exist");
-            else if (room != null && !join) client.PostJoinFailed(true, ErrorCode.GameIdAlreadyExists, "A game with the specified id already exist.");
-            else if (room != null && !room.IsOpen) client.PostJoinFailed(false, ErrorCode.GameClosed, "Game closed");
-            else if (room != null && room.MaxPlayers > 0 && room.Actors.Count >= room.MaxPlayers) client.PostJoinFailed(false, ErrorCode.GameFull, "Game full");
+            if (room != null && room.MaxPlayers > 0 && room.Actors.Count >= room.MaxPlayers) client.PostJoinFailed(ErrorCode.GameFull, "Game full");
             else
             {
                 bool created = room == null;
@@ -148,7 +145,7 @@ namespace Photon.Realtime
             return true;
         }
 
-        internal static void LeaveRoom(LoadBalancingClient client, bool answerLeaver)
+        private static void LeaveRoom(LoadBalancingClient client)
         {
             Session session = client.session;
             ServerRoom room = session.Room;
@@ -169,7 +166,6 @@ namespace Photon.Realtime
                 member.Fire<IInRoomCallbacks>(t => t.OnMasterClientSwitched(view.GetPlayer(master)));
             });
             RoomChanged(room);
-            if (answerLeaver) client.PostLeftRoom();
         }
 
         internal static void SetPlayerProperties(LoadBalancingClient client, Player player, Hashtable changed)
@@ -200,19 +196,11 @@ namespace Photon.Realtime
             });
         }
 
-        internal static void SetRoomSettings(LoadBalancingClient client, ServerRoom room, bool isOpen, bool isVisible, int playerTtl)
+        internal static void SetPlayerTtl(LoadBalancingClient client, ServerRoom room, int playerTtl)
         {
             if (client.session?.Room != room) return;
-            room.IsOpen = isOpen;
-            room.IsVisible = isVisible;
             room.PlayerTtl = playerTtl;
-            ToMembers(room, client, (member, view) =>
-            {
-                view.isOpen = isOpen;
-                view.isVisible = isVisible;
-                view.playerTtl = playerTtl;
-            });
-            RoomChanged(room);
+            ToMembers(room, client, (member, view) => view.playerTtl = playerTtl);
         }
 
         /// <summary>Queues an event for every member but one; it is applied if the member still sees that room.</summary>

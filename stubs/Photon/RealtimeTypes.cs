@@ -7,17 +7,14 @@ namespace Photon.Realtime
     public enum ClientState
     {
         PeerCreated, ConnectingToMasterServer, ConnectedToMasterServer, JoiningLobby, JoinedLobby,
-        Joining, Joined, Leaving, Disconnecting, Disconnected
+        Joining, Joined, Disconnecting, Disconnected
     }
 
     public enum DisconnectCause { None, DisconnectByClientLogic, ClientTimeout }
 
     public static class ErrorCode
     {
-        public const short GameDoesNotExist = 32758;
-        public const short GameClosed = 32764;
         public const short GameFull = 32765;
-        public const short GameIdAlreadyExists = 32766;
     }
 
     public enum LobbyType : byte { Default = 0 }

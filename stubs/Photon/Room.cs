@@ -54,23 +54,15 @@ namespace Photon.Realtime
         public Hashtable CustomProperties { get; }
         public int MasterClientId { get; internal set; }
 
-        public new bool IsOpen
-        {
-            get => isOpen;
-            set { isOpen = value; PushSettings(); }
-        }
-
-        public new bool IsVisible
-        {
-            get => isVisible;
-            set { isVisible = value; PushSettings(); }
-        }
-
         /// <summary>Stored on the server; inactive actors are not modelled, so a leaver leaves at once.</summary>
         public int PlayerTtl
         {
             get => playerTtl;
-            set { playerTtl = value; PushSettings(); }
+            set
+            {
+                playerTtl = value;
+                if (server != null) PhotonServer.SetPlayerTtl(client, server, playerTtl);
+            }
         }
 
         /// <summary>The player with that actor number; with findMaster, 0 stands for the master client.</summary>
@@ -89,11 +81,6 @@ namespace Photon.Realtime
             if (server == null) client.Post(() => client.Fire<IInRoomCallbacks>(t => t.OnRoomPropertiesUpdate(changed)));
             else PhotonServer.SetRoomProperties(client, server, changed);
             return true;
-        }
-
-        private void PushSettings()
-        {
-            if (server != null) PhotonServer.SetRoomSettings(client, server, isOpen, isVisible, playerTtl);
         }
     }
 }

@@ -15,10 +15,8 @@ namespace UnityEngine
         public static void LogError(object message) => sink?.Invoke(LogType.Error, message?.ToString());
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => sink?.Invoke(LogType.Exception, exception?.ToString());
-        public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed: " + message); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
     }

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal int sceneHandle;
 
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
         public Transform transform { get; private set; }
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfState;
@@ -46,11 +45,10 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.ComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.ComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>() => transform.ComponentInParent<T>();
 
         public void SetActive(bool value)
         {
@@ -60,15 +58,11 @@ namespace UnityEngine
             if (wasActive != activeInHierarchy) Engine.ActiveChanged(this, activeInHierarchy);
         }
 
-        public bool CompareTag(string otherTag) => tag == otherTag;
-
         public static GameObject Find(string name) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-
-        public void SendMessage(string methodName, object value = null) => Engine.Send(this, methodName, value);
 
         internal GameObject CloneHierarchy(Dictionary<object, object> map)
         {
-            GameObject clone = new GameObject(name) { layer = layer, tag = tag, activeSelfState = activeSelfState };
+            GameObject clone = new GameObject(name) { layer = layer, activeSelfState = activeSelfState };
             map[this] = clone;
             map[transform] = clone.transform;
             clone.transform.localPosition = transform.localPosition;

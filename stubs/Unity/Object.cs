@@ -37,11 +37,10 @@ namespace UnityEngine
             Engine.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj) { if (obj != null) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
+            if (go != null) go.dontDestroyOnLoad = true;
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -152,7 +151,5 @@ namespace UnityEngine
             instance.name = typeof(T).Name;
             return instance;
         }
-
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type);
     }
 }

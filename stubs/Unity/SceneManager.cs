@@ -11,13 +11,9 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public event Action<AsyncOperation> completed;
-        public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
 
         internal void Complete()
         {
-            isDone = true;
             completed?.Invoke(this);
         }
     }
@@ -38,11 +34,8 @@ namespace UnityEngine.SceneManagement
         public int handle { get; }
         public Scene(int handle) { this.handle = handle; }
         public string name => SceneManager.NameOf(handle);
-        public string path => SceneManager.NameOf(handle);
-        public bool isLoaded => SceneManager.IsLoaded(handle);
-        public int buildIndex => SceneManager.BuildIndexOf(name);
         public bool IsValid() => handle != 0;
-        public GameObject[] GetRootGameObjects()
+        internal GameObject[] GetRootGameObjects()
         {
             int h = handle;
             return Engine.AllGameObjects().Where(g => g.sceneHandle == h && g.transform.parent == null).ToArray();
@@ -59,8 +52,6 @@ namespace UnityEngine.SceneManagement
         internal static int ActiveHandle { get; private set; }
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static int sceneCount => loaded.Count;
 
         /// <summary>Host part: registers the code that builds a scene's GameObjects, under the scene's name or path.</summary>
         public static void RegisterScene(string name, Action builder) => registered.Add((name, builder));
@@ -72,18 +63,14 @@ namespace UnityEngine.SceneManagement
             pending.Clear();
             ActiveHandle = 0;
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
 
         internal static string NameOf(int handle) => loaded.TryGetValue(handle, out string n) ? n : null;
-        internal static bool IsLoaded(int handle) => loaded.ContainsKey(handle);
-        internal static int BuildIndexOf(string name) => registered.FindIndex(r => Matches(r.name, name));
 
         private static bool Matches(string registeredName, string requested) =>
             registeredName == requested || Path.GetFileNameWithoutExtension(registeredName) == Path.GetFileNameWithoutExtension(requested ?? "");
 
         public static Scene GetActiveScene() => new Scene(ActiveHandle);
-        public static Scene GetSceneAt(int index) => new Scene(loaded.Keys.ElementAt(index));
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Load(sceneName, mode);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Load(NameAt(sceneBuildIndex), mode);
@@ -94,15 +81,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(NameAt(sceneBuildIndex), mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => Queue(sceneName, parameters.loadSceneMode);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) => Queue(NameAt(sceneBuildIndex), parameters.loadSceneMode);
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            AsyncOperation op = new AsyncOperation();
-            int handle = loaded.FirstOrDefault(p => Matches(p.Value, sceneName)).Key;
-            if (handle != 0) Unload(handle);
-            op.Complete();
-            return op;
-        }
 
         private static string NameAt(int index) => index >= 0 && index < registered.Count ? registered[index].name : null;
 
@@ -158,7 +136,6 @@ namespace UnityEngine.SceneManagement
                 if (!go.dontDestroyOnLoad) Engine.DestroyNow(go);
             }
             loaded.Remove(handle);
-            sceneUnloaded?.Invoke(new Scene(handle));
         }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 
         internal List<Transform> Children => children;
         public Transform parent { get => parentTransform; set => SetParent(value); }
-        public Transform root => parentTransform == null ? this : parentTransform.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
@@ -33,7 +32,6 @@ namespace UnityEngine
 
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -72,9 +70,6 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public void Translate(Vector3 translation) => localPosition += translation;
 
         public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
@@ -82,24 +77,13 @@ namespace UnityEngine
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
         public void LookAt(Transform target) => LookAt(target.position);
 
-        public Transform Find(string n)
+        internal T ComponentInChildren<T>(bool includeInactive)
         {
-            foreach (Transform child in children)
-            {
-                if (child.name == n) return child;
-            }
-            return null;
-        }
-
-        public bool IsChildOf(Transform other) => this == other || (parentTransform != null && parentTransform.IsChildOf(other));
-
-        internal T GetComponentInChildren<T>(bool includeInactive)
-        {
-            T[] all = GetComponentsInChildren<T>(includeInactive);
+            T[] all = ComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default;
         }
 
-        internal T[] GetComponentsInChildren<T>(bool includeInactive)
+        internal T[] ComponentsInChildren<T>(bool includeInactive)
         {
             List<T> result = new List<T>();
             Collect(result, true, includeInactive);
@@ -114,7 +98,7 @@ namespace UnityEngine
             foreach (Transform child in children) child.Collect(result, false, includeInactive);
         }
 
-        internal T GetComponentInParent<T>()
+        internal T ComponentInParent<T>()
         {
             for (Transform t = this; t != null; t = t.parentTransform)
             {

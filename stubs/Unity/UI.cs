@@ -45,8 +45,7 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+        public GameObject currentSelectedGameObject { get; set; }
     }
 }
 
@@ -109,8 +108,7 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         public string text { get; set; } = string.Empty;
-        public int caretPosition { get; private set; }
-        public void MoveTextEnd(bool shift) => caretPosition = text.Length;
+        public void MoveTextEnd(bool shift) { }
     }
 
     public class TMP_Dropdown : Selectable
@@ -122,7 +120,7 @@ namespace TMPro
         }
 
         public class DropdownEvent : UnityEngine.Events.UnityEvent<int> { }
-        public List<OptionData> options { get; } = new List<OptionData>();
+        private readonly List<OptionData> options = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public void ClearOptions() => options.Clear();
         public void AddOptions(List<OptionData> newOptions) => options.AddRange(newOptions);

@@ -45,7 +45,7 @@ namespace Bowser.Tests
             networkManager.onFailedToJoinRoom += code => received = code;
             networkManager.OnJoinRoomFailed(ErrorCode.GameFull, "full");
             Assert.Equal(NetworkErrorCode.GameFull, received);
-            networkManager.OnJoinRoomFailed(ErrorCode.GameClosed, "closed");
+            networkManager.OnJoinRoomFailed(0, "other");
             Assert.Equal(NetworkErrorCode.Unknown, received);
         }
 
