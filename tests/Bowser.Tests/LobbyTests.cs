@@ -30,6 +30,10 @@ namespace Bowser.Tests
             RunUntil(() => Screen.Contains("rooms [1001] [1002] [1000] |"));
             host.Command("player leave 1001");
             RunUntil(() => Screen.Contains("rooms [1001] [1002] |"));
+            host.Command("player join 1003");
+            RunUntil(() => Screen.Contains("rooms [1001] [1002] [1003] |"));
+            host.Command("player leave 1003");
+            RunUntil(() => Screen.Contains("rooms [1001] [1002] |"));
         }
 
         [Fact]
