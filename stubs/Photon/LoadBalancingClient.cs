@@ -28,7 +28,7 @@ namespace Photon.Realtime
         public string AppId { get; set; }
         /// <summary>Clients see each other's rooms when their AppVersion strings are equal.</summary>
         public string AppVersion { get; set; }
-        /// <summary>When set, OnLobbyStatisticsUpdate follows OnConnectedToMaster.</summary>
+        /// <summary>Lobby statistics are not sent by the stand-in server.</summary>
         public bool EnableLobbyStatistics { get; set; }
         public ClientState State { get; internal set; } = ClientState.PeerCreated;
         public bool IsConnected => State != ClientState.PeerCreated && State != ClientState.Disconnected;

@@ -73,13 +73,11 @@ namespace Photon.Realtime
             Session session = new Session { App = client.AppVersion };
             client.session = session;
             clients.Add(client);
-            List<TypedLobbyInfo> statistics = client.EnableLobbyStatistics ? LobbyStatistics(session.App) : null;
             client.Post(() => client.Fire<IConnectionCallbacks>(t => t.OnConnected()));
             client.Post(() =>
             {
                 client.State = ClientState.ConnectedToMasterServer;
                 client.Fire<IConnectionCallbacks>(t => t.OnConnectedToMaster());
-                if (statistics != null) client.Fire<ILobbyCallbacks>(t => t.OnLobbyStatisticsUpdate(statistics));
             });
         }
 
@@ -228,15 +226,6 @@ namespace Photon.Realtime
                 List<RoomInfo> delta = new List<RoomInfo> { room.Info(!listed) };
                 client.Post(() => client.Fire<ILobbyCallbacks>(t => t.OnRoomListUpdate(delta)));
             }
-        }
-
-        private static List<TypedLobbyInfo> LobbyStatistics(string app)
-        {
-            List<ServerRoom> appRooms = rooms.Where(r => r.App == app).ToList();
-            List<string> inLobby = clients.Select(c => c.session).Where(s => s.App == app && s.Lobby != null).Select(s => s.Lobby).ToList();
-            return appRooms.Select(r => r.Lobby).Concat(inLobby).Distinct().Select(lobby => new TypedLobbyInfo(lobby,
-                appRooms.Where(r => r.Lobby == lobby).Sum(r => r.Actors.Count) + inLobby.Count(l => l == lobby),
-                appRooms.Count(r => r.Lobby == lobby))).ToList();
         }
     }
 }

@@ -36,17 +36,10 @@ namespace Photon.Realtime
         internal static string Key(TypedLobby lobby) => string.IsNullOrEmpty(lobby?.Name) ? "" : lobby.Name;
     }
 
-    /// <summary>Lobby statistics: rooms in the lobby and players in it or in its rooms.</summary>
+    /// <summary>Lobby statistics (the stand-in server sends none).</summary>
     public class TypedLobbyInfo : TypedLobby
     {
-        internal TypedLobbyInfo(string name, int playerCount, int roomCount) : base(name, LobbyType.Default)
-        {
-            PlayerCount = playerCount;
-            RoomCount = roomCount;
-        }
-
-        public int PlayerCount { get; }
-        public int RoomCount { get; }
+        private TypedLobbyInfo() : base(null, LobbyType.Default) { }
     }
 
     public class FriendInfo { }
