@@ -6,6 +6,19 @@ namespace InspectorToolkit
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ShowInInspectorAttribute : Attribute { }
 
+    /// <summary>Shows the field only while another field has (or, inverse, has not) one of the values.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class ConditionalFieldAttribute : Attribute
+    {
+        public ConditionalFieldAttribute(string fieldToCheck, bool inverse = false, params object[] compareValues) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ButtonMethodAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class LayerAttribute : Attribute { }
+
     public static class StringExtensions
     {
         public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
