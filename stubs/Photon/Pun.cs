@@ -71,7 +71,6 @@ namespace Photon.Pun
             return null;
         }
 
-        public object[] ToArray() => values.ToArray();
     }
 
     public readonly struct PhotonMessageInfo
