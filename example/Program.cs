@@ -7,6 +7,7 @@
 //                                     DeepLinkIntoBowser <destination> [roomId]
 //   payload | clearpayload            IExitBowserAPI: show / clear the payload for the host
 //   player join|leave|fill <room>     other players (remote clients) in a room ("here": the room we are in)
+//   player silent|resume|away <actor> that player stops / resumes its heartbeat, or says it is away
 //   drop lobby | drop room            the stand-in server drops the lobby's / the room client's connection
 //   leave <ExitReason>                the game state exits the room (e.g. leave ExitDoor)
 //   leave deeplink <destination> [roomId]   leave by deep link (MultiplayerIntegrationData.DebugDeepLink)
@@ -19,6 +20,7 @@ using System.Reflection;
 using System.Threading;
 using Bowser.Backend;
 using Bowser.GameIntegration;
+using Fidelity.Localization;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -55,6 +57,7 @@ namespace Bowser.Example
     public class Host
     {
         private readonly RemotePlayers remotePlayers = new RemotePlayers();
+        public RemotePlayers RemotePlayers => remotePlayers;
         private string lastScreen;
         private BowserTransitionRoutingInfo lastRouting;
 
@@ -179,8 +182,16 @@ namespace Bowser.Example
         {
             if (!(Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState is BowserGameState gameState)) return null;
             PlayerManager players = gameState.PlayerManager;
-            return $"room: {PhotonNetwork.CurrentRoom?.Name}{(PhotonNetwork.OfflineMode ? " (offline)" : "")} | me: actor {players.LocalPlayerActorNumber} | players: " +
-                string.Join(", ", players.PlayersInRoom.OrderBy(p => p.actorNumber).Select(p => $"{p.playerName} #{p.actorNumber} rank {p.rank}"));
+            LocalizedText alert = Object.FindObjectOfType<LocalizedText>();
+            Renderer fadePlane = Object.FindObjectsOfType<Renderer>().FirstOrDefault(r => r.name == "FadePlane(Clone)");
+            MaterialPropertyBlock fade = new MaterialPropertyBlock();
+            fadePlane?.GetPropertyBlock(fade);
+            return $"room: {PhotonNetwork.CurrentRoom?.Name}{(PhotonNetwork.OfflineMode ? " (offline)" : "")} | master #{PhotonNetwork.MasterClient?.ActorNumber}" +
+                $" | me: actor {players.LocalPlayerActorNumber} | players: " +
+                string.Join(", ", players.PlayersInRoom.OrderBy(p => p.actorNumber).Select(p => $"{p.playerName} #{p.actorNumber} rank {p.rank}" +
+                    (gameState.NetworkHeartbeatManager.IsPlayerInactive(p.actorNumber) ? " (inactive)" : ""))) +
+                (alert != null ? $" | alert: {alert.GetComponent<TMPro.TMP_Text>().text}" : "") +
+                (fadePlane != null ? $" | fade {fade.GetColor("_BaseColor").a:0.0}" : "");
         }
     }
 }

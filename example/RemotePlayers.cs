@@ -1,30 +1,57 @@
 // The other players: remote clients of the Photon stand-in server, each its own LoadBalancingClient,
-// serviced once a frame like the game's own client.
+// serviced once a frame like the game's own client. In a room with the entry scene's heartbeat view they
+// send their heartbeat RPC at its rate, unless silenced.
 using System.Collections.Generic;
 using System.Linq;
+using Bowser.Core;
 using Bowser.GameIntegration;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
+using UnityEngine;
 
 namespace Bowser.Example
 {
     public class RemotePlayers
     {
         private readonly List<LoadBalancingClient> clients = new List<LoadBalancingClient>();
+        private readonly HashSet<LoadBalancingClient> silent = new HashSet<LoadBalancingClient>();
+        private float nextHeartbeat;
         private int joined;
 
         public void Service()
         {
             foreach (LoadBalancingClient client in clients.ToArray()) client.Service();
+            NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
+            if (heartbeat == null || Time.time < nextHeartbeat) return;
+            nextHeartbeat = Time.time + heartbeat.heartbeatFrequency;
+            foreach (LoadBalancingClient client in clients.Where(c => c.InRoom && !silent.Contains(c)))
+            {
+                client.SendRpc(heartbeat.photonView.ViewID, nameof(heartbeat.BowserNetworkHeartbeatRPC), RpcTarget.Others);
+            }
         }
 
-        public void Command(string what, string room)
+        /// <summary>join|fill|leave take a room name; silent|resume|away take the actor number of a player in our room.</summary>
+        public void Command(string what, string arg)
         {
-            if (what == "join") Join(room);
-            else if (what == "fill") while (Join(room) && clients.Last().CurrentRoom.PlayerCount < clients.Last().CurrentRoom.MaxPlayers) { }
-            else if (what == "leave") Leave(clients.FirstOrDefault(c => c.CurrentRoom?.Name == room));
+            if (what == "join") Join(arg);
+            else if (what == "fill") while (Join(arg) && clients.Last().CurrentRoom.PlayerCount < clients.Last().CurrentRoom.MaxPlayers) { }
+            else if (what == "leave") Leave(clients.FirstOrDefault(c => c.CurrentRoom?.Name == arg));
+            else if (InOurRoom(arg) is LoadBalancingClient client)
+            {
+                if (what == "silent") silent.Add(client);
+                else if (what == "resume") silent.Remove(client);
+                else if (what == "away")
+                {
+                    NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
+                    client.SendRpc(heartbeat.photonView.ViewID, nameof(heartbeat.BowserForcePlayerNetworkInactiveRPC), RpcTarget.Others);
+                }
+            }
         }
+
+        /// <summary>The remote client with that actor number in the room the game's client is in.</summary>
+        public LoadBalancingClient InOurRoom(string actor) => clients.FirstOrDefault(c =>
+            c.InRoom && c.CurrentRoom.Name == PhotonNetwork.CurrentRoom?.Name && c.LocalPlayer.ActorNumber.ToString() == actor);
 
         /// <summary>A new player enters the room (created as a public room of 12 if it does not exist); false when it could not.</summary>
         public bool Join(string room)
@@ -57,6 +84,7 @@ namespace Bowser.Example
         {
             client?.Disconnect();
             clients.Remove(client);
+            silent.Remove(client);
         }
     }
 }

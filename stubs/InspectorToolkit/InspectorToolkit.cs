@@ -13,6 +13,10 @@ namespace InspectorToolkit
         public ConditionalFieldAttribute(string fieldToCheck, bool inverse = false, params object[] compareValues) { }
     }
 
+    /// <summary>Shows the field in the inspector without letting it be edited.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class ReadOnlyAttribute : Attribute { }
+
     [AttributeUsage(AttributeTargets.Method)]
     public class ButtonMethodAttribute : Attribute { }
 

@@ -38,6 +38,24 @@ namespace Photon.Realtime
         public Room CurrentRoom { get; internal set; }
         public Player LocalPlayer { get; }
 
+        /// <summary>Host side: the PUN events (RPCs, ...) this client received; PhotonNetwork's own client hands them to its views instead.</summary>
+        public readonly List<Pun.PunEvent> Received = new List<Pun.PunEvent>();
+        internal Action<Pun.PunEvent> receive;
+
+        internal void Receive(Pun.PunEvent e)
+        {
+            if (receive != null) receive(e);
+            else Received.Add(e);
+        }
+
+        /// <summary>Host side: a client without views sends an RPC to the view with that ID on the target clients.</summary>
+        public bool SendRpc(int viewId, string method, Pun.RpcTarget target, params object[] parameters)
+        {
+            int self = session?.Actor ?? 0;
+            return PhotonServer.SendEvent(this, new Pun.PunEvent(Pun.PunEventKind.Rpc, viewId, method, parameters),
+                actor => target == Pun.RpcTarget.All || actor != self);
+        }
+
         public void AddCallbackTarget(object target)
         {
             if (!callbackTargets.Contains(target)) callbackTargets.Add(target);

@@ -34,6 +34,26 @@ namespace Photon.Pun
         public static bool InRoom => NetworkingClient.InRoom;
         public static Room CurrentRoom => NetworkingClient.CurrentRoom;
         public static Player LocalPlayer => NetworkingClient.LocalPlayer;
+        public static Player MasterClient => CurrentRoom?.GetPlayer(CurrentRoom.MasterClientId);
+        public static bool IsMasterClient => InRoom && MasterClient == LocalPlayer;
+        /// <summary>Times a second the views' observed components are sent.</summary>
+        public static int SerializationRate { get; set; }
+        /// <summary>Milliseconds of the one clock the stand-ins share (the engine's time).</summary>
+        public static int ServerTimestamp => (int)(UnityEngine.Time.time * 1000);
+
+        /// <summary>Every member, the caller included, gets OnMasterClientSwitched when serviced.</summary>
+        public static bool SetMasterClient(Player masterClientPlayer)
+        {
+            LoadBalancingClient client = NetworkingClient;
+            if (!offlineMode) return PhotonServer.SetMasterClient(client, masterClientPlayer.ActorNumber);
+            if (client.CurrentRoom == null) return false;
+            client.CurrentRoom.MasterClientId = masterClientPlayer.ActorNumber;
+            client.Post(() => client.Fire<IInRoomCallbacks>(t => t.OnMasterClientSwitched(masterClientPlayer)));
+            return true;
+        }
+
+        /// <summary>Messages leave when they are made here: nothing waits to be sent.</summary>
+        public static void SendAllOutgoingCommands() { }
 
         /// <summary>The players of the current room by actor number; empty when in no room.</summary>
         public static Player[] PlayerList
@@ -130,12 +150,13 @@ namespace Photon.Pun
         internal static void ResetForHost()
         {
             Engine.beforeUpdate -= Dispatch;
-            NetworkingClient = new LoadBalancingClient(ConnectionProtocol.Udp) { posted = Hook };
+            NetworkingClient = new LoadBalancingClient(ConnectionProtocol.Udp) { posted = Hook, receive = PhotonView.Receive };
             PhotonServerSettings = ScriptableObject.CreateInstance<ServerSettings>();
             PrefabPool = new DefaultPool();
             offlineMode = false;
             KeepAliveInBackground = 60f;
             AutomaticallySyncScene = false;
+            SerializationRate = 10;
         }
 
         /// <summary>(Re)subscribes the frame dispatch; Engine.Reset drops subscribers, so this runs whenever something is queued.</summary>

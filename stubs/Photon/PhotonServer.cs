@@ -201,6 +201,35 @@ namespace Photon.Realtime
             ToMembers(room, client, (member, view) => view.playerTtl = playerTtl);
         }
 
+        /// <summary>Routes a PUN event to the members of the sender's room whose actor number target accepts; false outside a room.</summary>
+        internal static bool SendEvent(LoadBalancingClient client, PunEvent e, Func<int, bool> target)
+        {
+            ServerRoom room = client.session?.Room;
+            if (room == null) return false;
+            e.Sender = client.session.Actor;
+            e.ServerTimestamp = PhotonNetwork.ServerTimestamp;
+            foreach (var actor in room.Actors.Where(a => target(a.Key)).ToArray())
+            {
+                LoadBalancingClient member = actor.Value.Client;
+                member.Post(() => { if (member.CurrentRoom?.server == room) member.Receive(e); });
+            }
+            return true;
+        }
+
+        /// <summary>Makes that actor the master; every member, the caller included, gets OnMasterClientSwitched.</summary>
+        internal static bool SetMasterClient(LoadBalancingClient client, int actor)
+        {
+            ServerRoom room = client.session?.Room;
+            if (room == null || !room.Actors.ContainsKey(actor)) return false;
+            room.MasterClientId = actor;
+            ToMembers(room, null, (member, view) =>
+            {
+                view.MasterClientId = actor;
+                member.Fire<IInRoomCallbacks>(t => t.OnMasterClientSwitched(view.GetPlayer(actor)));
+            });
+            return true;
+        }
+
         /// <summary>Queues an event for every member but one; it is applied if the member still sees that room.</summary>
         private static void ToMembers(ServerRoom room, LoadBalancingClient except, Action<LoadBalancingClient, Room> apply)
         {

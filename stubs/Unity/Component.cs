@@ -13,6 +13,9 @@ namespace UnityEngine
 
         internal void Attach(GameObject go) => owner = go;
 
+        /// <summary>Called on a copy made by Instantiate: a component that holds state in objects gives the copy its own.</summary>
+        internal virtual void Cloned() { }
+
         internal Component CloneFor(GameObject go)
         {
             Component copy = (Component)MemberwiseClone();
@@ -20,6 +23,7 @@ namespace UnityEngine
             typeof(Object).GetField("instanceId", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(copy, Engine.NextCloneId());
             copy.owner = go;
+            copy.Cloned();
             go.components.Add(copy);
             if (copy is MonoBehaviour mb) mb.ResetLifecycle();
             return copy;

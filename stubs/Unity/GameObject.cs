@@ -13,9 +13,11 @@ namespace UnityEngine
         internal int sceneHandle;
 
         public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
         public Transform transform { get; private set; }
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfState;
+        public bool CompareTag(string value) => tag == value;
         public bool activeInHierarchy => !destroyed && activeSelfState && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public SceneManagement.Scene scene => new SceneManagement.Scene(sceneHandle);
 
@@ -62,7 +64,7 @@ namespace UnityEngine
 
         internal GameObject CloneHierarchy(Dictionary<object, object> map)
         {
-            GameObject clone = new GameObject(name) { layer = layer, activeSelfState = activeSelfState };
+            GameObject clone = new GameObject(name) { layer = layer, tag = tag, activeSelfState = activeSelfState };
             map[this] = clone;
             map[transform] = clone.transform;
             clone.transform.localPosition = transform.localPosition;

@@ -63,13 +63,38 @@ namespace UnityEngine
         private static float Wrap(float a) => a < 0 ? a + 360f : a;
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+        /// <summary>The rotation whose forward is forward and whose up is as near to up as it can be.</summary>
         public static Quaternion LookRotation(Vector3 forward, Vector3 up)
         {
             Vector3 f = forward.normalized;
             if (f.sqrMagnitude < 1e-10f) return identity;
-            float yaw = (float)Math.Atan2(f.x, f.z) * Mathf.Rad2Deg;
-            float pitch = (float)Math.Asin(Mathf.Clamp(-f.y, -1, 1)) * Mathf.Rad2Deg;
-            return Euler(pitch, yaw, 0);
+            Vector3 r = Vector3.Cross(up, f).normalized;
+            if (r.sqrMagnitude < 1e-10f)
+            {
+                float yaw = (float)Math.Atan2(f.x, f.z) * Mathf.Rad2Deg;
+                float pitch = (float)Math.Asin(Mathf.Clamp(-f.y, -1, 1)) * Mathf.Rad2Deg;
+                return Euler(pitch, yaw, 0);
+            }
+            Vector3 u = Vector3.Cross(f, r);
+            // The rotation matrix has the columns r, u, f.
+            float trace = r.x + u.y + f.z;
+            if (trace > 0)
+            {
+                float s = (float)Math.Sqrt(trace + 1) * 2;
+                return new Quaternion((u.z - f.y) / s, (f.x - r.z) / s, (r.y - u.x) / s, 0.25f * s);
+            }
+            if (r.x > u.y && r.x > f.z)
+            {
+                float s = (float)Math.Sqrt(1 + r.x - u.y - f.z) * 2;
+                return new Quaternion(0.25f * s, (u.x + r.y) / s, (f.x + r.z) / s, (u.z - f.y) / s);
+            }
+            if (u.y > f.z)
+            {
+                float s = (float)Math.Sqrt(1 + u.y - r.x - f.z) * 2;
+                return new Quaternion((u.x + r.y) / s, 0.25f * s, (f.y + u.z) / s, (f.x - r.z) / s);
+            }
+            float t = (float)Math.Sqrt(1 + f.z - r.x - u.y) * 2;
+            return new Quaternion((f.x + r.z) / t, (f.y + u.z) / t, 0.25f * t, (r.y - u.x) / t);
         }
 
         public static float Angle(Quaternion a, Quaternion b)

@@ -75,6 +75,7 @@ namespace UnityEngine
         public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
 
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
         public void LookAt(Transform target) => LookAt(target.position);
 
         internal T ComponentInChildren<T>(bool includeInactive)

@@ -2,6 +2,7 @@
 // listeners, and text components that hold their text. Nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -31,7 +32,11 @@ namespace UnityEngine
 {
     public class RectTransform : Transform { }
 
-    public class Camera : Behaviour { }
+    public class Camera : Behaviour
+    {
+        /// <summary>The first enabled camera tagged "MainCamera".</summary>
+        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.CompareTag("MainCamera"));
+    }
 
     public class Canvas : Behaviour
     {
@@ -101,6 +106,7 @@ namespace TMPro
     public class TMP_Text : Graphic
     {
         public virtual string text { get; set; }
+        public float alpha { get => color.a; set => color = new UnityEngine.Color(color.r, color.g, color.b, value); }
     }
 
     public class TextMeshProUGUI : TMP_Text { }

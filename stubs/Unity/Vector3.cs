@@ -49,6 +49,29 @@ namespace UnityEngine
             float m = d.magnitude;
             return m <= maxDelta || m == 0 ? target : current + d / m * maxDelta;
         }
+        /// <summary>Moves towards target like a critically damped spring that takes about smoothTime to get there.</summary>
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed = float.PositiveInfinity)
+        {
+            float dt = Time.deltaTime;
+            if (dt <= 0) return current;
+            smoothTime = Mathf.Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime;
+            float x = omega * dt;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            Vector3 change = current - target;
+            float maxChange = maxSpeed * smoothTime;
+            if (change.magnitude > maxChange) change = change.normalized * maxChange;
+            Vector3 temp = (currentVelocity + omega * change) * dt;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            Vector3 output = current - change + (change + temp) * exp;
+            if (Dot(target - current, output - target) > 0)
+            {
+                output = target;
+                currentVelocity = zero;
+            }
+            return output;
+        }
+
         public static float Angle(Vector3 from, Vector3 to)
         {
             float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using Bowser.Backend;
 using Bowser.Example;
+using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Bowser.Tests
 {
@@ -29,10 +31,20 @@ namespace Bowser.Tests
         protected static string Screen => Host.Describe();
         protected static EnteringBowser Routing => Scenes.Integration.bowserRoutingInfo?.enteringBowserInfo;
 
-        protected void RunUntil(Func<bool> done)
+        protected static BowserGameState GameState => Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState as BowserGameState;
+
+        protected void RunUntil(Func<bool> done, int maxFrames = 200)
         {
-            for (int i = 0; i < 200 && !done(); i++) host.Frames(1);
+            for (int i = 0; i < maxFrames && !done(); i++) host.Frames(1);
             Assert.True(done(), $"still waiting; the screen shows: {Screen}");
+        }
+
+        /// <summary>From the lobby, clicks the button and waits until the game state runs in the room.</summary>
+        protected void EnterFromLobby(string button)
+        {
+            WaitForLobby();
+            host.Command(button);
+            RunUntil(() => GameState != null && PhotonNetwork.IsMessageQueueRunning);
         }
 
         /// <summary>Waits for the lobby's room list, then listens to the lobby's BowserAPI as the screen does.</summary>

@@ -12,15 +12,6 @@ namespace Bowser.Tests
     /// <summary>The entry scene's start: entering a Bowser room from the lobby and returning to the host.</summary>
     public class RoomTests : HostTest
     {
-        private static BowserGameState GameState => Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState as BowserGameState;
-
-        private void EnterFromLobby(string button)
-        {
-            WaitForLobby();
-            host.Command(button);
-            RunUntil(() => GameState != null && PhotonNetwork.IsMessageQueueRunning);
-        }
-
         private void ReturnToLobby(string command)
         {
             host.Command(command);

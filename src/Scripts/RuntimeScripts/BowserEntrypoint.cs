@@ -9,6 +9,10 @@ namespace Bowser {
     public class BowserEntrypoint : MonoBehaviour, IEntrypoint {
         public BowserIntegration bowserIntegration;
         public MultiplayerIntegrationData multiplayerIntegrationData;
+        public FadeData fadeData;
+        public CameraManagerData cameraManagerData;
+        public AlertData alertData;
+        public NetworkHeartbeatManagerData networkHeartbeatManagerData;
         private NetworkManager networkManager;
         private BowserRouting bowserRouting;
         public IGameState CurrentGameState { get; private set; }

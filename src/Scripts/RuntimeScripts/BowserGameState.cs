@@ -1,3 +1,4 @@
+using Bowser.Core;
 using UnityEngine.SceneManagement;
 namespace Bowser {
     /// <summary>
@@ -9,10 +10,16 @@ namespace Bowser {
         private readonly BowserIntegration bowserIntegration;
         private readonly MultiplayerIntegrationData multiplayerIntegrationData;
         private readonly MultiplayerIntegrationManager multiplayerIntegrationManager;
+        private readonly NetworkManager networkManager;
         private bool stopped;
         public PlayerManager PlayerManager { get; }
+        public Fade Fade { get; }
+        public CameraManager CameraManager { get; }
+        public Alert Alert { get; }
+        public NetworkHeartbeatManager NetworkHeartbeatManager { get; }
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
             this.bowserRouting = bowserRouting;
+            this.networkManager = networkManager;
             bowserIntegration = entrypoint.bowserIntegration;
             multiplayerIntegrationData = entrypoint.multiplayerIntegrationData;
             PlayerManager = new PlayerManager(networkManager);
@@ -20,13 +27,23 @@ namespace Bowser {
             multiplayerIntegrationManager.Setup();
             multiplayerIntegrationData.bowserDebugExitSession = LeaveCurrentOnlineSession;
             multiplayerIntegrationData.bowserDebugDeepLink = SendToHostGame;
+            Fade = new Fade(entrypoint.fadeData);
+            CameraManager = new CameraManager(entrypoint.cameraManagerData, Fade);
+            Alert = new Alert(entrypoint.alertData, Fade, CameraManager);
+            NetworkHeartbeatManager = new NetworkHeartbeatManager(entrypoint.networkHeartbeatManagerData, networkManager, Alert);
+            networkManager.onLostConnection += OnLostConnection;
             networkManager.UnpauseNetworking();
         }
         public string GetSceneName() {
             return SceneManager.GetActiveScene().name;
         }
         public void Tick() {
+            if (stopped) {
+                return;
+            }
             multiplayerIntegrationManager.Tick();
+            Alert.Tick();
+            NetworkHeartbeatManager.Tick();
         }
         public void LateTick() {
         }
@@ -39,8 +56,13 @@ namespace Bowser {
             stopped = true;
             multiplayerIntegrationData.bowserDebugExitSession = null;
             multiplayerIntegrationData.bowserDebugDeepLink = null;
+            networkManager.onLostConnection -= OnLostConnection;
+            NetworkHeartbeatManager.Stop();
             multiplayerIntegrationManager.Stop();
             PlayerManager.Stop();
+        }
+        private void OnLostConnection() {
+            Exit(IBowserRoomTracking.ExitReason.Disconnect);
         }
         public void Exit(IBowserRoomTracking.ExitReason exitReason) {
             Stop();

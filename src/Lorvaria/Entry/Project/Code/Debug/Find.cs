@@ -16,5 +16,15 @@ namespace Bowser
             }
             return component;
         }
+
+        public static T ComponentOnGameObject<T>(object caller, GameObject gameObject)
+        {
+            T component = gameObject.GetComponent<T>();
+            if (component == null)
+            {
+                BowserLog.LogError($"No {typeof(T).Name} found on {gameObject.name}", caller);
+            }
+            return component;
+        }
     }
 }

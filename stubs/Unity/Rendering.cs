@@ -1,0 +1,36 @@
+// Stand-in for Unity's renderers and material property blocks: nothing is drawn; the values a script
+// sets on a renderer are kept so that they can be read back.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+        private MaterialPropertyBlock properties = new MaterialPropertyBlock();
+        public bool enabled { get; set; } = true;
+
+        internal override void Cloned()
+        {
+            MaterialPropertyBlock copy = new MaterialPropertyBlock();
+            copy.CopyFrom(properties);
+            properties = copy;
+        }
+
+        public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(properties);
+        public void SetPropertyBlock(MaterialPropertyBlock source) => properties.CopyFrom(source);
+    }
+
+    public class MaterialPropertyBlock
+    {
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+        public void SetColor(string name, Color value) => values[name] = value;
+        public Color GetColor(string name) => values.TryGetValue(name, out object v) && v is Color c ? c : default;
+
+        internal void CopyFrom(MaterialPropertyBlock other)
+        {
+            values.Clear();
+            foreach (KeyValuePair<string, object> pair in other.values) values[pair.Key] = pair.Value;
+        }
+    }
+}
