@@ -1,6 +1,8 @@
-// Stand-in for Fidelity's HTTP client: JSON requests over System.Net.Http; a response that is not a
-// success raises RequestException with its HTTP status in responseCode (0 when no answer came).
+// Stand-in for Fidelity's HTTP client: JSON requests over System.Net.Http with the given request headers;
+// a response that is not a success raises RequestException with its HTTP status in responseCode (0 when
+// no answer came).
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -19,7 +21,14 @@ namespace Fidelity.Authentication
         }
     }
 
-    public class HttpClient
+    public interface IHttpClient
+    {
+        Task<string> DoGet(string url, Dictionary<string, string> headers);
+        Task<string> DoPost(string url, string json, Dictionary<string, string> headers);
+        Task<string> DoDelete(string url, string json, Dictionary<string, string> headers);
+    }
+
+    public class HttpClient : IHttpClient
     {
         private static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly UnityEngine.ILogger logger;
@@ -31,14 +40,20 @@ namespace Fidelity.Authentication
             this.cancellationTokenSource = cancellationTokenSource;
         }
 
-        public Task<string> Get(string url) => Send(HttpMethod.Get, url, null);
+        public Task<string> DoGet(string url, Dictionary<string, string> headers) => Send(HttpMethod.Get, url, null, headers);
 
-        public Task<string> Post(string url, string json) => Send(HttpMethod.Post, url, json);
+        public Task<string> DoPost(string url, string json, Dictionary<string, string> headers) => Send(HttpMethod.Post, url, json, headers);
 
-        private async Task<string> Send(HttpMethod method, string url, string json)
+        public Task<string> DoDelete(string url, string json, Dictionary<string, string> headers) => Send(HttpMethod.Delete, url, json, headers);
+
+        private async Task<string> Send(HttpMethod method, string url, string json, Dictionary<string, string> headers)
         {
             HttpRequestMessage request = new HttpRequestMessage(method, url);
             if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            if (headers != null)
+            {
+                foreach (KeyValuePair<string, string> header in headers) request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
             logger?.Log(LogType.Log, $"[HttpClient] {method} {url}");
             HttpResponseMessage response;
             try

@@ -24,13 +24,13 @@ namespace Bowser.PrivateRooms
         public async Task<PrivateRoom> CreateRoom(int targetFloor, string customId = null)
         {
             string body = JsonSerializer.Serialize(new { floor = targetFloor, customId });
-            return JsonSerializer.Deserialize<PrivateRoom>(await httpClient.Post($"{baseUrl}/private-rooms", body), jsonOptions);
+            return JsonSerializer.Deserialize<PrivateRoom>(await httpClient.DoPost($"{baseUrl}/private-rooms", body, null), jsonOptions);
         }
 
         public async Task<PrivateRoom> GetPrivateRoom(string code)
         {
             string url = $"{baseUrl}/private-rooms/{Uri.EscapeDataString(code)}";
-            return JsonSerializer.Deserialize<PrivateRoom>(await httpClient.Get(url), jsonOptions);
+            return JsonSerializer.Deserialize<PrivateRoom>(await httpClient.DoGet(url, null), jsonOptions);
         }
     }
 }
