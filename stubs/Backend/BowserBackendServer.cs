@@ -2,9 +2,13 @@
 //   POST /private-rooms          {"floor":1,"customId":null} -> {"accessCode":"12345","photonRoomId":"..."}
 //                                (a custom id that already has a room answers that room)
 //   GET  /private-rooms/{code}   -> the room with that access code, 404 when unknown
+//   POST   /userBlocks/secure    {"sourceUserId":"a","targetUserId":"b","type":"block"} stores that block once
+//   DELETE /userBlocks/secure    (same body) removes it
+//   GET    /userBlocks/secure?source_user_id=a -> {"blockedUsers":["b",...]}, the targets of a's "block" entries
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -26,8 +30,18 @@ namespace Bowser.Backend
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, PrivateRoomRecord> roomsByCode = new Dictionary<string, PrivateRoomRecord>();
         private readonly Random random = new Random();
+        private readonly List<(string source, string target, string type)> blocks = new List<(string, string, string)>();
 
         public string BaseUrl { get; }
+
+        /// <summary>The Authorization header of the last request, null when it had none.</summary>
+        public string LastAuthorization { get; private set; }
+
+        /// <summary>The targets that user sourceUserId has blocked (entries of type "block"), in the order stored.</summary>
+        public List<string> BlocksOf(string sourceUserId)
+        {
+            lock (blocks) return blocks.Where(b => b.source == sourceUserId && b.type == "block").Select(b => b.target).ToList();
+        }
 
         public BowserBackendServer(int port = 0)
         {
@@ -75,7 +89,12 @@ namespace Bowser.Backend
         {
             string[] path = context.Request.Url.AbsolutePath.Trim('/').Split('/');
             string method = context.Request.HttpMethod;
-            if (path.Length == 1 && path[0] == "private-rooms" && method == "POST")
+            LastAuthorization = context.Request.Headers["Authorization"];
+            if (path.Length == 2 && path[0] == "userBlocks" && path[1] == "secure")
+            {
+                HandleBlocks(context, method);
+            }
+            else if (path.Length == 1 && path[0] == "private-rooms" && method == "POST")
             {
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 PrivateRoomRecord request = JsonSerializer.Deserialize<PrivateRoomRecord>(body);
@@ -93,6 +112,37 @@ namespace Bowser.Backend
                 Reply(context, 404, JsonSerializer.Serialize(new { error = "not found" }));
             }
         }
+
+        private void HandleBlocks(HttpListenerContext context, string method)
+        {
+            if (method == "GET")
+            {
+                string source = context.Request.QueryString["source_user_id"];
+                Reply(context, 200, JsonSerializer.Serialize(new { blockedUsers = BlocksOf(source) }));
+                return;
+            }
+            if (method != "POST" && method != "DELETE")
+            {
+                Reply(context, 405, JsonSerializer.Serialize(new { error = $"{method} not allowed" }));
+                return;
+            }
+            JsonElement body = JsonDocument.Parse(new StreamReader(context.Request.InputStream).ReadToEnd()).RootElement;
+            (string, string, string) block = (Text(body, "sourceUserId"), Text(body, "targetUserId"), Text(body, "type"));
+            if (string.IsNullOrEmpty(block.Item1) || string.IsNullOrEmpty(block.Item2))
+            {
+                Reply(context, 400, JsonSerializer.Serialize(new { error = "sourceUserId and targetUserId are needed" }));
+                return;
+            }
+            lock (blocks)
+            {
+                if (method == "DELETE") blocks.Remove(block);
+                else if (!blocks.Contains(block)) blocks.Add(block);
+            }
+            Reply(context, 200, "{}");
+        }
+
+        private static string Text(JsonElement body, string name) =>
+            body.ValueKind == JsonValueKind.Object && body.TryGetProperty(name, out JsonElement value) && value.ValueKind == JsonValueKind.String ? value.GetString() : null;
 
         private PrivateRoomRecord CreateRoom(int floor, string customId)
         {
@@ -134,7 +184,7 @@ namespace Bowser.Backend
 
         public void Dispose()
         {
-            listener.Stop();
+            if (listener.IsListening) listener.Stop();
             listener.Close();
         }
     }
