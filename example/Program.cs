@@ -54,17 +54,19 @@ namespace Bowser.Example
     }
 
     /// <summary>Drives the engine and the stand-in servers, and prints what changed.</summary>
-    public class Host
+    public partial class Host
     {
         private readonly RemotePlayers remotePlayers = new RemotePlayers();
         public RemotePlayers RemotePlayers => remotePlayers;
         private string lastScreen;
+        private readonly System.Collections.Generic.Dictionary<string, string> lastLines = new System.Collections.Generic.Dictionary<string, string>();
         private BowserTransitionRoutingInfo lastRouting;
 
         public void Start()
         {
             Engine.Reset();
             Photon.Realtime.PhotonServer.Reset();
+            UnityEngine.XR.XRInput.Reset();
             Scenes.Register();
             Engine.beforeUpdate += remotePlayers.Service;
             SceneManager.sceneLoaded += (scene, mode) =>
@@ -104,7 +106,7 @@ namespace Bowser.Example
             }
             else if (words[0] == "payload") PrintPayload();
             else if (words[0] == "clearpayload") ((IExitBowserAPI)LobbyApi()).ClearPayloadsForHostGame();
-            else if (!Click(words[0]) && !CallApi(words)) Console.WriteLine($"unknown input: {line}");
+            else if (!RoomCommand(words) && !Click(words[0]) && !CallApi(words)) Console.WriteLine($"unknown input: {line}");
             Report();
         }
 
@@ -162,6 +164,12 @@ namespace Bowser.Example
                     (routing.enteringBowserInfo.privateRoomCode == null ? "" : $", private code {routing.enteringBowserInfo.privateRoomCode}"));
             }
             lastRouting = routing;
+            foreach ((string key, string text) in RoomLines())
+            {
+                if (lastLines.TryGetValue(key, out string last) && last == text) continue;
+                lastLines[key] = text;
+                if (text != null) Console.WriteLine(text);
+            }
         }
 
         /// <summary>What the lobby screen shows, or the Bowser room and its players; null when neither is there.</summary>

@@ -1,6 +1,7 @@
 // The other players: remote clients of the Photon stand-in server, each its own LoadBalancingClient,
 // serviced once a frame like the game's own client. In a room with the entry scene's heartbeat view they
-// send their heartbeat RPC at its rate, unless silenced.
+// send their heartbeat RPC at its rate, unless silenced. Entering a room, each instantiates its avatar (the
+// entry scene's "Avatar" prefab, one PhotonView) and sends its pose when told to move.
 using System.Collections.Generic;
 using System.Linq;
 using Bowser.Core;
@@ -16,6 +17,7 @@ namespace Bowser.Example
     {
         private readonly List<LoadBalancingClient> clients = new List<LoadBalancingClient>();
         private readonly HashSet<LoadBalancingClient> silent = new HashSet<LoadBalancingClient>();
+        private readonly Dictionary<LoadBalancingClient, int> avatarViews = new Dictionary<LoadBalancingClient, int>();
         private float nextHeartbeat;
         private int joined;
 
@@ -77,7 +79,21 @@ namespace Bowser.Example
                 return false;
             }
             clients.Add(client);
+            avatarViews[client] = client.Instantiate("Avatar", new Vector3(joined, 0, 2), Quaternion.Euler(0, 180, 0), 1);
             return true;
+        }
+
+        /// <summary>
+        /// The player's avatar is sent to that pose: what its view's observed components write (root, proxy, head,
+        /// left and right controller transform views: position, direction, rotation each; the proxy nothing).
+        /// </summary>
+        public void Move(string actor, Vector3 position, float yaw)
+        {
+            if (!(InOurRoom(actor) is LoadBalancingClient client)) return;
+            Quaternion rotation = Quaternion.Euler(0, yaw, 0);
+            object[] Pose(Vector3 offset) => new object[] { position + rotation * offset, Vector3.zero, rotation };
+            client.SendSerialized(avatarViews[client], Pose(Vector3.zero), new object[0], Pose(new Vector3(0, 1.6f, 0)),
+                Pose(new Vector3(-0.3f, 1, 0.2f)), Pose(new Vector3(0.3f, 1, 0.2f)));
         }
 
         public void Leave(LoadBalancingClient client)

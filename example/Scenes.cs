@@ -2,8 +2,6 @@
 // scene file would, and registers it with the SceneManager under its name.
 using Bowser.Core;
 using Bowser.GameIntegration;
-using Fidelity.Localization;
-using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,7 +9,7 @@ using UnityEngine.UI;
 
 namespace Bowser.Example
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         public const string Lobby = "BowserAPIIntegration";
         public const string Entrypoint = "Assets/RG/Bowser/Scenes/BowserEntrypoint.unity";
@@ -32,46 +30,8 @@ namespace Bowser.Example
             });
         }
 
-        private static void BuildEntrypoint()
-        {
-            BowserEntrypoint entrypoint = new GameObject("BowserEntrypoint").AddComponent<BowserEntrypoint>();
-            entrypoint.bowserIntegration = Integration;
-            entrypoint.multiplayerIntegrationData = new GameObject("MultiplayerIntegration").AddComponent<MultiplayerIntegrationData>();
-
-            GameObject cameraOffset = new GameObject("CameraOffset");
-            Camera mainCamera = Child(cameraOffset, "Main Camera").AddComponent<Camera>();
-            mainCamera.gameObject.tag = "MainCamera";
-            entrypoint.cameraManagerData = new GameObject("CameraManager").AddComponent<CameraManagerData>();
-            entrypoint.cameraManagerData.mainCamera = mainCamera;
-            entrypoint.cameraManagerData.gameCameraOffset = cameraOffset;
-
-            entrypoint.fadeData = new GameObject("Fade").AddComponent<FadeData>();
-            entrypoint.fadeData.FadePlanePrefab = Prefab("FadePlane");
-            entrypoint.fadeData.FadePlanePrefab.AddComponent<Renderer>();
-            entrypoint.fadeData.localPosition = new Vector3(0, 0, 0.1f);
-
-            entrypoint.alertData = new GameObject("Alert").AddComponent<AlertData>();
-            GameObject alertMessage = Prefab("AlertMessage");
-            alertMessage.AddComponent<Canvas>();
-            alertMessage.AddComponent<LocalizedText>();
-            alertMessage.AddComponent<TextMeshProUGUI>();
-            entrypoint.alertData.AlertMessagePrefab = alertMessage;
-
-            GameObject heartbeat = new GameObject("NetworkHeartbeatManager");
-            NetworkHeartbeatManagerData heartbeatData = heartbeat.AddComponent<NetworkHeartbeatManagerData>();
-            heartbeatData.photonView = heartbeat.AddComponent<PhotonView>();
-            heartbeatData.photonView.ViewID = 1;
-            heartbeatData.heartbeatFrequency = 0.5f;
-            heartbeatData.inactivePlayerLimit = 1.5f;
-            heartbeatData.showWarningAt = 2f;
-            heartbeatData.masterTakeoverLimit = 5f;
-            heartbeatData.masterTakeoverCooldown = 1f;
-            heartbeatData.hostAlertMessage = "Parea/Alert/HostInactive";
-            entrypoint.networkHeartbeatManagerData = heartbeatData;
-        }
-
         /// <summary>A prefab asset: an inactive object that scripts instantiate.</summary>
-        private static GameObject Prefab(string name)
+        internal static GameObject Prefab(string name)
         {
             GameObject prefab = new GameObject(name);
             prefab.SetActive(false);
@@ -106,7 +66,7 @@ namespace Bowser.Example
             screen.loadingSpinner = Child(screen.loadingPanel, "loadingSpinner");
         }
 
-        private static GameObject Child(GameObject parent, string name)
+        internal static GameObject Child(GameObject parent, string name)
         {
             GameObject child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);

@@ -1,4 +1,5 @@
-// Stand-in for Photon Realtime's callback interfaces (connection, lobby, matchmaking, in-room).
+// Stand-in for Photon Realtime's callback interfaces (connection, lobby, matchmaking, in-room) and PUN's
+// ownership and view callbacks.
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 
@@ -40,5 +41,27 @@ namespace Photon.Realtime
         void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged);
         void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps);
         void OnMasterClientSwitched(Player newMasterClient);
+    }
+}
+
+namespace Photon.Pun
+{
+    using Photon.Realtime;
+
+    /// <summary>Called on PhotonNetwork's callback targets when a view's owner changes or is asked for.</summary>
+    public interface IPunOwnershipCallbacks
+    {
+        void OnOwnershipRequest(PhotonView targetView, Player requestingPlayer);
+        void OnOwnershipTransfered(PhotonView targetView, Player previousOwner);
+        void OnOwnershipTransferFailed(PhotonView targetView, Player senderOfFailedRequest);
+    }
+
+    /// <summary>A view's callback target (PhotonView.AddCallbackTarget).</summary>
+    public interface IPhotonViewCallback { }
+
+    /// <summary>Called on a view's callback targets when its controller changes.</summary>
+    public interface IOnPhotonViewControllerChange : IPhotonViewCallback
+    {
+        void OnControllerChange(Player newController, Player previousController);
     }
 }

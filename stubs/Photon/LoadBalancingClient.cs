@@ -42,11 +42,37 @@ namespace Photon.Realtime
         public readonly List<Pun.PunEvent> Received = new List<Pun.PunEvent>();
         internal Action<Pun.PunEvent> receive;
 
+        /// <summary>Host side: the last serialized values this client received for each view.</summary>
+        public readonly Dictionary<int, Pun.PunEvent> Serialized = new Dictionary<int, Pun.PunEvent>();
+        internal int lastViewSubId;
+
         internal void Receive(Pun.PunEvent e)
         {
             if (receive != null) receive(e);
+            else if (e.Kind == Pun.PunEventKind.Serialize) Serialized[e.ViewId] = e;
             else Received.Add(e);
         }
+
+        /// <summary>Host side: the other clients instantiate the prefab, owned by this client; returns the first view ID.</summary>
+        public int Instantiate(string prefabName, Vector3 position, Quaternion rotation, int viewCount)
+        {
+            int self = session?.Actor ?? 0;
+            int firstViewId = self * 1000 + lastViewSubId + 1;
+            lastViewSubId += viewCount;
+            PhotonServer.SendEvent(this, new Pun.PunEvent(Pun.PunEventKind.Instantiate, firstViewId, prefabName, new object[] { position, rotation }), actor => actor != self);
+            return firstViewId;
+        }
+
+        /// <summary>Host side: sends a view's serialized values, one array an observed component (null: not written).</summary>
+        public void SendSerialized(int viewId, params object[][] componentValues)
+        {
+            int self = session?.Actor ?? 0;
+            PhotonServer.SendEvent(this, new Pun.PunEvent(Pun.PunEventKind.Serialize, viewId, null, componentValues), actor => actor != self);
+        }
+
+        /// <summary>Host side: makes that actor the owner of the view on every client.</summary>
+        public void TransferOwnership(int viewId, int newOwner) =>
+            PhotonServer.SendEvent(this, new Pun.PunEvent(Pun.PunEventKind.Ownership, viewId, null, new object[] { newOwner }), actor => true);
 
         /// <summary>Host side: a client without views sends an RPC to the view with that ID on the target clients.</summary>
         public bool SendRpc(int viewId, string method, Pun.RpcTarget target, params object[] parameters)

@@ -1,5 +1,6 @@
 // Stand-in for Photon PUN's PhotonNetwork (a static facade over one LoadBalancingClient whose callbacks are
 // dispatched once a frame from UnityEngine.Engine.beforeUpdate) and its ServerSettings asset.
+using System.Linq;
 using ExitGames.Client.Photon;
 using Photon.Realtime;
 using UnityEngine;
@@ -15,6 +16,7 @@ namespace Photon.Pun
     {
         public const string PunVersion = "2.33.3";
         private static bool offlineMode;
+        private static float nextSerialization;
 
         static PhotonNetwork() => ResetForHost();
 
@@ -54,6 +56,51 @@ namespace Photon.Pun
 
         /// <summary>Messages leave when they are made here: nothing waits to be sent.</summary>
         public static void SendAllOutgoingCommands() { }
+
+        public static double Time => ServerTimestamp / 1000.0;
+
+        /// <summary>Instantiates the prefab from PrefabPool for every client of the room (late joiners too), owned by the local player.</summary>
+        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
+        {
+            LoadBalancingClient client = NetworkingClient;
+            if (!InRoom)
+            {
+                Debug.LogError($"Failed to Instantiate prefab: {prefabName}. Client should be in a room.");
+                return null;
+            }
+            int firstViewId = LocalPlayer.ActorNumber * 1000 + client.lastViewSubId + 1;
+            GameObject instance = PhotonView.Spawn(prefabName, position, rotation, firstViewId, LocalPlayer.ActorNumber, ServerTimestamp);
+            if (instance == null) return null;
+            client.lastViewSubId += instance.GetComponentsInChildren<PhotonView>(true).Length;
+            if (!offlineMode) PhotonServer.SendEvent(client, new PunEvent(PunEventKind.Instantiate, firstViewId, prefabName, new object[] { position, rotation }), actor => actor != LocalPlayer.ActorNumber);
+            return instance;
+        }
+
+        /// <summary>Returns an instantiated object to PrefabPool here and on the other clients.</summary>
+        public static void Destroy(GameObject targetGo)
+        {
+            PhotonView view = targetGo.GetComponent<PhotonView>();
+            if (view == null || (!view.IsMine && !offlineMode))
+            {
+                Debug.LogError($"Failed to Destroy {targetGo.name}: not a networked object of this client.");
+                return;
+            }
+            if (!offlineMode) PhotonServer.SendEvent(NetworkingClient, new PunEvent(PunEventKind.Destroy, view.ViewID, null, null), actor => actor != LocalPlayer.ActorNumber);
+            PrefabPool.Destroy(targetGo);
+        }
+
+        /// <summary>Every 1/SerializationRate seconds in a room, the client's own views send what their observed components write.</summary>
+        private static void SerializeViews()
+        {
+            LoadBalancingClient client = NetworkingClient;
+            if (!InRoom || offlineMode || client.holdQueue || UnityEngine.Time.time < nextSerialization) return;
+            nextSerialization = UnityEngine.Time.time + 1f / SerializationRate;
+            PhotonMessageInfo info = new PhotonMessageInfo(LocalPlayer, Time);
+            foreach (PhotonView view in PhotonView.Live().Where(v => v.IsMine && v.ObservedComponents.Count > 0))
+            {
+                PhotonServer.SendEvent(client, new PunEvent(PunEventKind.Serialize, view.ViewID, null, view.Serialize(info)), actor => actor != LocalPlayer.ActorNumber);
+            }
+        }
 
         /// <summary>The players of the current room by actor number; empty when in no room.</summary>
         public static Player[] PlayerList
@@ -157,6 +204,7 @@ namespace Photon.Pun
             KeepAliveInBackground = 60f;
             AutomaticallySyncScene = false;
             SerializationRate = 10;
+            nextSerialization = 0;
         }
 
         /// <summary>(Re)subscribes the frame dispatch; Engine.Reset drops subscribers, so this runs whenever something is queued.</summary>
@@ -166,6 +214,10 @@ namespace Photon.Pun
             Engine.beforeUpdate += Dispatch;
         }
 
-        private static void Dispatch() => NetworkingClient.Service();
+        private static void Dispatch()
+        {
+            NetworkingClient.Service();
+            SerializeViews();
+        }
     }
 }

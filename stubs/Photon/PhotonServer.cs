@@ -28,6 +28,8 @@ namespace Photon.Realtime
             /// <summary>What the lobby lists for it (count, open); null while not listed.</summary>
             public string ListedAs;
             public Hashtable Properties;
+            /// <summary>PUN events kept for clients that join later: instantiations and the last owner of each view.</summary>
+            public readonly List<PunEvent> Cached = new List<PunEvent>();
             public readonly SortedDictionary<int, (LoadBalancingClient Client, Hashtable Properties)> Actors =
                 new SortedDictionary<int, (LoadBalancingClient, Hashtable)>();
 
@@ -131,6 +133,7 @@ namespace Photon.Realtime
                 session.Actor = actor;
                 session.Lobby = null;
                 client.PostJoined(room.View(client), actor, created);
+                foreach (PunEvent cached in room.Cached.ToArray()) Deliver(client, room, cached);
                 Hashtable sent = properties.Copy();
                 ToMembers(room, client, (member, view) =>
                 {
@@ -150,6 +153,12 @@ namespace Photon.Realtime
             int actor = session.Actor;
             room.Actors.Remove(actor);
             session.Room = null;
+            foreach (PunEvent instantiation in room.Cached.Where(e => e.Kind == PunEventKind.Instantiate && e.Sender == actor).ToArray())
+            {
+                room.Cached.Remove(instantiation);
+                PunEvent destroy = new PunEvent(PunEventKind.Destroy, instantiation.ViewId, null, null) { Sender = actor, ServerTimestamp = PhotonNetwork.ServerTimestamp };
+                foreach (var member in room.Actors.Values) Deliver(member.Client, room, destroy);
+            }
             bool masterSwitched = room.MasterClientId == actor && room.Actors.Count > 0;
             if (masterSwitched) room.MasterClientId = room.Actors.Keys.First();
             if (room.Actors.Count == 0) rooms.Remove(room);
@@ -208,13 +217,18 @@ namespace Photon.Realtime
             if (room == null) return false;
             e.Sender = client.session.Actor;
             e.ServerTimestamp = PhotonNetwork.ServerTimestamp;
-            foreach (var actor in room.Actors.Where(a => target(a.Key)).ToArray())
+            if (e.Kind == PunEventKind.Instantiate) room.Cached.Add(e);
+            else if (e.Kind == PunEventKind.Ownership || e.Kind == PunEventKind.Destroy)
             {
-                LoadBalancingClient member = actor.Value.Client;
-                member.Post(() => { if (member.CurrentRoom?.server == room) member.Receive(e); });
+                room.Cached.RemoveAll(c => c.ViewId == e.ViewId && (c.Kind == PunEventKind.Ownership || e.Kind == PunEventKind.Destroy));
+                if (e.Kind == PunEventKind.Ownership) room.Cached.Add(e);
             }
+            foreach (var actor in room.Actors.Where(a => target(a.Key)).ToArray()) Deliver(actor.Value.Client, room, e);
             return true;
         }
+
+        private static void Deliver(LoadBalancingClient member, ServerRoom room, PunEvent e) =>
+            member.Post(() => { if (member.CurrentRoom?.server == room) member.Receive(e); });
 
         /// <summary>Makes that actor the master; every member, the caller included, gets OnMasterClientSwitched.</summary>
         internal static bool SetMasterClient(LoadBalancingClient client, int actor)

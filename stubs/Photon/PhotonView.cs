@@ -1,6 +1,9 @@
-// Stand-in for Photon PUN's PhotonView and RPCs. A view is found by its ViewID on each client; an RPC is
-// routed by the server to the target clients of the room, and each client calls the [PunRPC] method of
-// that name on the view's GameObject when it is serviced (RpcTarget.All runs on the sender at once).
+// Stand-in for Photon PUN's PhotonView, RPCs, network instantiation, serialization and ownership. A view is
+// found by its ViewID on each client; messages are routed by the server to the other clients of the room,
+// and each client applies them when it is serviced: an RPC calls the [PunRPC] method of that name on the
+// view's GameObject (RpcTarget.All runs on the sender at once), an instantiation takes the prefab from
+// PhotonNetwork.PrefabPool, serialized values are read by the observed components of views that are not
+// the client's own, an ownership change calls the ownership and controller callbacks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +23,7 @@ namespace Photon.Pun
     public class PhotonView : MonoBehaviour
     {
         internal int ownerActorNr;
+        private List<IPhotonViewCallback> callbackTargets = new List<IPhotonViewCallback>();
 
         /// <summary>Set by the scene for scene views; Instantiate sets it for instantiated ones (creator actor × 1000 + n).</summary>
         public int ViewID { get; set; }
@@ -49,15 +53,84 @@ namespace Photon.Pun
 
         public void TransferOwnership(Player newOwner) => TransferOwnership(newOwner.ActorNumber);
 
-        /// <summary>Sets the owner here at once; the others get it when serviced.</summary>
+        /// <summary>Sets the owner here at once (with its callbacks); the others get it when serviced.</summary>
         public void TransferOwnership(int newOwnerId)
         {
-            ownerActorNr = newOwnerId;
+            SetOwner(newOwnerId);
             if (!PhotonNetwork.OfflineMode)
             {
                 PhotonServer.SendEvent(PhotonNetwork.NetworkingClient, new PunEvent(PunEventKind.Ownership, ViewID, null, new object[] { newOwnerId }),
                     actor => actor != PhotonNetwork.LocalPlayer.ActorNumber);
             }
+        }
+
+        /// <summary>Granted at once by the server: every client, this one included, gets the new owner when serviced.</summary>
+        public void RequestOwnership()
+        {
+            if (PhotonNetwork.OfflineMode) SetOwner(PhotonNetwork.LocalPlayer.ActorNumber);
+            else PhotonServer.SendEvent(PhotonNetwork.NetworkingClient, new PunEvent(PunEventKind.Ownership, ViewID, null, new object[] { PhotonNetwork.LocalPlayer.ActorNumber }), actor => true);
+        }
+
+        public void AddCallbackTarget(IPhotonViewCallback obj)
+        {
+            if (!callbackTargets.Contains(obj)) callbackTargets.Add(obj);
+        }
+
+        public void RemoveCallbackTarget(IPhotonViewCallback obj) => callbackTargets.Remove(obj);
+
+        internal override void Cloned() => callbackTargets = new List<IPhotonViewCallback>();
+
+        private void SetOwner(int newOwnerId)
+        {
+            Room room = PhotonNetwork.CurrentRoom;
+            int previousOwner = ownerActorNr, previousController = ControllerActorNr;
+            ownerActorNr = newOwnerId;
+            PhotonNetwork.NetworkingClient.Fire<IPunOwnershipCallbacks>(t => t.OnOwnershipTransfered(this, room?.GetPlayer(previousOwner)));
+            if (ControllerActorNr == previousController) return;
+            foreach (IOnPhotonViewControllerChange target in callbackTargets.OfType<IOnPhotonViewControllerChange>().ToArray())
+            {
+                target.OnControllerChange(room?.GetPlayer(ControllerActorNr), room?.GetPlayer(previousController));
+            }
+        }
+
+        /// <summary>The values the enabled observed components write, one array a component (null for a disabled one).</summary>
+        internal object[][] Serialize(PhotonMessageInfo info)
+        {
+            object[][] values = new object[ObservedComponents.Count][];
+            for (int i = 0; i < values.Length; i++)
+            {
+                if (!(ObservedComponents[i] is IPunObservable observable) || (observable is Behaviour b && !b.enabled)) continue;
+                PhotonStream stream = new PhotonStream(true, null);
+                observable.OnPhotonSerializeView(stream, info);
+                values[i] = stream.ToArray();
+            }
+            return values;
+        }
+
+        private void Deserialize(object[] values, PhotonMessageInfo info)
+        {
+            for (int i = 0; i < values.Length && i < ObservedComponents.Count; i++)
+            {
+                if (!(values[i] is object[] written) || !(ObservedComponents[i] is IPunObservable observable) || (observable is Behaviour b && !b.enabled)) continue;
+                observable.OnPhotonSerializeView(new PhotonStream(false, written), info);
+            }
+        }
+
+        /// <summary>Takes an instance from the prefab pool, gives its views their IDs and owner, activates it and calls OnPhotonInstantiate.</summary>
+        internal static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, int firstViewId, int owner, int serverTimestamp)
+        {
+            GameObject instance = PhotonNetwork.PrefabPool.Instantiate(prefabName, position, rotation);
+            if (instance == null) return null;
+            int viewId = firstViewId;
+            foreach (PhotonView view in instance.GetComponentsInChildren<PhotonView>(true))
+            {
+                view.ViewID = viewId++;
+                view.ownerActorNr = owner;
+            }
+            instance.SetActive(true);
+            PhotonMessageInfo info = new PhotonMessageInfo(PhotonNetwork.CurrentRoom?.GetPlayer(owner), serverTimestamp / 1000.0);
+            foreach (IPunInstantiateMagicCallback callback in instance.GetComponents<IPunInstantiateMagicCallback>()) callback.OnPhotonInstantiate(info);
+            return instance;
         }
 
         private bool CanSend(string methodName)
@@ -77,13 +150,22 @@ namespace Photon.Pun
         internal static PhotonView Find(int viewId) =>
             Engine.AllGameObjects().SelectMany(g => g.GetComponents<PhotonView>()).FirstOrDefault(v => v.ViewID == viewId && v.awoken);
 
+        /// <summary>The views of active objects on this client.</summary>
+        internal static IEnumerable<PhotonView> Live() =>
+            Engine.AllGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<PhotonView>()).Where(v => v.ViewID != 0).ToArray();
+
         /// <summary>PhotonNetwork's own client: an event the server delivered to it.</summary>
         internal static void Receive(PunEvent e)
         {
+            if (e.Kind == PunEventKind.Instantiate)
+            {
+                Spawn(e.Method, (Vector3)e.Parameters[0], (Quaternion)e.Parameters[1], e.ViewId, e.Sender, e.ServerTimestamp);
+                return;
+            }
             PhotonView view = Find(e.ViewId);
             if (view == null)
             {
-                Debug.LogError($"Received {e.Kind} {e.Method} for view ID {e.ViewId}, but there is no such PhotonView.");
+                if (e.Kind != PunEventKind.Serialize) Debug.LogError($"Received {e.Kind} {e.Method} for view ID {e.ViewId}, but there is no such PhotonView.");
                 return;
             }
             switch (e.Kind)
@@ -92,7 +174,13 @@ namespace Photon.Pun
                     view.Execute(e.Method, e.Parameters, e.Sender, e.ServerTimestamp);
                     break;
                 case PunEventKind.Ownership:
-                    view.ownerActorNr = (int)e.Parameters[0];
+                    view.SetOwner((int)e.Parameters[0]);
+                    break;
+                case PunEventKind.Destroy:
+                    PhotonNetwork.PrefabPool.Destroy(view.gameObject);
+                    break;
+                case PunEventKind.Serialize:
+                    if (!view.IsMine) view.Deserialize(e.Parameters, new PhotonMessageInfo(PhotonNetwork.CurrentRoom?.GetPlayer(e.Sender), e.ServerTimestamp / 1000.0));
                     break;
             }
         }
@@ -128,9 +216,13 @@ namespace Photon.Pun
         }
     }
 
-    public enum PunEventKind { Rpc, Ownership }
+    public enum PunEventKind { Rpc, Ownership, Instantiate, Destroy, Serialize }
 
-    /// <summary>A PUN message from one client of a room to others: an RPC or an ownership change of a view.</summary>
+    /// <summary>
+    /// A PUN message from one client of a room to others: an RPC (Method, its parameters), an ownership change
+    /// (the new owner), an instantiation (Method is the prefab name, position and rotation; ViewId the first view's),
+    /// a destruction of an instantiated object, or serialized values (one array an observed component).
+    /// </summary>
     public sealed class PunEvent
     {
         internal PunEvent(PunEventKind kind, int viewId, string method, object[] parameters)

@@ -71,6 +71,8 @@ namespace Photon.Pun
             return null;
         }
 
+        internal object[] ToArray() => values.ToArray();
+
     }
 
     public readonly struct PhotonMessageInfo
@@ -85,4 +87,14 @@ namespace Photon.Pun
         /// <summary>Server time in seconds when the message was sent.</summary>
         public double SentServerTime { get; }
     }
+}
+
+namespace Photon.Pun
+{
+    using UnityEngine;
+
+    /// <summary>PUN's own transform and rigidbody sync components: named by the scripts, not used by their scenes.</summary>
+    public class PhotonTransformView : MonoBehaviour { }
+
+    public class PhotonRigidbodyView : MonoBehaviour { }
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Object: names, Unity's "destroyed object == null", Instantiate (clones a
-// GameObject hierarchy and re-points references inside it) and Destroy (deferred to the end of the frame).
+// GameObject hierarchy, copying what Unity serializes and re-pointing references inside it) and Destroy
+// (deferred to the end of the frame).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -99,7 +100,7 @@ namespace UnityEngine
             clone.name = source.name + "(Clone)";
             foreach (KeyValuePair<object, object> pair in map)
             {
-                if (pair.Value is Component c && !(c is Transform)) RepointFields(c, map);
+                if (pair.Value is Component c && !(c is Transform)) RepointFields(pair.Key, c, map);
             }
             if (parent != null) clone.transform.SetParent(parent, false);
             Engine.AwakeHierarchy(clone);
@@ -111,12 +112,25 @@ namespace UnityEngine
             typeof(Object).GetField(nameof(instanceId), BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, nextInstanceId++);
         }
 
-        private static void RepointFields(object target, Dictionary<object, object> map)
+        /// <summary>
+        /// Fields of the project's scripts are copied as Unity serializes them: serialized fields deeply (references
+        /// into the cloned hierarchy re-pointed), the others as a new instance initializes them. The stand-ins'
+        /// own components keep their copied state, with their references re-pointed.
+        /// </summary>
+        private static void RepointFields(object original, object target, Dictionary<object, object> map)
         {
+            object fresh = null;
             for (Type t = target.GetType(); t != null && t != typeof(Component); t = t.BaseType)
             {
+                bool script = t.Assembly != typeof(Object).Assembly;
+                if (script && fresh == null) fresh = Activator.CreateInstance(target.GetType(), true);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    if (script)
+                    {
+                        f.SetValue(target, IsSerialized(f) ? SerializedCopy(f.GetValue(original), map) : f.GetValue(fresh));
+                        continue;
+                    }
                     object value = f.GetValue(target);
                     if (value == null) continue;
                     if (value is Object o)
@@ -140,6 +154,49 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        private static bool IsSerialized(FieldInfo f) =>
+            (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly && IsSerializable(f.FieldType);
+
+        private static bool IsSerializable(Type t)
+        {
+            if (t.IsArray) return IsSerializable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
+                || (t.IsDefined(typeof(SerializableAttribute)) && !t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t));
+        }
+
+        /// <summary>A serialized value as the clone gets it: objects of the hierarchy re-pointed, arrays, lists and serializable classes copied.</summary>
+        private static object SerializedCopy(object value, Dictionary<object, object> map)
+        {
+            switch (value)
+            {
+                case null:
+                    return null;
+                case Object o:
+                    return map.TryGetValue(o, out object mapped) ? mapped : o;
+                case Array array:
+                    Array arrayCopy = (Array)array.Clone();
+                    for (int i = 0; i < arrayCopy.Length; i++) arrayCopy.SetValue(SerializedCopy(array.GetValue(i), map), i);
+                    return arrayCopy;
+                case IList list:
+                    IList listCopy = (IList)Activator.CreateInstance(value.GetType());
+                    foreach (object item in list) listCopy.Add(SerializedCopy(item, map));
+                    return listCopy;
+            }
+            Type type = value.GetType();
+            if (type.IsValueType || type == typeof(string)) return value;
+            object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (IsSerialized(f)) f.SetValue(copy, SerializedCopy(f.GetValue(value), map));
+                }
+            }
+            return copy;
         }
     }
 

@@ -97,6 +97,33 @@ namespace UnityEngine
             return new Quaternion((f.x + r.z) / t, (f.y + u.z) / t, 0.25f * t, (r.y - u.x) / t);
         }
 
+        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
+        {
+            Vector3 f = from.normalized, t = to.normalized;
+            Vector3 axis = Vector3.Cross(f, t);
+            float angle = Vector3.Angle(f, t);
+            if (axis.sqrMagnitude < 1e-10f)
+            {
+                if (angle < 90) return identity;
+                axis = Vector3.Cross(f, Math.Abs(f.x) < 0.9f ? Vector3.right : Vector3.up);
+            }
+            return AngleAxis(angle, axis);
+        }
+
+        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+        {
+            float angle = Angle(from, to);
+            return angle == 0 ? to : Slerp(from, to, Math.Min(1f, maxDegreesDelta / angle));
+        }
+
+        public void ToAngleAxis(out float angle, out Vector3 axis)
+        {
+            Quaternion q = w < 0 ? new Quaternion(-x, -y, -z, -w) : this;
+            angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1, 1)) * Mathf.Rad2Deg;
+            float s = (float)Math.Sqrt(Math.Max(0, 1 - q.w * q.w));
+            axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
+        }
+
         public static float Angle(Quaternion a, Quaternion b)
         {
             float d = Math.Min(Math.Abs(Dot(a, b)), 1f);

@@ -8,6 +8,8 @@ namespace UnityEngine
     {
         private MaterialPropertyBlock properties = new MaterialPropertyBlock();
         public bool enabled { get; set; } = true;
+        /// <summary>Nothing is drawn: a renderer counts as seen while it is enabled on an active object.</summary>
+        public bool isVisible => enabled && gameObject.activeInHierarchy;
 
         internal override void Cloned()
         {
@@ -26,6 +28,10 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => values[name] = value;
         public Color GetColor(string name) => values.TryGetValue(name, out object v) && v is Color c ? c : default;
+        public void SetFloat(string name, float value) => values[name] = value;
+        public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0;
+        public void SetInt(string name, int value) => values[name] = value;
+        public int GetInt(string name) => values.TryGetValue(name, out object v) && v is int i ? i : 0;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {

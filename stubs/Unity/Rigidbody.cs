@@ -11,7 +11,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         private const float Friction = 0.6f, AngularDrag = 0.05f, MaxAngularVelocity = 7f, StepLength = 0.05f, Skin = 0.001f;
-        internal Vector3 angularVelocity;
+        public Vector3 angularVelocity;
 
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;

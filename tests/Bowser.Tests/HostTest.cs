@@ -16,9 +16,12 @@ namespace Bowser.Tests
         private static readonly BowserBackendServer backend = new BowserBackendServer();
         protected readonly Host host = new Host();
         protected readonly RecordingListener listener = new RecordingListener();
+        /// <summary>The engine's log lines of this test.</summary>
+        protected readonly List<string> log = new List<string>();
 
         protected HostTest()
         {
+            Debug.sink = (type, message) => log.Add($"[{type}] {message}");
             StartHost(backend.BaseUrl);
         }
 

@@ -13,6 +13,12 @@ namespace Bowser {
         public CameraManagerData cameraManagerData;
         public AlertData alertData;
         public NetworkHeartbeatManagerData networkHeartbeatManagerData;
+        public BowserPhotonPrefabPoolData photonPrefabPoolData;
+        public AvatarHandlerData avatarHandlerData;
+        public LayerSettings layerSettings;
+        public OutOfBoundsData outOfBoundsData;
+        public Transform spawnPoint;
+        public ObjectVisibilityData[] objectVisibilityData;
         private NetworkManager networkManager;
         private BowserRouting bowserRouting;
         public IGameState CurrentGameState { get; private set; }

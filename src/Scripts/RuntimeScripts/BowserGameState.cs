@@ -1,4 +1,6 @@
 using Bowser.Core;
+using Photon.Pun;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 namespace Bowser {
     /// <summary>
@@ -11,12 +13,17 @@ namespace Bowser {
         private readonly MultiplayerIntegrationData multiplayerIntegrationData;
         private readonly MultiplayerIntegrationManager multiplayerIntegrationManager;
         private readonly NetworkManager networkManager;
+        private readonly BowserPhotonPrefabPool photonPrefabPool;
+        private readonly GrabbableHandler grabbableHandler;
+        private readonly ObjectVisibilityHandler objectVisibilityHandler;
         private bool stopped;
         public PlayerManager PlayerManager { get; }
         public Fade Fade { get; }
         public CameraManager CameraManager { get; }
         public Alert Alert { get; }
         public NetworkHeartbeatManager NetworkHeartbeatManager { get; }
+        public AvatarHandler AvatarHandler { get; }
+        public LocalPlayer LocalPlayer { get; }
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
             this.bowserRouting = bowserRouting;
             this.networkManager = networkManager;
@@ -32,6 +39,14 @@ namespace Bowser {
             Alert = new Alert(entrypoint.alertData, Fade, CameraManager);
             NetworkHeartbeatManager = new NetworkHeartbeatManager(entrypoint.networkHeartbeatManagerData, networkManager, Alert);
             networkManager.onLostConnection += OnLostConnection;
+            bool networked = !PhotonNetwork.OfflineMode;
+            LayerMask grabbablesLayerMask = entrypoint.layerSettings.grabbablesLayerMask;
+            photonPrefabPool = new BowserPhotonPrefabPool(entrypoint.photonPrefabPoolData);
+            AvatarHandler = new AvatarHandler(entrypoint.avatarHandlerData, photonPrefabPool, new SampleBowserAvatarVisualsCreator(PlayerManager));
+            grabbableHandler = new GrabbableHandler(AvatarHandler, null, null, null, NetworkHeartbeatManager, null, grabbablesLayerMask, networked);
+            LocalPlayer = new LocalPlayer(entrypoint.avatarHandlerData.avatarPrefab.gameObject, grabbableHandler, AvatarHandler, Alert,
+                entrypoint.outOfBoundsData, grabbablesLayerMask, networked, entrypoint.spawnPoint);
+            objectVisibilityHandler = new ObjectVisibilityHandler(LocalPlayer.PlayerData.headset, entrypoint.objectVisibilityData);
             networkManager.UnpauseNetworking();
         }
         public string GetSceneName() {
@@ -44,8 +59,15 @@ namespace Bowser {
             multiplayerIntegrationManager.Tick();
             Alert.Tick();
             NetworkHeartbeatManager.Tick();
+            AvatarHandler.Tick();
+            LocalPlayer.Tick();
+            objectVisibilityHandler.Tick();
         }
         public void LateTick() {
+            if (stopped) {
+                return;
+            }
+            LocalPlayer.LateTick();
         }
         public void FixedTick() {
         }
@@ -58,6 +80,11 @@ namespace Bowser {
             multiplayerIntegrationData.bowserDebugDeepLink = null;
             networkManager.onLostConnection -= OnLostConnection;
             NetworkHeartbeatManager.Stop();
+            objectVisibilityHandler.End();
+            LocalPlayer.Stop();
+            grabbableHandler.Stop();
+            AvatarHandler.Stop();
+            photonPrefabPool.Stop();
             multiplayerIntegrationManager.Stop();
             PlayerManager.Stop();
         }

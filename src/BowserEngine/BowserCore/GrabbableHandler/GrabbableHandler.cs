@@ -290,7 +290,7 @@ namespace Bowser.Core
                 grabbable.TriggerOnTwoHandGrabBegin();
                 OnLocalPlayerTwoHandGrabBegin?.Invoke(grabbable);
             }
-            if (grabbable.grabHaptics != GrabbableData.HapticSettingMode.None)
+            if (grabbable.grabHaptics != GrabbableData.GrabHaptics.None)
             {
                 GrabbableData.HapticSettings hapticSettings = grabbable.GetGrabHapticSettings(grabbable.grabHaptics);
                 BowserXR.PlayHaptics(playerInputDevice, hapticSettings.amplitude, hapticSettings.duration);

@@ -2,7 +2,6 @@ using System;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
-using Core.Utilities.BowserDebug;
 using UnityEngine.Serialization;
 
 namespace Bowser.Core

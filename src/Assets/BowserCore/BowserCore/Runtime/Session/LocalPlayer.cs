@@ -216,7 +216,7 @@ public partial class LocalPlayer {
             bool pickingUpButtonDown = false;
 
             // Button check
-            if (currentGrabbable.dropInput == GrabbableData.DropInput.GripButton) {
+            if (currentGrabbable.dropInput == GrabInputType.GripOnly) {
                 releasingGrabbable = grabStateHand.grip == GrabState.GrabReleasedThisFrame;
                 pickingUpButtonDown = grabStateHand.grip == GrabState.GrabPressedThisFrame;
             }

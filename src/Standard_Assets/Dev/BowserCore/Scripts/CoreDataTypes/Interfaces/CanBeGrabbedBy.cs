@@ -3,6 +3,7 @@ namespace Bowser.Core
     public enum CanBeGrabbedBy
     {
         BothHands,
+        Both = BothHands,
         LeftHandOnly,
         RightHandOnly
     }

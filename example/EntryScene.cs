@@ -1,0 +1,161 @@
+// Unity's part for the Bowser entry scene: its GameObjects and prefabs with their inspector references,
+// as the scene file would have them.
+using Bowser.Core;
+using Fidelity.Localization;
+using Photon.Pun;
+using TMPro;
+using UnityEngine;
+
+namespace Bowser.Example
+{
+    public static partial class Scenes
+    {
+        private static void BuildEntrypoint()
+        {
+            BowserEntrypoint entrypoint = new GameObject("BowserEntrypoint").AddComponent<BowserEntrypoint>();
+            entrypoint.bowserIntegration = Integration;
+            entrypoint.multiplayerIntegrationData = new GameObject("MultiplayerIntegration").AddComponent<MultiplayerIntegrationData>();
+
+            GameObject cameraOffset = new GameObject("CameraOffset");
+            Camera mainCamera = Child(cameraOffset, "Main Camera").AddComponent<Camera>();
+            mainCamera.gameObject.tag = "MainCamera";
+            entrypoint.cameraManagerData = new GameObject("CameraManager").AddComponent<CameraManagerData>();
+            entrypoint.cameraManagerData.mainCamera = mainCamera;
+            entrypoint.cameraManagerData.gameCameraOffset = cameraOffset;
+
+            entrypoint.fadeData = new GameObject("Fade").AddComponent<FadeData>();
+            entrypoint.fadeData.FadePlanePrefab = Prefab("FadePlane");
+            entrypoint.fadeData.FadePlanePrefab.AddComponent<Renderer>();
+            entrypoint.fadeData.localPosition = new Vector3(0, 0, 0.1f);
+
+            entrypoint.alertData = new GameObject("Alert").AddComponent<AlertData>();
+            GameObject alertMessage = Prefab("AlertMessage");
+            alertMessage.AddComponent<Canvas>();
+            alertMessage.AddComponent<LocalizedText>();
+            alertMessage.AddComponent<TextMeshProUGUI>();
+            entrypoint.alertData.AlertMessagePrefab = alertMessage;
+
+            GameObject heartbeat = new GameObject("NetworkHeartbeatManager");
+            NetworkHeartbeatManagerData heartbeatData = heartbeat.AddComponent<NetworkHeartbeatManagerData>();
+            heartbeatData.photonView = heartbeat.AddComponent<PhotonView>();
+            heartbeatData.photonView.ViewID = 1;
+            heartbeatData.heartbeatFrequency = 0.5f;
+            heartbeatData.inactivePlayerLimit = 1.5f;
+            heartbeatData.showWarningAt = 2f;
+            heartbeatData.masterTakeoverLimit = 5f;
+            heartbeatData.masterTakeoverCooldown = 1f;
+            heartbeatData.hostAlertMessage = "Parea/Alert/HostInactive";
+            entrypoint.networkHeartbeatManagerData = heartbeatData;
+
+            entrypoint.layerSettings = ScriptableObject.CreateInstance<LayerSettings>();
+            entrypoint.layerSettings.grabbablesLayerMask = 1 << GrabbablesLayer;
+            entrypoint.photonPrefabPoolData = new GameObject("PhotonPrefabPool").AddComponent<BowserPhotonPrefabPoolData>();
+            entrypoint.avatarHandlerData = new GameObject("Avatars").AddComponent<AvatarHandlerData>();
+            entrypoint.avatarHandlerData.avatarPrefab = AvatarPrefab();
+            entrypoint.avatarHandlerData.poolSize = 4;
+            entrypoint.spawnPoint = new GameObject("SpawnPoint").transform;
+            entrypoint.spawnPoint.SetPositionAndRotation(new Vector3(0, 0, -2), Quaternion.identity);
+
+            entrypoint.outOfBoundsData = new GameObject("OutOfBounds").AddComponent<OutOfBoundsData>();
+            entrypoint.outOfBoundsData.outOfBoundsEnvironmentLayer = EnvironmentLayer;
+            GameObject wall = new GameObject("Wall") { layer = EnvironmentLayer };
+            wall.transform.position = new Vector3(3, 1.5f, 0);
+            wall.AddComponent<BoxCollider>().size = new Vector3(0.2f, 3, 10);
+
+            ObjectVisibilityData painting = new GameObject("Painting").AddComponent<ObjectVisibilityData>();
+            painting.transform.position = new Vector3(0, 1.5f, 4);
+            painting.targetTransform = painting.transform;
+            painting.targetRenderer = painting.gameObject.AddComponent<Renderer>();
+            painting.requireRendererVisible = true;
+            painting.requireUnderDistance = true;
+            painting.underDistanceThreshold = 3;
+            entrypoint.objectVisibilityData = new[] { painting };
+        }
+
+        public const int GrabbablesLayer = 8;
+        public const int EnvironmentLayer = 9;
+
+        /// <summary>
+        /// The avatar prefab: tracked headset and controllers (each synced by a transform view), hands with their
+        /// grabbers, a body turned by the IK, name plate and the views' observed components.
+        /// </summary>
+        private static BowserPhotonPrefabPoolEntry AvatarPrefab()
+        {
+            GameObject avatar = Prefab("Avatar");
+            PhotonView view = avatar.AddComponent<PhotonView>();
+            PlayerData player = avatar.AddComponent<PlayerData>();
+            BowserPhotonPrefabPoolEntry entry = avatar.AddComponent<BowserPhotonPrefabPoolEntry>();
+            entry.primaryComponent = player;
+            entry.listeners = new Component[] { player };
+            player.photonView = view;
+            player.photonObservableProxy = avatar.AddComponent<PhotonObservableProxy>();
+            player.syncMainTransformView = TransformView(avatar, view);
+
+            player.headset = Child(avatar, "Headset").transform;
+            player.headset.localPosition = new Vector3(0, 1.6f, 0);
+            player.headset.gameObject.AddComponent<SphereCollider>().radius = 0.15f;
+            player.headset.GetComponent<SphereCollider>().isTrigger = true;
+            player.headset.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+            player.avatarHeadCollider = player.headset.gameObject.AddComponent<ColliderProxy>();
+            player.avatarHead = Child(player.headset.gameObject, "Head").transform;
+            player.leftController = Child(avatar, "LeftController").transform;
+            player.leftController.localPosition = new Vector3(-0.3f, 1, 0.2f);
+            player.rightController = Child(avatar, "RightController").transform;
+            player.rightController.localPosition = new Vector3(0.3f, 1, 0.2f);
+            player.leftHandReferences = Hand(player.leftController, "LeftHand");
+            player.rightHandReferences = Hand(player.rightController, "RightHand");
+
+            GameObject body = Child(avatar, "Body");
+            player.avatarBody = body;
+            BowserSimpleVRIK ik = body.AddComponent<BowserSimpleVRIK>();
+            ik.root = body.transform;
+            ik.head = player.headset;
+            ik.leftHand = player.leftController;
+            ik.rightHand = player.rightController;
+            ik.chest = Child(body, "Chest").transform;
+            ik.chest.localPosition = new Vector3(0, 1.1f, 0);
+            ik.chestAnchor = Child(player.headset.gameObject, "ChestAnchor").transform;
+            ik.chestAnchor.localPosition = new Vector3(0, -0.5f, 0);
+            ik.chestRelativeToHeadRestPosition = new Vector3(0, -0.5f, 0);
+            ik.chestRestRotation = Quaternion.identity;
+
+            SampleBowserAvatarVisualsData visuals = avatar.AddComponent<SampleBowserAvatarVisualsData>();
+            visuals.photonView = view;
+            visuals.namePlateParent = Child(avatar, "NamePlate");
+            visuals.namePlateParent.transform.localPosition = new Vector3(0, 2, 0);
+            visuals.nameTag = Child(visuals.namePlateParent, "Name").AddComponent<TextMeshPro>();
+            visuals.titleTag = Child(visuals.namePlateParent, "Title").AddComponent<TextMeshPro>();
+            visuals.rankTag = Child(visuals.namePlateParent, "Rank").AddComponent<TextMeshPro>();
+            Child(player.avatarHead.gameObject, "HeadMesh").AddComponent<Renderer>();
+            player.visualsData = visuals;
+
+            player.syncTransformViews = new[]
+            {
+                player.syncMainTransformView, TransformView(player.headset.gameObject, view),
+                TransformView(player.leftController.gameObject, view), TransformView(player.rightController.gameObject, view),
+            };
+            view.ObservedComponents = new System.Collections.Generic.List<Component>
+            {
+                player.syncTransformViews[0], player.photonObservableProxy, player.syncTransformViews[1], player.syncTransformViews[2], player.syncTransformViews[3],
+            };
+            return entry;
+        }
+
+        private static BowserPhotonTransformView TransformView(GameObject target, PhotonView view)
+        {
+            BowserPhotonTransformView transformView = target.AddComponent<BowserPhotonTransformView>();
+            typeof(BowserPhotonTransformView).GetField("photonView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(transformView, view);
+            return transformView;
+        }
+
+        private static PlayerData.HandReferences Hand(Transform controller, string name)
+        {
+            GameObject hand = Child(controller.gameObject, name);
+            GrabberData grabber = hand.AddComponent<GrabberData>();
+            grabber.grabRoot = hand.transform;
+            grabber.attachPoint = Child(hand, "AttachPoint").transform;
+            return new PlayerData.HandReferences { transform = hand.transform, wrist = hand.transform, grabber = grabber, throwAnchor = hand.transform, handAxis = hand.transform };
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Bowser {
+
+public enum Handedness {
+    Invalid,
+    Left,
+    Right
+}
+
+}

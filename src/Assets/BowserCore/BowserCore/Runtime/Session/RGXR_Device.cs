@@ -1,0 +1,21 @@
+global using TELDEREX_Device = Bowser.RGXR_Device;
+
+namespace Bowser {
+
+/// <summary>
+/// The tracked XR devices: the headset and the two controllers. Several names stand for each.
+/// </summary>
+public enum RGXR_Device {
+    Invalid = 0,
+    None = Invalid,
+    Unassigned = Invalid,
+    Head = 1,
+    LeftController = 2,
+    Left = LeftController,
+    LeftHand = LeftController,
+    RightController = 3,
+    Right = RightController,
+    RightHand = RightController,
+}
+
+}

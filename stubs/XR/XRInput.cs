@@ -1,0 +1,96 @@
+// Stand-in for Unity's XR input (UnityEngine.XR InputDevices): the headset and the two controllers, whose
+// connection, tracking, pose, grip/trigger axes and stick the host part sets; connection changes are raised
+// as deviceConnected/deviceDisconnected; haptic impulses sent to a device are recorded.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.XR
+{
+    public enum XRNode { Head = 3, LeftHand = 4, RightHand = 5 }
+
+    public struct InputFeatureUsage<T>
+    {
+        public InputFeatureUsage(string name) { this.name = name; }
+        public string name { get; }
+    }
+
+    public static class CommonUsages
+    {
+        public static readonly InputFeatureUsage<bool> isTracked = new InputFeatureUsage<bool>("IsTracked");
+        public static readonly InputFeatureUsage<Vector3> devicePosition = new InputFeatureUsage<Vector3>("DevicePosition");
+        public static readonly InputFeatureUsage<Quaternion> deviceRotation = new InputFeatureUsage<Quaternion>("DeviceRotation");
+        public static readonly InputFeatureUsage<float> grip = new InputFeatureUsage<float>("Grip");
+        public static readonly InputFeatureUsage<float> trigger = new InputFeatureUsage<float>("Trigger");
+        public static readonly InputFeatureUsage<Vector2> primary2DAxis = new InputFeatureUsage<Vector2>("Primary2DAxis");
+    }
+
+    public struct InputDevice : IEquatable<InputDevice>
+    {
+        internal InputDevice(XRNode node) { this.node = node; }
+        private readonly XRNode node;
+
+        private XRDeviceState State => XRInput.Device(node);
+        public bool isValid => State.connected;
+
+        /// <summary>False while the device is not connected; a feature the host never set reads as its default.</summary>
+        public bool TryGetFeatureValue<T>(InputFeatureUsage<T> usage, out T value)
+        {
+            value = State.values.TryGetValue(usage.name, out object v) ? (T)v : default;
+            return isValid;
+        }
+
+        public bool SendHapticImpulse(uint channel, float amplitude, float duration = 1f)
+        {
+            if (!isValid) return false;
+            State.haptics.Add((amplitude, duration));
+            return true;
+        }
+
+        public bool Equals(InputDevice other) => node == other.node;
+        public override bool Equals(object obj) => obj is InputDevice d && Equals(d);
+        public override int GetHashCode() => (int)node;
+    }
+
+    public static class InputDevices
+    {
+        public static event Action<InputDevice> deviceConnected;
+        public static event Action<InputDevice> deviceDisconnected;
+
+        public static InputDevice GetDeviceAtXRNode(XRNode node) => new InputDevice(node);
+
+        internal static void Raise(XRNode node, bool connected) => (connected ? deviceConnected : deviceDisconnected)?.Invoke(new InputDevice(node));
+    }
+
+    /// <summary>Host side: what a device reports.</summary>
+    public sealed class XRDeviceState
+    {
+        public bool connected = true;
+        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        /// <summary>Haptic impulses sent to the device: amplitude and seconds.</summary>
+        public readonly List<(float amplitude, float duration)> haptics = new List<(float, float)>();
+
+        public void Set<T>(InputFeatureUsage<T> usage, T value) => values[usage.name] = value;
+    }
+
+    /// <summary>Host side: the devices' states; connecting or disconnecting one raises the InputDevices event.</summary>
+    public static class XRInput
+    {
+        private static readonly Dictionary<XRNode, XRDeviceState> devices = new Dictionary<XRNode, XRDeviceState>();
+
+        public static XRDeviceState Device(XRNode node)
+        {
+            if (!devices.TryGetValue(node, out XRDeviceState state)) devices[node] = state = new XRDeviceState();
+            return state;
+        }
+
+        public static void SetConnected(XRNode node, bool connected)
+        {
+            if (Device(node).connected == connected) return;
+            Device(node).connected = connected;
+            InputDevices.Raise(node, connected);
+        }
+
+        /// <summary>Every device connected, untracked, at rest; no haptics recorded.</summary>
+        public static void Reset() => devices.Clear();
+    }
+}
