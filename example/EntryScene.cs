@@ -70,6 +70,76 @@ namespace Bowser.Example
             painting.requireUnderDistance = true;
             painting.underDistanceThreshold = 3;
             entrypoint.objectVisibilityData = new[] { painting };
+
+            BuildGrabbables(entrypoint);
+        }
+
+        /// <summary>
+        /// A floor and a table, and on the table three grabbables: a cube that respawns, a cup that returns when let go
+        /// and a can destroyed when left dropped; the particle effects and the sounds of grabbing.
+        /// </summary>
+        private static void BuildGrabbables(BowserEntrypoint entrypoint)
+        {
+            new GameObject("Floor").AddComponent<BoxCollider>().size = new Vector3(10, 0.2f, 10);
+            GameObject.Find("Floor").transform.position = new Vector3(0, -0.1f, 0);
+            GameObject table = new GameObject("Table");
+            table.transform.position = new Vector3(0, 0.4f, 0);
+            table.AddComponent<BoxCollider>().size = new Vector3(1.2f, 0.8f, 0.8f);
+
+            GrabbableData cube = Grabbable("Cube", 10, new Vector3(0, 0.9f, 0));
+            RespawnGrabbableData respawn = cube.respawnGrabbable = cube.gameObject.AddComponent<RespawnGrabbableData>();
+            respawn.resetTimeout = 3;
+            respawn.snapBack = true;
+            cube.allowTwoHandGrab = true;
+            GrabbableData cup = Grabbable("Cup", 11, new Vector3(0.3f, 0.9f, 0));
+            ReturnOnReleaseData returnOnRelease = cup.gameObject.AddComponent<ReturnOnReleaseData>();
+            returnOnRelease.respawnPosition = cup.transform.position;
+            GrabbableData can = Grabbable("Can", 12, new Vector3(-0.3f, 0.9f, 0));
+            can.destroyIfDropped = can.gameObject.AddComponent<DestroyIfDroppedData>();
+            can.destroyIfDropped.photonView = can.photonView;
+            can.destroyIfDropped.destroyTimeout = 3;
+            entrypoint.grabbablePropHandlerData = new GameObject("Grabbables").AddComponent<GrabbablePropHandlerData>();
+            entrypoint.grabbablePropHandlerData.grabbables = new[] { cube, cup, can };
+            entrypoint.returnOnReleaseData = new[] { returnOnRelease };
+
+            entrypoint.particlePoolData = new GameObject("ParticlePool").AddComponent<BowserParticlePoolData>();
+            entrypoint.particlePoolData.particlesToPool = new[]
+            {
+                new BowserParticlePoolData.ParticlePoolEntry { prefab = Prefab(respawn.despawnEffect), poolSize = 2, lifeTime = 1 },
+                new BowserParticlePoolData.ParticlePoolEntry { prefab = Prefab(respawn.respawnEffect), poolSize = 2, lifeTime = 1 },
+            };
+            entrypoint.audioTriggerHandlerData = new GameObject("Sounds").AddComponent<BowserAudio.AudioTriggerHandlerData>();
+            entrypoint.audioTriggerHandlerData.clips = new[]
+            {
+                new BowserAudio.AudioTriggerHandlerData.IdentifiedClip { identifier = "grab", clip = new AudioClip { name = "grab.wav" } },
+                new BowserAudio.AudioTriggerHandlerData.IdentifiedClip { identifier = "drop", clip = new AudioClip { name = "drop.wav" } },
+            };
+        }
+
+        /// <summary>A grabbable box on the grabbables layer with a scene view observing its proxy and rigidbody view.</summary>
+        private static GrabbableData Grabbable(string name, int viewId, Vector3 position)
+        {
+            GameObject go = new GameObject(name) { layer = GrabbablesLayer };
+            go.transform.position = position;
+            go.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.1f);
+            GrabbableData grabbable = go.AddComponent<GrabbableData>();
+            grabbable.rigidBody = go.AddComponent<Rigidbody>();
+            grabbable.photonView = go.AddComponent<PhotonView>();
+            grabbable.photonView.ViewID = viewId;
+            grabbable.observableProxy = go.AddComponent<PhotonObservableProxy>();
+            BowserPhotonRigidbodyView rigidbodyView = go.AddComponent<BowserPhotonRigidbodyView>();
+            typeof(BowserPhotonRigidbodyView).GetField("photonView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(rigidbodyView, grabbable.photonView);
+            grabbable.photonView.ObservedComponents = new System.Collections.Generic.List<Component> { grabbable.observableProxy, rigidbodyView };
+            grabbable.highlightData = go.AddComponent<HighlightData>();
+            grabbable.highlightData.renderers = new System.Collections.Generic.List<Renderer> { Child(go, "Mesh").AddComponent<Renderer>() };
+            grabbable.highlightData.toggleOnHighlight = Child(go, "Outline");
+            grabbable.grabSoundIdentifier = "grab";
+            grabbable.droppedHitSurfaceIdentifer = "drop";
+            grabbable.grabHaptics = GrabbableData.GrabHaptics.SmallPulse;
+            grabbable.trackOnGrabEvent = true;
+            grabbable.trackingParameters = new[] { new TrackingParameter { parameterName = "prop", stringValue = name } };
+            return grabbable;
         }
 
         public const int GrabbablesLayer = 8;

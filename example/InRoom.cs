@@ -2,7 +2,10 @@
 // players' avatars, and what the in-room systems show.
 //   xr head|left|right <x> <y> <z> [yaw]   that device is tracked at this world pose
 //   xr left|right off|on                   that controller disconnects / connects
+//   xr left|right grip|trigger <0..1>      that controller's grip or trigger axis
 //   player move <actor> <x> <y> <z> [yaw]   that remote player's avatar is sent to this pose
+//   player grab|drop <actor> <object> [left|right]   that remote player takes and holds / drops a grabbable
+//   player ask <actor> <object>            that remote player asks us for a grabbable we own
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -28,6 +31,10 @@ namespace Bowser.Example
             if (words[0] == "xr" && words.Length >= 3 && devices.TryGetValue(words[1], out XRNode node))
             {
                 if (words[2] == "on" || words[2] == "off") XRInput.SetConnected(node, words[2] == "on");
+                else if ((words[2] == "grip" || words[2] == "trigger") && words.Length == 4)
+                {
+                    XRInput.Device(node).Set(words[2] == "grip" ? CommonUsages.grip : CommonUsages.trigger, Number(words[3]));
+                }
                 else if (words.Length >= 5)
                 {
                     XRDeviceState device = XRInput.Device(node);
@@ -41,6 +48,12 @@ namespace Bowser.Example
             if (words[0] == "player" && words[1] == "move" && words.Length >= 6)
             {
                 remotePlayers.Move(words[2], new Vector3(Number(words[3]), Number(words[4]), Number(words[5])), words.Length > 6 ? Number(words[6]) : 0);
+                return true;
+            }
+            if (words[0] == "player" && (words[1] == "grab" || words[1] == "drop" || words[1] == "ask") && words.Length >= 4
+                && GameObject.Find(words[3])?.GetComponent<GrabbableData>() is GrabbableData grabbable)
+            {
+                remotePlayers.Grabbable(words[1], words[2], grabbable, words.ElementAtOrDefault(4) == "left" ? RGXR_Device.LeftController : RGXR_Device.RightController);
                 return true;
             }
             return false;
@@ -63,6 +76,37 @@ namespace Bowser.Example
                 })));
             yield return ("visibility", gameState == null ? null : "visibility: " + string.Join(", ", Object.FindObjectsOfType<ObjectVisibilityData>()
                 .Select(v => $"{v.name}{(v.passVisibilityCheck ? " visible" : "")}{(v.passDistanceCheck ? " near" : "")}{(v.passAllChecks ? " pass" : "")}")));
+            yield return ("grabbables", gameState == null ? null : "grabbables: " + string.Join(", ", Object.FindObjectsOfType<GrabbableData>()
+                .OrderBy(g => g.name).Select(g => $"{g.name} {g.transform.position}" +
+                    (g.IsLocallyGrabbed ? $" held by me {g.HeldByHand}" + (g.IsLocalGrabbedWithTwoHands ? " two hands" : "") : "") +
+                    (g.IsRemoteGrabbed ? $" held by #{g.remoteHeldBy} {g.HeldByHand}" : "") +
+                    (g.rigidBody.isKinematic ? " kinematic" : "") + (g.highlightData.IsHighlighted ? " highlight" : ""))));
+            foreach (string line in New("sound", AudioSource.PlayedAtPoint.Select(s => $"{s.clip} at {s.position} volume {s.volume:0.00}"))) yield return ("", line);
+            foreach (XRNode node in devices.Values)
+            {
+                foreach (string line in New($"haptics {node}", XRInput.Device(node).haptics.Select(h => $"{h.amplitude:0.00} for {h.duration:0.00} s"))) yield return ("", line);
+            }
+            foreach (string line in New("telemetry", Fidelity.Telemetry.Tracking.TrackingService.Sent
+                .Select(e => e.Name + string.Concat(e.Parameters.Select(p => $" {p.Key}={p.Value}"))))) yield return ("", line);
+        }
+
+        private static readonly Dictionary<string, int> printed = new Dictionary<string, int>();
+
+        /// <summary>The sounds, haptics and telemetry recorded so far are forgotten (XRInput.Reset clears haptics).</summary>
+        private static void ClearRecords()
+        {
+            AudioSource.PlayedAtPoint.Clear();
+            Fidelity.Telemetry.Tracking.TrackingService.Sent.Clear();
+            printed.Clear();
+        }
+
+        /// <summary>The entries of a record that were not printed yet, as "kind: entry" lines.</summary>
+        private static IEnumerable<string> New(string kind, IEnumerable<string> entries)
+        {
+            string[] all = entries.ToArray();
+            printed.TryGetValue(kind, out int done);
+            printed[kind] = all.Length;
+            return all.Skip(done).Select(entry => $"{kind}: {entry}");
         }
     }
 }

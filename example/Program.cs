@@ -67,6 +67,7 @@ namespace Bowser.Example
             Engine.Reset();
             Photon.Realtime.PhotonServer.Reset();
             UnityEngine.XR.XRInput.Reset();
+            ClearRecords();
             Scenes.Register();
             Engine.beforeUpdate += remotePlayers.Service;
             SceneManager.sceneLoaded += (scene, mode) =>
@@ -166,7 +167,7 @@ namespace Bowser.Example
             lastRouting = routing;
             foreach ((string key, string text) in RoomLines())
             {
-                if (lastLines.TryGetValue(key, out string last) && last == text) continue;
+                if (key != "" && lastLines.TryGetValue(key, out string last) && last == text) continue;
                 lastLines[key] = text;
                 if (text != null) Console.WriteLine(text);
             }

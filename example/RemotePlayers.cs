@@ -1,7 +1,8 @@
 // The other players: remote clients of the Photon stand-in server, each its own LoadBalancingClient,
 // serviced once a frame like the game's own client. In a room with the entry scene's heartbeat view they
 // send their heartbeat RPC at its rate, unless silenced. Entering a room, each instantiates its avatar (the
-// entry scene's "Avatar" prefab, one PhotonView) and sends its pose when told to move.
+// entry scene's "Avatar" prefab, one PhotonView) and sends its pose when told to move. Asked for a grabbable
+// it owns, it gives it unless it holds it, as a Bowser client does.
 using System.Collections.Generic;
 using System.Linq;
 using Bowser.Core;
@@ -18,12 +19,18 @@ namespace Bowser.Example
         private readonly List<LoadBalancingClient> clients = new List<LoadBalancingClient>();
         private readonly HashSet<LoadBalancingClient> silent = new HashSet<LoadBalancingClient>();
         private readonly Dictionary<LoadBalancingClient, int> avatarViews = new Dictionary<LoadBalancingClient, int>();
+        private readonly HashSet<(LoadBalancingClient, int)> held = new HashSet<(LoadBalancingClient, int)>();
+        private readonly Dictionary<LoadBalancingClient, int> answered = new Dictionary<LoadBalancingClient, int>();
         private float nextHeartbeat;
         private int joined;
 
         public void Service()
         {
-            foreach (LoadBalancingClient client in clients.ToArray()) client.Service();
+            foreach (LoadBalancingClient client in clients.ToArray())
+            {
+                client.Service();
+                AnswerOwnershipRequests(client);
+            }
             NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
             if (heartbeat == null || Time.time < nextHeartbeat) return;
             nextHeartbeat = Time.time + heartbeat.heartbeatFrequency;
@@ -94,6 +101,43 @@ namespace Bowser.Example
             object[] Pose(Vector3 offset) => new object[] { position + rotation * offset, Vector3.zero, rotation };
             client.SendSerialized(avatarViews[client], Pose(Vector3.zero), new object[0], Pose(new Vector3(0, 1.6f, 0)),
                 Pose(new Vector3(-0.3f, 1, 0.2f)), Pose(new Vector3(0.3f, 1, 0.2f)));
+        }
+
+        private void AnswerOwnershipRequests(LoadBalancingClient client)
+        {
+            answered.TryGetValue(client, out int done);
+            foreach (PunEvent request in client.Received.Skip(done).Where(e => e.Method == "BowserRequestOwnershipOfGrabbable"))
+            {
+                if (held.Contains((client, request.ViewId))) client.SendRpcTo(request.ViewId, "BowserRequestOwnershipOfGrabbableDenied", request.Sender);
+                else client.TransferOwnership(request.ViewId, request.Sender);
+            }
+            answered[client] = client.Received.Count;
+        }
+
+        /// <summary>
+        /// grab: takes ownership of the grabbable and sends that it holds it in that hand (what GrabbableHandler
+        /// writes: holder, device, forceKinematic); drop: sends that nobody holds it, and where it is;
+        /// ask: asks the local player, its owner, for it.
+        /// </summary>
+        public void Grabbable(string what, string actor, Bowser.Core.GrabbableData grabbable, RGXR_Device hand)
+        {
+            if (!(InOurRoom(actor) is LoadBalancingClient client)) return;
+            int viewId = grabbable.photonView.ViewID;
+            if (what == "ask")
+            {
+                client.SendRpcTo(viewId, "BowserRequestOwnershipOfGrabbable", PhotonNetwork.LocalPlayer.ActorNumber);
+            }
+            else if (what == "grab")
+            {
+                client.TransferOwnership(viewId, client.LocalPlayer.ActorNumber);
+                client.SendSerialized(viewId, new object[] { client.LocalPlayer.ActorNumber, (int)hand, false }, null);
+                held.Add((client, viewId));
+            }
+            else
+            {
+                client.SendSerialized(viewId, new object[] { -1, 0, false }, new object[] { grabbable.transform.position, grabbable.transform.rotation });
+                held.Remove((client, viewId));
+            }
         }
 
         public void Leave(LoadBalancingClient client)

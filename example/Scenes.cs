@@ -30,12 +30,12 @@ namespace Bowser.Example
             });
         }
 
-        /// <summary>A prefab asset: an inactive object that scripts instantiate.</summary>
+        /// <summary>A prefab asset that scripts instantiate: kept out of the live scene under an inactive holder.</summary>
         internal static GameObject Prefab(string name)
         {
-            GameObject prefab = new GameObject(name);
-            prefab.SetActive(false);
-            return prefab;
+            GameObject holder = new GameObject("Prefabs");
+            holder.SetActive(false);
+            return Child(holder, name);
         }
 
         private static void BuildLobby()

@@ -1,4 +1,5 @@
-// Stand-in for Fidelity's telemetry: a tracking event with its parameters. Nothing leaves the process.
+// Stand-in for Fidelity's telemetry: a tracking event with its parameters, and the service that sends it.
+// Nothing leaves the process: sent events are recorded for the host part to read.
 using System.Collections.Generic;
 
 namespace Fidelity.Telemetry.Tracking
@@ -14,5 +15,13 @@ namespace Fidelity.Telemetry.Tracking
         public void AddParameter(string name, int value) => Parameters[name] = value;
 
         public override string ToString() => Name;
+    }
+
+    public static class TrackingService
+    {
+        /// <summary>Host side: the events sent, in order.</summary>
+        public static readonly List<TrackingEvent> Sent = new List<TrackingEvent>();
+
+        public static void Send(TrackingEvent trackingEvent) => Sent.Add(trackingEvent);
     }
 }

@@ -82,6 +82,10 @@ namespace Photon.Realtime
                 actor => target == Pun.RpcTarget.All || actor != self);
         }
 
+        /// <summary>Host side: sends an RPC to the view with that ID on one client.</summary>
+        public bool SendRpcTo(int viewId, string method, int targetActor, params object[] parameters) =>
+            PhotonServer.SendEvent(this, new Pun.PunEvent(Pun.PunEventKind.Rpc, viewId, method, parameters), actor => actor == targetActor);
+
         public void AddCallbackTarget(object target)
         {
             if (!callbackTargets.Contains(target)) callbackTargets.Add(target);

@@ -76,7 +76,7 @@ namespace Photon.Pun
             return instance;
         }
 
-        /// <summary>Returns an instantiated object to PrefabPool here and on the other clients.</summary>
+        /// <summary>Returns an instantiated object to PrefabPool (destroys a scene object) here and on the other clients.</summary>
         public static void Destroy(GameObject targetGo)
         {
             PhotonView view = targetGo.GetComponent<PhotonView>();
@@ -86,7 +86,7 @@ namespace Photon.Pun
                 return;
             }
             if (!offlineMode) PhotonServer.SendEvent(NetworkingClient, new PunEvent(PunEventKind.Destroy, view.ViewID, null, null), actor => actor != LocalPlayer.ActorNumber);
-            PrefabPool.Destroy(targetGo);
+            PhotonView.Remove(view);
         }
 
         /// <summary>Every 1/SerializationRate seconds in a room, the client's own views send what their observed components write.</summary>

@@ -116,6 +116,13 @@ namespace Photon.Pun
             }
         }
 
+        /// <summary>An instantiated object goes back to the prefab pool; a scene object is destroyed.</summary>
+        internal static void Remove(PhotonView view)
+        {
+            if (view.CreatorActorNr == 0) Destroy(view.gameObject);
+            else PhotonNetwork.PrefabPool.Destroy(view.gameObject);
+        }
+
         /// <summary>Takes an instance from the prefab pool, gives its views their IDs and owner, activates it and calls OnPhotonInstantiate.</summary>
         internal static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, int firstViewId, int owner, int serverTimestamp)
         {
@@ -177,7 +184,7 @@ namespace Photon.Pun
                     view.SetOwner((int)e.Parameters[0]);
                     break;
                 case PunEventKind.Destroy:
-                    PhotonNetwork.PrefabPool.Destroy(view.gameObject);
+                    Remove(view);
                     break;
                 case PunEventKind.Serialize:
                     if (!view.IsMine) view.Deserialize(e.Parameters, new PhotonMessageInfo(PhotonNetwork.CurrentRoom?.GetPlayer(e.Sender), e.ServerTimestamp / 1000.0));

@@ -15,7 +15,17 @@ namespace UnityEngine
 
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
+        private bool kinematic;
+        /// <summary>A body made kinematic loses its velocity: only its transform moves it.</summary>
+        public bool isKinematic
+        {
+            get => kinematic;
+            set
+            {
+                kinematic = value;
+                if (value) velocity = angularVelocity = Vector3.zero;
+            }
+        }
         public Vector3 velocity { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }

@@ -1,5 +1,6 @@
 using Bowser.Core;
 using Bowser.GameIntegration;
+using BowserAudio;
 using UnityEngine;
 namespace Bowser {
     /// <summary>
@@ -19,6 +20,10 @@ namespace Bowser {
         public OutOfBoundsData outOfBoundsData;
         public Transform spawnPoint;
         public ObjectVisibilityData[] objectVisibilityData;
+        public BowserParticlePoolData particlePoolData;
+        public AudioTriggerHandlerData audioTriggerHandlerData;
+        public GrabbablePropHandlerData grabbablePropHandlerData;
+        public ReturnOnReleaseData[] returnOnReleaseData;
         private NetworkManager networkManager;
         private BowserRouting bowserRouting;
         public IGameState CurrentGameState { get; private set; }

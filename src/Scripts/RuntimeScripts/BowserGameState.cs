@@ -1,4 +1,5 @@
 using Bowser.Core;
+using BowserAudio;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,6 +16,8 @@ namespace Bowser {
         private readonly NetworkManager networkManager;
         private readonly BowserPhotonPrefabPool photonPrefabPool;
         private readonly GrabbableHandler grabbableHandler;
+        private readonly HighlightHandler highlightHandler;
+        private readonly BowserParticlePool particlePool;
         private readonly ObjectVisibilityHandler objectVisibilityHandler;
         private bool stopped;
         public PlayerManager PlayerManager { get; }
@@ -43,7 +46,14 @@ namespace Bowser {
             LayerMask grabbablesLayerMask = entrypoint.layerSettings.grabbablesLayerMask;
             photonPrefabPool = new BowserPhotonPrefabPool(entrypoint.photonPrefabPoolData);
             AvatarHandler = new AvatarHandler(entrypoint.avatarHandlerData, photonPrefabPool, new SampleBowserAvatarVisualsCreator(PlayerManager));
-            grabbableHandler = new GrabbableHandler(AvatarHandler, null, null, null, NetworkHeartbeatManager, null, grabbablesLayerMask, networked);
+            highlightHandler = new HighlightHandler();
+            particlePool = new BowserParticlePool(entrypoint.particlePoolData);
+            grabbableHandler = new GrabbableHandler(AvatarHandler, highlightHandler, particlePool, new GrabbableTracking(), NetworkHeartbeatManager,
+                new AudioTriggerHandler(entrypoint.audioTriggerHandlerData), grabbablesLayerMask, networked);
+            new GrabbablePropHandler(entrypoint.grabbablePropHandlerData, grabbableHandler);
+            foreach (ReturnOnReleaseData returnOnReleaseData in entrypoint.returnOnReleaseData) {
+                new ReturnOnReleaseLogic(returnOnReleaseData, returnOnReleaseData.GetComponent<GrabbableData>());
+            }
             LocalPlayer = new LocalPlayer(entrypoint.avatarHandlerData.avatarPrefab.gameObject, grabbableHandler, AvatarHandler, Alert,
                 entrypoint.outOfBoundsData, grabbablesLayerMask, networked, entrypoint.spawnPoint);
             objectVisibilityHandler = new ObjectVisibilityHandler(LocalPlayer.PlayerData.headset, entrypoint.objectVisibilityData);
@@ -61,6 +71,9 @@ namespace Bowser {
             NetworkHeartbeatManager.Tick();
             AvatarHandler.Tick();
             LocalPlayer.Tick();
+            grabbableHandler.Tick();
+            highlightHandler.Tick();
+            particlePool.Tick();
             objectVisibilityHandler.Tick();
         }
         public void LateTick() {
@@ -68,6 +81,7 @@ namespace Bowser {
                 return;
             }
             LocalPlayer.LateTick();
+            grabbableHandler.LateTick();
         }
         public void FixedTick() {
         }

@@ -1,4 +1,3 @@
-using VelraZo.XR;
 using System.Collections.Generic;
 using UnityEngine;
 

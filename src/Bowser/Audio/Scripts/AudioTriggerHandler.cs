@@ -1,0 +1,47 @@
+using Bowser;
+using Bowser.Core;
+using UnityEngine;
+
+namespace BowserAudio
+{
+    /// <summary>
+    /// Plays the sounds of grabbing, of dropped grabbables hitting something (louder the faster they hit), by the
+    /// identifier the object names, at the object.
+    /// </summary>
+    public class AudioTriggerHandler : IGrabbableTriggerHandler
+    {
+        private readonly AudioTriggerHandlerData data;
+
+        public AudioTriggerHandler(AudioTriggerHandlerData data)
+        {
+            this.data = data;
+        }
+
+        public void OnGrab(Transform transform, string identifier)
+        {
+            Play(identifier, transform.position, 1f);
+        }
+
+        public void OnDroppedGrabbableHitObject(Transform transform, string identifier, Collider hitObject, float grabbableVelocity)
+        {
+            Play(identifier, transform.position, Mathf.Clamp01(grabbableVelocity / data.fullVolumeHitVelocity));
+        }
+
+        private void Play(string identifier, Vector3 position, float volume)
+        {
+            if (string.IsNullOrEmpty(identifier))
+            {
+                return;
+            }
+            foreach (AudioTriggerHandlerData.IdentifiedClip identifiedClip in data.clips)
+            {
+                if (identifiedClip.identifier == identifier)
+                {
+                    AudioSource.PlayClipAtPoint(identifiedClip.clip, position, volume);
+                    return;
+                }
+            }
+            BowserLog.LogWarning($"No clip for the sound {identifier}", this);
+        }
+    }
+}
