@@ -115,6 +115,9 @@ namespace Photon.Pun
             }
         }
 
+        /// <summary>The players of the current room other than the local one.</summary>
+        public static Player[] PlayerListOthers => System.Array.FindAll(PlayerList, p => p.ActorNumber != LocalPlayer?.ActorNumber);
+
         /// <summary>While false, callbacks stay queued; they are delivered once it is true again.</summary>
         public static bool IsMessageQueueRunning
         {

@@ -15,6 +15,7 @@ namespace Bowser {
         public NetworkHeartbeatManagerData networkHeartbeatManagerData;
         public BowserPhotonPrefabPoolData photonPrefabPoolData;
         public AvatarHandlerData avatarHandlerData;
+        public BlockManagerData blockManagerData;
         public LayerSettings layerSettings;
         public OutOfBoundsData outOfBoundsData;
         public Transform spawnPoint;

@@ -1,4 +1,5 @@
 using Bowser.Core;
+using Fidelity.Authentication;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -7,7 +8,7 @@ namespace Bowser {
     /// The game state of a Bowser room: builds the in-room systems from the entry scene's Data components,
     /// ticks them, and leaves the room back to the host game.
     /// </summary>
-    public class BowserGameState : Core.IGameState, IMultiplayerIntegrationListener {
+    public class BowserGameState : Core.IGameState, IMultiplayerIntegrationListener, IBlockTracking {
         private readonly BowserRouting bowserRouting;
         private readonly BowserIntegration bowserIntegration;
         private readonly MultiplayerIntegrationData multiplayerIntegrationData;
@@ -16,6 +17,11 @@ namespace Bowser {
         private readonly BowserPhotonPrefabPool photonPrefabPool;
         private readonly GrabbableHandler grabbableHandler;
         private readonly ObjectVisibilityHandler objectVisibilityHandler;
+        private const int BLOCK_LIST_RETRY_BASE_MS = 1000;
+        private const int BLOCK_LIST_RETRY_CAP_MS = 30000;
+        private readonly MuteManager muteManager;
+        private readonly BlockManager blockManager;
+        private readonly TalkingPlayerHandler talkingPlayerHandler;
         private bool stopped;
         public PlayerManager PlayerManager { get; }
         public Fade Fade { get; }
@@ -24,6 +30,8 @@ namespace Bowser {
         public NetworkHeartbeatManager NetworkHeartbeatManager { get; }
         public AvatarHandler AvatarHandler { get; }
         public LocalPlayer LocalPlayer { get; }
+        public IMuteManager MuteManager => muteManager;
+        public IBlockPlayer BlockPlayer { get; }
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
             this.bowserRouting = bowserRouting;
             this.networkManager = networkManager;
@@ -43,6 +51,19 @@ namespace Bowser {
             LayerMask grabbablesLayerMask = entrypoint.layerSettings.grabbablesLayerMask;
             photonPrefabPool = new BowserPhotonPrefabPool(entrypoint.photonPrefabPoolData);
             AvatarHandler = new AvatarHandler(entrypoint.avatarHandlerData, photonPrefabPool, new SampleBowserAvatarVisualsCreator(PlayerManager));
+            muteManager = new MuteManager(AvatarHandler, PlayerManager, new MuteRequestManager());
+            if (networked) {
+                AuthenticationService authenticationService = new AuthenticationService(PlayerManager.GetPlayerId(PlayerManager.LocalPlayerActorNumber));
+                IBackoffStrategy backoff = new ExponentialBackoffStrategy(BLOCK_LIST_RETRY_BASE_MS, BLOCK_LIST_RETRY_CAP_MS);
+                blockManager = new BlockManager(entrypoint.blockManagerData, AvatarHandler, PlayerManager, muteManager, this, backoff,
+                    authenticationService, bowserIntegration.GetBaseURL());
+                BlockPlayer = blockManager;
+                talkingPlayerHandler = new TalkingPlayerHandler(muteManager, blockManager, PlayerManager);
+                AvatarHandler.OnAvatarReady += talkingPlayerHandler.OnAvatarReady;
+                AvatarHandler.OnAvatarRemoved += talkingPlayerHandler.OnAvatarRemoved;
+            } else {
+                BlockPlayer = new PlaceholderBlockManager();
+            }
             grabbableHandler = new GrabbableHandler(AvatarHandler, null, null, null, NetworkHeartbeatManager, null, grabbablesLayerMask, networked);
             LocalPlayer = new LocalPlayer(entrypoint.avatarHandlerData.avatarPrefab.gameObject, grabbableHandler, AvatarHandler, Alert,
                 entrypoint.outOfBoundsData, grabbablesLayerMask, networked, entrypoint.spawnPoint);
@@ -60,6 +81,7 @@ namespace Bowser {
             Alert.Tick();
             NetworkHeartbeatManager.Tick();
             AvatarHandler.Tick();
+            talkingPlayerHandler?.Tick();
             LocalPlayer.Tick();
             objectVisibilityHandler.Tick();
         }
@@ -81,12 +103,17 @@ namespace Bowser {
             networkManager.onLostConnection -= OnLostConnection;
             NetworkHeartbeatManager.Stop();
             objectVisibilityHandler.End();
+            blockManager?.Stop();
+            muteManager.Stop();
             LocalPlayer.Stop();
             grabbableHandler.Stop();
             AvatarHandler.Stop();
             photonPrefabPool.Stop();
             multiplayerIntegrationManager.Stop();
             PlayerManager.Stop();
+        }
+        public void OnBlockedPlayer(bool blocked) {
+            BowserLog.Log(blocked ? "blocked" : "unblocked", this);
         }
         private void OnLostConnection() {
             Exit(IBowserRoomTracking.ExitReason.Disconnect);
