@@ -53,6 +53,10 @@ namespace Bowser.Example
             entrypoint.avatarHandlerData = new GameObject("Avatars").AddComponent<AvatarHandlerData>();
             entrypoint.avatarHandlerData.avatarPrefab = AvatarPrefab();
             entrypoint.avatarHandlerData.poolSize = 4;
+            GameObject blockManager = new GameObject("BlockManager");
+            entrypoint.blockManagerData = blockManager.AddComponent<BlockManagerData>();
+            entrypoint.blockManagerData.photonView = blockManager.AddComponent<PhotonView>();
+            entrypoint.blockManagerData.photonView.ViewID = 2;
             entrypoint.spawnPoint = new GameObject("SpawnPoint").transform;
             entrypoint.spawnPoint.SetPositionAndRotation(new Vector3(0, 0, -2), Quaternion.identity);
 
@@ -77,7 +81,8 @@ namespace Bowser.Example
 
         /// <summary>
         /// The avatar prefab: tracked headset and controllers (each synced by a transform view), hands with their
-        /// grabbers, a body turned by the IK, name plate and the views' observed components.
+        /// grabbers, a body turned by the IK, name plate, voice (speaker, recorder, speaker audio source at the head)
+        /// and the views' observed components.
         /// </summary>
         private static BowserPhotonPrefabPoolEntry AvatarPrefab()
         {
@@ -128,6 +133,9 @@ namespace Bowser.Example
             visuals.rankTag = Child(visuals.namePlateParent, "Rank").AddComponent<TextMeshPro>();
             Child(player.avatarHead.gameObject, "HeadMesh").AddComponent<Renderer>();
             player.visualsData = visuals;
+            player.voiceView = avatar.AddComponent<Bowser.Voice.VoiceView>();
+            player.recorder = avatar.AddComponent<Bowser.Voice.VoiceRecorder>();
+            player.speakerAudioSource = Child(player.avatarHead.gameObject, "Speaker").AddComponent<AudioSource>();
 
             player.syncTransformViews = new[]
             {

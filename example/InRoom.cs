@@ -3,13 +3,25 @@
 //   xr head|left|right <x> <y> <z> [yaw]   that device is tracked at this world pose
 //   xr left|right off|on                   that controller disconnects / connects
 //   player move <actor> <x> <y> <z> [yaw]   that remote player's avatar is sent to this pose
+//   mute|unmute <actor|me>                 MuteManager mutes / unmutes that player (me: one's own microphone)
+//   block|unblock <actor|me>               the game state's IBlockPlayer blocks / unblocks that player
+//   talk <actor|me> on|off                 that player's voice is heard / stops (its avatar's VoiceView)
+//   blocks                                 the backend stand-in's stored blocks of my player id
+// The room line shows per player: muted (MuteManager), silent (its avatar's speaker muted), blocked / blocked me
+// (IBlockPlayer), talking and hidden as its avatar's visuals were last told (the template visuals keep
+// nothing: "talking" is what TalkingPlayerHandler last passed to the icon, "hidden" what the avatar's hider
+// last passed to Hide), and for me mic off (the recorder is not recording).
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using Bowser.Backend;
 using Bowser.Core;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.XR;
+using Object = UnityEngine.Object;
 
 namespace Bowser.Example
 {
@@ -43,7 +55,99 @@ namespace Bowser.Example
                 remotePlayers.Move(words[2], new Vector3(Number(words[3]), Number(words[4]), Number(words[5])), words.Length > 6 ? Number(words[6]) : 0);
                 return true;
             }
+            if (GameState is BowserGameState gameState && words.Length >= 2 && Actor(gameState, words[1]) is int actor)
+            {
+                if (words[0] == "mute" || words[0] == "unmute")
+                {
+                    gameState.MuteManager.SetPlayerMuted(actor, words[0] == "mute", MuteManager.MutedByManagerKey);
+                    return true;
+                }
+                if (words[0] == "block" || words[0] == "unblock")
+                {
+                    PlayerManager.NetworkedPlayer player = gameState.PlayerManager.GetPlayer(actor);
+                    if (player == null) Console.WriteLine($"no player #{actor} in the room");
+                    else gameState.BlockPlayer.SetPlayerIsBlocked(player, words[0] == "block");
+                    return true;
+                }
+                if (words[0] == "talk" && words.Length == 3 && Avatar(gameState, actor) is PlayerData avatar)
+                {
+                    avatar.voiceView.speaking = words[2] == "on";
+                    return true;
+                }
+            }
+            if (words[0] == "blocks" && GameState is BowserGameState room)
+            {
+                string me = room.PlayerManager.GetPlayerId(room.PlayerManager.LocalPlayerActorNumber);
+                Console.WriteLine($"blocks of {me}: [{string.Join(", ", Backend?.BlocksOf(me) ?? new List<string>())}]");
+                return true;
+            }
             return false;
+        }
+
+        /// <summary>The backend stand-in the example started (for the blocks input).</summary>
+        public BowserBackendServer Backend { get; set; }
+
+        /// <summary>That player's avatar (mine is the local player's, offline too).</summary>
+        private static PlayerData Avatar(BowserGameState gameState, int actor) => actor == gameState.PlayerManager.LocalPlayerActorNumber
+            ? gameState.LocalPlayer.PlayerData : gameState.AvatarHandler.TryGettingAvatar(actor);
+
+        private static int? Actor(BowserGameState gameState, string word) =>
+            word == "me" ? gameState.PlayerManager.LocalPlayerActorNumber : int.TryParse(word, out int actor) ? actor : null;
+
+        /// <summary>A player's mute and block flags for the room line.</summary>
+        private static string VoiceFlags(BowserGameState gameState, PlayerManager.NetworkedPlayer player)
+        {
+            PlayerData avatar = Avatar(gameState, player.actorNumber);
+            return (gameState.MuteManager.IsPlayerMuted(player.actorNumber) ? " muted" : "") +
+                (avatar != null && avatar.speakerAudioSource.mute ? " silent" : "") +
+                (gameState.BlockPlayer.HasLocalPlayerBlockedPlayer(player) ? " blocked" : "") +
+                (gameState.BlockPlayer.IsLocalPlayerBlockedByPlayer(player) ? " blocked me" : "") +
+                (TalkingIconOn(gameState, player.actorNumber) ? " talking" : "") +
+                (avatar != null && Hidden(avatar) ? " hidden" : "") +
+                (player.isLocalPlayer && avatar != null && !avatar.recorder.IsRecording() ? " mic off" : "");
+        }
+
+        /// <summary>What the avatar's hider last passed to the visuals' Hide: true while it holds a hide request.</summary>
+        public static bool Hidden(PlayerData avatar) => avatar.hider != null &&
+            ((List<string>)typeof(HideRequestsManager).GetField("hideRequests", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(avatar.hider)).Count > 0;
+
+        /// <summary>Remembers what TalkingPlayerHandler passes to an avatar's talking icon and passes it on to the visuals.</summary>
+        private class TalkingIconTap : ITalkingPlayerIconDisplay
+        {
+            public ITalkingPlayerIconDisplay visuals;
+            public bool on;
+
+            public void SetTalkingIconActive(bool isActive)
+            {
+                on = isActive;
+                visuals.SetTalkingIconActive(isActive);
+            }
+        }
+
+        /// <summary>
+        /// Whether the game state's TalkingPlayerHandler last told that player's icon "on"; its entries' displays
+        /// are tapped (TalkingIconTap) as they appear, from the value AddInstance set (off).
+        /// </summary>
+        public static bool TalkingIconOn(BowserGameState gameState, int actorNumber)
+        {
+            const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+            object handler = typeof(BowserGameState).GetField("talkingPlayerHandler", field).GetValue(gameState);
+            if (handler == null) return false;
+            List<TalkingPlayerHandler.TalkingPlayerEntry> entries = (List<TalkingPlayerHandler.TalkingPlayerEntry>)
+                typeof(TalkingPlayerHandler).GetField("talkingPlayerEntries", field).GetValue(handler);
+            bool on = false;
+            for (int i = 0; i < entries.Count; i++)
+            {
+                TalkingPlayerHandler.TalkingPlayerEntry entry = entries[i];
+                if (!(entry.display is TalkingIconTap tap))
+                {
+                    tap = new TalkingIconTap { visuals = entry.display };
+                    entry.display = tap;
+                    entries[i] = entry;
+                }
+                on |= entry.actorNumber == actorNumber && tap.on;
+            }
+            return on;
         }
 
         private static BowserGameState GameState => Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState as BowserGameState;

@@ -8,6 +8,7 @@
 //   payload | clearpayload            IExitBowserAPI: show / clear the payload for the host
 //   player join|leave|fill <room>     other players (remote clients) in a room ("here": the room we are in)
 //   player silent|resume|away <actor> that player stops / resumes its heartbeat, or says it is away
+//   player block|unblock <actor>      that player blocks / unblocks me (BowserBlockedPlayerRPC)
 //   drop lobby | drop room            the stand-in server drops the lobby's / the room client's connection
 //   leave <ExitReason>                the game state exits the room (e.g. leave ExitDoor)
 //   leave deeplink <destination> [roomId]   leave by deep link (MultiplayerIntegrationData.DebugDeepLink)
@@ -39,7 +40,7 @@ namespace Bowser.Example
                 Environment.SetEnvironmentVariable("BOWSER_API_BASE_URL", backend.BaseUrl);
             }
             Debug.sink = (type, message) => Console.Error.WriteLine($"[{type}] {message}");
-            Host host = new Host();
+            Host host = new Host { Backend = backend };
             Console.WriteLine($"backend stand-in at {backend.BaseUrl}, BOWSER_API_BASE_URL={Environment.GetEnvironmentVariable("BOWSER_API_BASE_URL")}");
             host.Start();
             host.Frames(1);
@@ -197,7 +198,7 @@ namespace Bowser.Example
             return $"room: {PhotonNetwork.CurrentRoom?.Name}{(PhotonNetwork.OfflineMode ? " (offline)" : "")} | master #{PhotonNetwork.MasterClient?.ActorNumber}" +
                 $" | me: actor {players.LocalPlayerActorNumber} | players: " +
                 string.Join(", ", players.PlayersInRoom.OrderBy(p => p.actorNumber).Select(p => $"{p.playerName} #{p.actorNumber} rank {p.rank}" +
-                    (gameState.NetworkHeartbeatManager.IsPlayerInactive(p.actorNumber) ? " (inactive)" : ""))) +
+                    (gameState.NetworkHeartbeatManager.IsPlayerInactive(p.actorNumber) ? " (inactive)" : "") + VoiceFlags(gameState, p))) +
                 (alert != null ? $" | alert: {alert.GetComponent<TMPro.TMP_Text>().text}" : "") +
                 (fadePlane != null ? $" | fade {fade.GetColor("_BaseColor").a:0.0}" : "");
         }

@@ -1,7 +1,9 @@
 // The other players: remote clients of the Photon stand-in server, each its own LoadBalancingClient,
 // serviced once a frame like the game's own client. In a room with the entry scene's heartbeat view they
 // send their heartbeat RPC at its rate, unless silenced. Entering a room, each instantiates its avatar (the
-// entry scene's "Avatar" prefab, one PhotonView) and sends its pose when told to move.
+// entry scene's "Avatar" prefab, one PhotonView) and sends its pose when told to move. Told to block or unblock,
+// it sends the entry scene's BlockManager view BowserBlockedPlayerRPC naming the local player; the
+// BowserBlockedPlayerRPCs it receives are printed.
 using System.Collections.Generic;
 using System.Linq;
 using Bowser.Core;
@@ -18,12 +20,17 @@ namespace Bowser.Example
         private readonly List<LoadBalancingClient> clients = new List<LoadBalancingClient>();
         private readonly HashSet<LoadBalancingClient> silent = new HashSet<LoadBalancingClient>();
         private readonly Dictionary<LoadBalancingClient, int> avatarViews = new Dictionary<LoadBalancingClient, int>();
+        private readonly Dictionary<LoadBalancingClient, int> seenEvents = new Dictionary<LoadBalancingClient, int>();
         private float nextHeartbeat;
         private int joined;
 
         public void Service()
         {
-            foreach (LoadBalancingClient client in clients.ToArray()) client.Service();
+            foreach (LoadBalancingClient client in clients.ToArray())
+            {
+                client.Service();
+                PrintBlockRpcs(client);
+            }
             NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
             if (heartbeat == null || Time.time < nextHeartbeat) return;
             nextHeartbeat = Time.time + heartbeat.heartbeatFrequency;
@@ -33,7 +40,19 @@ namespace Bowser.Example
             }
         }
 
-        /// <summary>join|fill|leave take a room name; silent|resume|away take the actor number of a player in our room.</summary>
+        /// <summary>Prints the BowserBlockedPlayerRPCs this remote player received from others since last time.</summary>
+        private void PrintBlockRpcs(LoadBalancingClient client)
+        {
+            seenEvents.TryGetValue(client, out int seen);
+            foreach (PunEvent e in client.Received.Skip(seen)
+                .Where(e => e.Method == nameof(BlockManagerData.BowserBlockedPlayerRPC) && e.Sender != client.LocalPlayer.ActorNumber))
+            {
+                System.Console.WriteLine($"player #{client.LocalPlayer.ActorNumber} got {e.Method}({string.Join(", ", e.Parameters)}) from #{e.Sender}");
+            }
+            seenEvents[client] = client.Received.Count;
+        }
+
+        /// <summary>join|fill|leave take a room name; silent|resume|away|block|unblock take the actor number of a player in our room.</summary>
         public void Command(string what, string arg)
         {
             if (what == "join") Join(arg);
@@ -47,6 +66,11 @@ namespace Bowser.Example
                 {
                     NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
                     client.SendRpc(heartbeat.photonView.ViewID, nameof(heartbeat.BowserForcePlayerNetworkInactiveRPC), RpcTarget.Others);
+                }
+                else if (what == "block" || what == "unblock")
+                {
+                    BlockManagerData blocks = Object.FindObjectOfType<BlockManagerData>();
+                    client.SendRpc(blocks.photonView.ViewID, nameof(blocks.BowserBlockedPlayerRPC), RpcTarget.All, PhotonNetwork.LocalPlayer.ActorNumber, what == "block");
                 }
             }
         }
