@@ -14,7 +14,7 @@
 //   leave deeplink <destination> [roomId]   leave by deep link (MultiplayerIntegrationData.DebugDeepLink)
 //   load <scene>                      loads a scene on its own, e.g. load BowserTestEntrypoint
 // It prints what the lobby screen shows, and in a Bowser room the room, the local actor number and the
-// players, whenever that changes; and each transition and scene load.
+// players (with their mute and block flags, see InRoom.cs), whenever that changes; and each transition and scene load.
 using System;
 using System.Linq;
 using System.Reflection;
