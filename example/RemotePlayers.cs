@@ -3,6 +3,8 @@
 // send their heartbeat RPC at its rate, unless silenced. Entering a room, each instantiates its avatar (the
 // entry scene's "Avatar" prefab, one PhotonView) and sends its pose when told to move. Asked for a grabbable
 // it owns, it gives it unless it holds it, as a Bowser client does.
+// Told to block or unblock, it sends the entry scene's BlockManager view BowserBlockedPlayerRPC naming the
+// local player; the BowserBlockedPlayerRPCs it receives are printed.
 using System.Collections.Generic;
 using System.Linq;
 using Bowser.Core;
@@ -21,6 +23,7 @@ namespace Bowser.Example
         private readonly Dictionary<LoadBalancingClient, int> avatarViews = new Dictionary<LoadBalancingClient, int>();
         private readonly HashSet<(LoadBalancingClient, int)> held = new HashSet<(LoadBalancingClient, int)>();
         private readonly Dictionary<LoadBalancingClient, int> answered = new Dictionary<LoadBalancingClient, int>();
+        private readonly Dictionary<LoadBalancingClient, int> seenEvents = new Dictionary<LoadBalancingClient, int>();
         private float nextHeartbeat;
         private int joined;
 
@@ -30,6 +33,7 @@ namespace Bowser.Example
             {
                 client.Service();
                 AnswerOwnershipRequests(client);
+                PrintBlockRpcs(client);
             }
             NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
             if (heartbeat == null || Time.time < nextHeartbeat) return;
@@ -40,7 +44,19 @@ namespace Bowser.Example
             }
         }
 
-        /// <summary>join|fill|leave take a room name; silent|resume|away take the actor number of a player in our room.</summary>
+        /// <summary>Prints the BowserBlockedPlayerRPCs this remote player received from others since last time.</summary>
+        private void PrintBlockRpcs(LoadBalancingClient client)
+        {
+            seenEvents.TryGetValue(client, out int seen);
+            foreach (PunEvent e in client.Received.Skip(seen)
+                .Where(e => e.Method == nameof(BlockManagerData.BowserBlockedPlayerRPC) && e.Sender != client.LocalPlayer.ActorNumber))
+            {
+                System.Console.WriteLine($"player #{client.LocalPlayer.ActorNumber} got {e.Method}({string.Join(", ", e.Parameters)}) from #{e.Sender}");
+            }
+            seenEvents[client] = client.Received.Count;
+        }
+
+        /// <summary>join|fill|leave take a room name; silent|resume|away|block|unblock take the actor number of a player in our room.</summary>
         public void Command(string what, string arg)
         {
             if (what == "join") Join(arg);
@@ -54,6 +70,11 @@ namespace Bowser.Example
                 {
                     NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
                     client.SendRpc(heartbeat.photonView.ViewID, nameof(heartbeat.BowserForcePlayerNetworkInactiveRPC), RpcTarget.Others);
+                }
+                else if (what == "block" || what == "unblock")
+                {
+                    BlockManagerData blocks = Object.FindObjectOfType<BlockManagerData>();
+                    client.SendRpc(blocks.photonView.ViewID, nameof(blocks.BowserBlockedPlayerRPC), RpcTarget.All, PhotonNetwork.LocalPlayer.ActorNumber, what == "block");
                 }
             }
         }

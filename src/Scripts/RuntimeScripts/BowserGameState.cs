@@ -1,5 +1,6 @@
 using Bowser.Core;
 using BowserAudio;
+using Fidelity.Authentication;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,7 +9,7 @@ namespace Bowser {
     /// The game state of a Bowser room: builds the in-room systems from the entry scene's Data components,
     /// ticks them, and leaves the room back to the host game.
     /// </summary>
-    public class BowserGameState : Core.IGameState, IMultiplayerIntegrationListener {
+    public class BowserGameState : Core.IGameState, IMultiplayerIntegrationListener, IBlockTracking {
         private readonly BowserRouting bowserRouting;
         private readonly BowserIntegration bowserIntegration;
         private readonly MultiplayerIntegrationData multiplayerIntegrationData;
@@ -19,6 +20,11 @@ namespace Bowser {
         private readonly HighlightHandler highlightHandler;
         private readonly BowserParticlePool particlePool;
         private readonly ObjectVisibilityHandler objectVisibilityHandler;
+        private const int BLOCK_LIST_RETRY_BASE_MS = 1000;
+        private const int BLOCK_LIST_RETRY_CAP_MS = 30000;
+        private readonly MuteManager muteManager;
+        private readonly BlockManager blockManager;
+        private readonly TalkingPlayerHandler talkingPlayerHandler;
         private bool stopped;
         public PlayerManager PlayerManager { get; }
         public Fade Fade { get; }
@@ -27,6 +33,8 @@ namespace Bowser {
         public NetworkHeartbeatManager NetworkHeartbeatManager { get; }
         public AvatarHandler AvatarHandler { get; }
         public LocalPlayer LocalPlayer { get; }
+        public IMuteManager MuteManager => muteManager;
+        public IBlockPlayer BlockPlayer { get; }
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
             this.bowserRouting = bowserRouting;
             this.networkManager = networkManager;
@@ -46,6 +54,19 @@ namespace Bowser {
             LayerMask grabbablesLayerMask = entrypoint.layerSettings.grabbablesLayerMask;
             photonPrefabPool = new BowserPhotonPrefabPool(entrypoint.photonPrefabPoolData);
             AvatarHandler = new AvatarHandler(entrypoint.avatarHandlerData, photonPrefabPool, new SampleBowserAvatarVisualsCreator(PlayerManager));
+            muteManager = new MuteManager(AvatarHandler, PlayerManager, new MuteRequestManager());
+            if (networked) {
+                AuthenticationService authenticationService = new AuthenticationService(PlayerManager.GetPlayerId(PlayerManager.LocalPlayerActorNumber));
+                IBackoffStrategy backoff = new ExponentialBackoffStrategy(BLOCK_LIST_RETRY_BASE_MS, BLOCK_LIST_RETRY_CAP_MS);
+                blockManager = new BlockManager(entrypoint.blockManagerData, AvatarHandler, PlayerManager, muteManager, this, backoff,
+                    authenticationService, bowserIntegration.GetBaseURL());
+                BlockPlayer = blockManager;
+                talkingPlayerHandler = new TalkingPlayerHandler(muteManager, blockManager, PlayerManager);
+                AvatarHandler.OnAvatarReady += talkingPlayerHandler.OnAvatarReady;
+                AvatarHandler.OnAvatarRemoved += talkingPlayerHandler.OnAvatarRemoved;
+            } else {
+                BlockPlayer = new PlaceholderBlockManager();
+            }
             highlightHandler = new HighlightHandler();
             particlePool = new BowserParticlePool(entrypoint.particlePoolData);
             grabbableHandler = new GrabbableHandler(AvatarHandler, highlightHandler, particlePool, new GrabbableTracking(), NetworkHeartbeatManager,
@@ -70,6 +91,7 @@ namespace Bowser {
             Alert.Tick();
             NetworkHeartbeatManager.Tick();
             AvatarHandler.Tick();
+            talkingPlayerHandler?.Tick();
             LocalPlayer.Tick();
             grabbableHandler.Tick();
             highlightHandler.Tick();
@@ -95,12 +117,17 @@ namespace Bowser {
             networkManager.onLostConnection -= OnLostConnection;
             NetworkHeartbeatManager.Stop();
             objectVisibilityHandler.End();
+            blockManager?.Stop();
+            muteManager.Stop();
             LocalPlayer.Stop();
             grabbableHandler.Stop();
             AvatarHandler.Stop();
             photonPrefabPool.Stop();
             multiplayerIntegrationManager.Stop();
             PlayerManager.Stop();
+        }
+        public void OnBlockedPlayer(bool blocked) {
+            BowserLog.Log(blocked ? "blocked" : "unblocked", this);
         }
         private void OnLostConnection() {
             Exit(IBowserRoomTracking.ExitReason.Disconnect);
