@@ -70,10 +70,63 @@ namespace Bowser.Example
             painting.requireUnderDistance = true;
             painting.underDistanceThreshold = 3;
             entrypoint.objectVisibilityData = new[] { painting };
+            BuildMovement(entrypoint);
         }
 
         public const int GrabbablesLayer = 8;
         public const int EnvironmentLayer = 9;
+        public const int FloorLayer = 10;
+        public const int DoorLayer = 11;
+
+        /// <summary>
+        /// The XR rig over the camera offset, teleport and smooth movement on them, the NavMesh scan, a floor with a
+        /// 10×10 walkable area and the exit door (a trigger with its highlight) at its far end.
+        /// </summary>
+        private static void BuildMovement(BowserEntrypoint entrypoint)
+        {
+            GameObject xrRig = new GameObject("XRRig");
+            entrypoint.cameraManagerData.gameCameraOffset.transform.SetParent(xrRig.transform, false);
+            GameObject mainCamera = entrypoint.cameraManagerData.mainCamera.gameObject;
+
+            entrypoint.teleportData = xrRig.AddComponent<TeleportData>();
+            entrypoint.teleportData.xrRig = xrRig;
+            entrypoint.teleportData.mainCamera = mainCamera;
+            entrypoint.teleportData.arrowPrefab = Prefab("TeleportArrow");
+            entrypoint.teleportData.teleportBeamPrefab = Prefab("TeleportBeam").AddComponent<LineRenderer>();
+            entrypoint.teleportData.beamMaterial = new Material("TeleportBeam");
+            entrypoint.teleportData.badPositionBeamMaterial = new Material("TeleportBeamBadPosition");
+            entrypoint.teleportData.debugRaycastMaterial = new Material("TeleportDebugRaycast");
+            entrypoint.teleportData.angleToHeightCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            entrypoint.teleportData.bezierCurvePoints = 20;
+            entrypoint.teleportData.teleportTriggersLayerMask = 1 << DoorLayer;
+            entrypoint.layerSettings.teleportBeamLayerMask = (1 << FloorLayer) | (1 << EnvironmentLayer) | (1 << DoorLayer);
+
+            entrypoint.smoothMovementData = mainCamera.AddComponent<SmoothMovementData>();
+            entrypoint.smoothMovementData.xrRig = xrRig.transform;
+            entrypoint.smoothMovementData.mainCamera = mainCamera.transform;
+            entrypoint.smoothMovementData.teleportTriggersLayerMask = 1 << DoorLayer;
+
+            entrypoint.navMeshProximityHandler = new GameObject("NavMeshProximityHandler").AddComponent<NavMeshProximityHandler>();
+            typeof(NavMeshProximityHandler).GetField("navMeshDistanceScanOffset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(entrypoint.navMeshProximityHandler, 0.5f);
+
+            GameObject floor = new GameObject("Floor") { layer = FloorLayer };
+            BoxCollider floorCollider = floor.AddComponent<BoxCollider>();
+            floorCollider.center = new Vector3(0, -0.05f, 0);
+            floorCollider.size = new Vector3(10, 0.1f, 10);
+            UnityEngine.AI.NavMesh.ClearAreas();
+            UnityEngine.AI.NavMesh.AddArea(Vector3.zero, 10, 10);
+
+            DoorTriggerData door = new GameObject("ExitDoor") { layer = DoorLayer }.AddComponent<DoorTriggerData>();
+            door.transform.position = new Vector3(-2, 1, 4.5f);
+            BoxCollider doorCollider = door.gameObject.AddComponent<BoxCollider>();
+            doorCollider.isTrigger = true;
+            doorCollider.size = new Vector3(1.2f, 2, 0.2f);
+            door.doorTriggerCollider = doorCollider;
+            door.triggerTransform = door.transform;
+            door.highlightGameObject = Child(door.gameObject, "Highlight");
+            entrypoint.doorTriggers = new[] { door };
+        }
 
         /// <summary>
         /// The avatar prefab: tracked headset and controllers (each synced by a transform view), hands with their

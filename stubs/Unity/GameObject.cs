@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
+    public enum PrimitiveType { Cylinder = 2 }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -58,6 +60,15 @@ namespace UnityEngine
             bool wasActive = activeInHierarchy;
             activeSelfState = value;
             if (wasActive != activeInHierarchy) Engine.ActiveChanged(this, activeInHierarchy);
+        }
+
+        /// <summary>A cylinder 2 high, 1 across, with its mesh renderer and (as in Unity) a capsule collider.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject primitive = new GameObject(type.ToString());
+            primitive.AddComponent<MeshRenderer>();
+            primitive.AddComponent<CapsuleCollider>();
+            return primitive;
         }
 
         public static GameObject Find(string name) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);

@@ -18,6 +18,17 @@ namespace UnityEngine
             lock (ints) ints[key] = value;
         }
 
+        public static bool HasKey(string key)
+        {
+            lock (ints) return ints.ContainsKey(key);
+        }
+
+        /// <summary>Host part: forgets every setting.</summary>
+        public static void DeleteAll()
+        {
+            lock (ints) ints.Clear();
+        }
+
         /// <summary>Unity writes the settings to disk here; in memory they are already kept.</summary>
         public static void Save() { }
     }

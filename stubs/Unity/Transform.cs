@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum Space { World, Self }
+
     public class Transform : Component, IEnumerable
     {
         private Transform parentTransform;
@@ -73,6 +75,11 @@ namespace UnityEngine
 
         public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) Rotate(xAngle, yAngle, zAngle);
+            else rotation = Quaternion.Euler(xAngle, yAngle, zAngle) * rotation;
+        }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {

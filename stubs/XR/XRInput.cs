@@ -1,6 +1,7 @@
 // Stand-in for Unity's XR input (UnityEngine.XR InputDevices): the headset and the two controllers, whose
 // connection, tracking, pose, grip/trigger axes and stick the host part sets; connection changes are raised
-// as deviceConnected/deviceDisconnected; haptic impulses sent to a device are recorded.
+// as deviceConnected/deviceDisconnected; haptic impulses sent to a device are recorded. Poses are in the
+// tracking space, whose centre InputTracking.Recenter moves to the headset's place and heading.
 using System;
 using System.Collections.Generic;
 
@@ -35,7 +36,7 @@ namespace UnityEngine.XR
         /// <summary>False while the device is not connected; a feature the host never set reads as its default.</summary>
         public bool TryGetFeatureValue<T>(InputFeatureUsage<T> usage, out T value)
         {
-            value = State.values.TryGetValue(usage.name, out object v) ? (T)v : default;
+            value = State.values.TryGetValue(usage.name, out object v) ? (T)XRInput.FromCentre(v) : default;
             return isValid;
         }
 
@@ -76,6 +77,8 @@ namespace UnityEngine.XR
     public static class XRInput
     {
         private static readonly Dictionary<XRNode, XRDeviceState> devices = new Dictionary<XRNode, XRDeviceState>();
+        private static Vector3 centre = Vector3.zero;
+        private static Quaternion heading = Quaternion.identity;
 
         public static XRDeviceState Device(XRNode node)
         {
@@ -90,7 +93,34 @@ namespace UnityEngine.XR
             InputDevices.Raise(node, connected);
         }
 
-        /// <summary>Every device connected, untracked, at rest; no haptics recorded.</summary>
-        public static void Reset() => devices.Clear();
+        /// <summary>Every device connected, untracked, at rest; no haptics recorded; the tracking space not recentred.</summary>
+        public static void Reset()
+        {
+            devices.Clear();
+            centre = Vector3.zero;
+            heading = Quaternion.identity;
+        }
+
+        internal static void Recenter()
+        {
+            XRDeviceState head = Device(XRNode.Head);
+            Vector3 position = head.values.TryGetValue(CommonUsages.devicePosition.name, out object p) ? (Vector3)p : Vector3.zero;
+            Vector3 forward = (head.values.TryGetValue(CommonUsages.deviceRotation.name, out object r) ? (Quaternion)r : Quaternion.identity) * Vector3.forward;
+            centre = new Vector3(position.x, 0, position.z);
+            heading = Quaternion.LookRotation(new Vector3(forward.x, 0, forward.z));
+        }
+
+        /// <summary>A pose value as seen from the recentred tracking space; other values as they are.</summary>
+        internal static object FromCentre(object value) => value switch
+        {
+            Vector3 position => Quaternion.Inverse(heading) * (position - centre),
+            Quaternion rotation => Quaternion.Inverse(heading) * rotation,
+            _ => value,
+        };
+    }
+
+    public static class InputTracking
+    {
+        public static void Recenter() => XRInput.Recenter();
     }
 }

@@ -19,6 +19,10 @@ namespace Bowser {
         public OutOfBoundsData outOfBoundsData;
         public Transform spawnPoint;
         public ObjectVisibilityData[] objectVisibilityData;
+        public TeleportData teleportData;
+        public SmoothMovementData smoothMovementData;
+        public NavMeshProximityHandler navMeshProximityHandler;
+        public DoorTriggerData[] doorTriggers;
         private NetworkManager networkManager;
         private BowserRouting bowserRouting;
         public IGameState CurrentGameState { get; private set; }

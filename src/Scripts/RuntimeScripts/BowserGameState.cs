@@ -16,6 +16,8 @@ namespace Bowser {
         private readonly BowserPhotonPrefabPool photonPrefabPool;
         private readonly GrabbableHandler grabbableHandler;
         private readonly ObjectVisibilityHandler objectVisibilityHandler;
+        private readonly DoorTriggerHandler doorTriggerHandler;
+        private readonly BowserXR bowserXR;
         private bool stopped;
         public PlayerManager PlayerManager { get; }
         public Fade Fade { get; }
@@ -24,6 +26,7 @@ namespace Bowser {
         public NetworkHeartbeatManager NetworkHeartbeatManager { get; }
         public AvatarHandler AvatarHandler { get; }
         public LocalPlayer LocalPlayer { get; }
+        public MovementManager MovementManager { get; }
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
             this.bowserRouting = bowserRouting;
             this.networkManager = networkManager;
@@ -47,6 +50,33 @@ namespace Bowser {
             LocalPlayer = new LocalPlayer(entrypoint.avatarHandlerData.avatarPrefab.gameObject, grabbableHandler, AvatarHandler, Alert,
                 entrypoint.outOfBoundsData, grabbablesLayerMask, networked, entrypoint.spawnPoint);
             objectVisibilityHandler = new ObjectVisibilityHandler(LocalPlayer.PlayerData.headset, entrypoint.objectVisibilityData);
+            doorTriggerHandler = new DoorTriggerHandler();
+            foreach (DoorTriggerData door in entrypoint.doorTriggers) {
+                doorTriggerHandler.AddInstance(door, () => Exit(IBowserRoomTracking.ExitReason.ExitDoor));
+            }
+            bowserXR = new BowserXR(entrypoint.cameraManagerData.mainCamera.transform.parent, entrypoint.cameraManagerData.mainCamera.gameObject);
+            Teleport teleport = new Teleport(entrypoint.teleportData, entrypoint.navMeshProximityHandler, doorTriggerHandler, Fade, entrypoint.layerSettings.teleportBeamLayerMask);
+            SmoothMovement smoothMovement = new SmoothMovement(entrypoint.smoothMovementData, entrypoint.navMeshProximityHandler, doorTriggerHandler, Fade);
+            MovementBlockRequestManager blockRequests = new MovementBlockRequestManager();
+            MovementManager = new MovementManager(teleport, smoothMovement, blockRequests);
+            blockRequests.SetBlockRequestListener(MovementManager);
+            MovementManager.SetMovementType((MovementManager.MovementType)PlayerPrefs.GetInt(MovementManager.MovementTypeSettingsKey, (int)MovementManager.MovementType.Teleport));
+            SmoothMovementDataController smoothMovementSettings = new SmoothMovementDataController(entrypoint.smoothMovementData);
+            if (PlayerPrefs.HasKey(MovementManager.SmoothMovementSpeedSettingsKey)) {
+                smoothMovementSettings.SetMovementSpeed((SmoothMovementData.SpeedSetting)PlayerPrefs.GetInt(MovementManager.SmoothMovementSpeedSettingsKey));
+            }
+            if (PlayerPrefs.HasKey(MovementManager.SmoothMovementTypeSettingsKey)) {
+                smoothMovementSettings.SetSmoothMovementType((SmoothMovementData.MoveType)PlayerPrefs.GetInt(MovementManager.SmoothMovementTypeSettingsKey));
+            }
+            if (PlayerPrefs.HasKey(MovementManager.SmoothMovementHandednessSettingsKey)) {
+                smoothMovementSettings.SetControllerMode((SmoothMovementData.FixedInputControllerMode)PlayerPrefs.GetInt(MovementManager.SmoothMovementHandednessSettingsKey));
+            }
+            if (PlayerPrefs.HasKey(MovementManager.SmoothMovementTurnTypeSettingsKey)) {
+                smoothMovementSettings.SetSnapTurnEnabled((SmoothMovementData.TurnType)PlayerPrefs.GetInt(MovementManager.SmoothMovementTurnTypeSettingsKey));
+            }
+            if (PlayerPrefs.HasKey(MovementManager.SmoothMovementTurnSpeedSettingsKey)) {
+                smoothMovementSettings.SetTurnSpeed((SmoothMovementData.TurnSpeedSetting)PlayerPrefs.GetInt(MovementManager.SmoothMovementTurnSpeedSettingsKey));
+            }
             networkManager.UnpauseNetworking();
         }
         public string GetSceneName() {
@@ -62,6 +92,8 @@ namespace Bowser {
             AvatarHandler.Tick();
             LocalPlayer.Tick();
             objectVisibilityHandler.Tick();
+            bowserXR.Tick();
+            MovementManager.Tick();
         }
         public void LateTick() {
             if (stopped) {
@@ -82,6 +114,7 @@ namespace Bowser {
             NetworkHeartbeatManager.Stop();
             objectVisibilityHandler.End();
             LocalPlayer.Stop();
+            doorTriggerHandler.Stop();
             grabbableHandler.Stop();
             AvatarHandler.Stop();
             photonPrefabPool.Stop();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.AI;
 using UnityEngine.InputSystem;
 

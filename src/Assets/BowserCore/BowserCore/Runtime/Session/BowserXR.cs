@@ -6,11 +6,29 @@ using UnityEngine.XR;
 namespace Bowser {
 
 /// <summary>
-/// Bowser's access to the XR devices: their poses, buttons and connection, and haptics.
+/// Bowser's access to the XR devices: their poses, buttons, sticks and connection, and haptics.
+/// The devices are tracked in the space of the main camera's parent (under the XR rig): an instance
+/// keeps the camera at the headset's pose there, and the poses read here are world poses in that space.
 /// </summary>
 public class BowserXR {
     private static readonly Dictionary<XRNode, (Action connected, Action disconnected)> connectionCallbacks = new();
     private static bool listeningForConnections;
+    private static Transform trackingSpace;
+
+    private readonly Transform cameraTransform;
+
+    public BowserXR(Transform trackingSpace, GameObject mainCamera) {
+        BowserXR.trackingSpace = trackingSpace;
+        cameraTransform = mainCamera.transform;
+    }
+
+    /// <summary>As Unity's tracked pose driver: the camera takes the headset's pose while it is tracked.</summary>
+    public void Tick() {
+        if (GetDeviceBool(RGXR_Device.Head, RGXR_Bool.HasDevicePosition)) {
+            cameraTransform.localPosition = GetFeature(RGXR_Device.Head, CommonUsages.devicePosition);
+            cameraTransform.localRotation = GetFeature(RGXR_Device.Head, CommonUsages.deviceRotation);
+        }
+    }
 
     private static bool TryGetNode(RGXR_Device device, out XRNode node) {
         switch (device) {
@@ -45,12 +63,37 @@ public class BowserXR {
         return GetFeature(device, CommonUsages.isTracked);
     }
 
+    /// <summary>The device's world position.</summary>
     public static Vector3 GetDeviceVector3(RGXR_Device device, RGXR_Vector3 kind) {
-        return GetFeature(device, CommonUsages.devicePosition);
+        Vector3 position = GetFeature(device, CommonUsages.devicePosition);
+        return trackingSpace != null ? trackingSpace.TransformPoint(position) : position;
     }
 
+    /// <summary>The device's world rotation; identity for no device.</summary>
     public static Quaternion GetDeviceQuaternion(RGXR_Device device, RGXR_Quaternion kind) {
-        return TryGetNode(device, out _) ? GetFeature(device, CommonUsages.deviceRotation) : Quaternion.identity;
+        if (!TryGetNode(device, out _)) {
+            return Quaternion.identity;
+        }
+        Quaternion rotation = GetFeature(device, CommonUsages.deviceRotation);
+        return trackingSpace != null ? trackingSpace.rotation * rotation : rotation;
+    }
+
+    public static Quaternion GetDeviceQuaternion(RGXR_Device device) {
+        return GetDeviceQuaternion(device, RGXR_Quaternion.Device);
+    }
+
+    public static Vector2 GetDeviceVector2(RGXR_Device device, RGXR_Vector2 kind) {
+        return GetRawDeviceVector2(device);
+    }
+
+    /// <summary>The controller's stick; zero for no device.</summary>
+    public static Vector2 GetRawDeviceVector2(RGXR_Device device) {
+        return GetFeature(device, CommonUsages.primary2DAxis);
+    }
+
+    /// <summary>The headset's current place and heading become the centre of the tracking space.</summary>
+    public static void Recenter() {
+        InputTracking.Recenter();
     }
 
     /// <summary>One pair of callbacks a device; null clears them.</summary>

@@ -10,6 +10,8 @@ public enum RGXR_Device {
     None = Invalid,
     Unassigned = Invalid,
     Head = 1,
+    Hmd = Head,
+    Headset = Head,
     LeftController = 2,
     Left = LeftController,
     LeftHand = LeftController,

@@ -1,7 +1,8 @@
 namespace Bowser {
 
 public enum RGXR_Quaternion {
-    DeviceRotation
+    DeviceRotation,
+    Device = DeviceRotation
 }
 
 }

@@ -1,7 +1,8 @@
 namespace Bowser {
 
 public enum RGXR_Vector3 {
-    DevicePosition
+    DevicePosition,
+    Device = DevicePosition
 }
 
 }

@@ -1,0 +1,7 @@
+namespace Bowser {
+
+public enum RGXR_Vector2 {
+    Stick
+}
+
+}
