@@ -55,9 +55,6 @@ namespace Bowser.Example
             return false;
         }
 
-        private static object Private(object owner, string field) =>
-            owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
-
         private static BowserGameState GameState => Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState as BowserGameState;
 
         /// <summary>Lines printed when they change: the avatars and the objects' visibility flags; null outside a room.</summary>
@@ -78,9 +75,9 @@ namespace Bowser.Example
             Transform rig = gameState?.MovementManager.GetXrRigTransform();
             Transform head = Object.FindObjectOfType<CameraManagerData>()?.mainCamera.transform;
             yield return ("rig", gameState == null ? null : $"rig: {rig.position} yaw {Mathf.RoundToInt(rig.eulerAngles.y) % 360} | camera {head.position} yaw {Mathf.RoundToInt(head.eulerAngles.y) % 360}");
-            LineRenderer beam = gameState == null ? null : (LineRenderer)Private(Private(gameState.MovementManager, "teleport"), "beamRenderer");
+            LineRenderer beam = GameObject.Find("TeleportBaseObject")?.GetComponentInChildren<LineRenderer>(true);
             GameObject arrow = GameObject.Find("TeleportArrow(Clone)");
-            yield return ("teleport", gameState == null ? null : "teleport: " + (beam.enabled && beam.transform.parent.gameObject.activeInHierarchy ? $"beam {beam.material?.name}" : "no beam") +
+            yield return ("teleport", gameState == null ? null : "teleport: " + (beam != null && beam.enabled ? $"beam {beam.material?.name}" : "no beam") +
                 (arrow != null ? $" | arrow at {arrow.transform.position} yaw {Mathf.RoundToInt(arrow.transform.eulerAngles.y) % 360}" : ""));
             yield return ("door", gameState == null ? null : "doors: " + string.Join(", ", Object.FindObjectsOfType<DoorTriggerData>()
                 .Select(d => d.name + (d.highlightGameObject.activeSelf ? " highlighted" : ""))));
