@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject: components, active state, layer, tag, hierarchy cloning.
+// Stand-in for UnityEngine.GameObject: components, active state, layer, tag, hierarchy cloning, primitives.
 using System;
 using System.Collections.Generic;
 using System.Linq;
