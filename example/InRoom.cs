@@ -1,6 +1,7 @@
 // The example's inputs and outputs inside a Bowser room: the headset and controllers (XR stand-in), the other
-// players' avatars, and what the in-room systems show.
-//   xr head|left|right <x> <y> <z> [yaw]   that device is tracked at this world pose
+// players' avatars, saved settings, and what the in-room systems show.
+//   xr head|left|right <x> <y> <z> [yaw [pitch]]   that device is tracked at this pose in the rig's tracking
+//                                          space (the world's while the rig stands at the origin); pitch > 0 aims down
 //   xr left|right off|on                   that controller disconnects / connects
 //   xr left|right grip|trigger <0..1>      that controller's grip or trigger axis
 //   player move <actor> <x> <y> <z> [yaw]   that remote player's avatar is sent to this pose
@@ -15,6 +16,8 @@
 // nothing: "talking" is what TalkingPlayerHandler last passed to the icon, "hidden" what the avatar's hider
 // last passed to Hide), and for me mic off (the recorder is not recording).
 using System;
+//   xr left|right stick <x> <y>            that controller's stick is held there (0 0: centred)
+//   pref <key> <int>                       PlayerPrefs.SetInt, read when the next room starts (e.g. Bowser.MovementType 2)
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -47,12 +50,13 @@ namespace Bowser.Example
                 {
                     XRInput.Device(node).Set(words[2] == "grip" ? CommonUsages.grip : CommonUsages.trigger, Number(words[3]));
                 }
+                else if (words[2] == "stick" && words.Length >= 5) XRInput.Device(node).Set(CommonUsages.primary2DAxis, new Vector2(Number(words[3]), Number(words[4])));
                 else if (words.Length >= 5)
                 {
                     XRDeviceState device = XRInput.Device(node);
                     device.Set(CommonUsages.isTracked, true);
                     device.Set(CommonUsages.devicePosition, new Vector3(Number(words[2]), Number(words[3]), Number(words[4])));
-                    device.Set(CommonUsages.deviceRotation, Quaternion.Euler(0, words.Length > 5 ? Number(words[5]) : 0, 0));
+                    device.Set(CommonUsages.deviceRotation, Quaternion.Euler(words.Length > 6 ? Number(words[6]) : 0, words.Length > 5 ? Number(words[5]) : 0, 0));
                 }
                 else return false;
                 return true;
@@ -92,6 +96,11 @@ namespace Bowser.Example
             {
                 string me = room.PlayerManager.GetPlayerId(room.PlayerManager.LocalPlayerActorNumber);
                 Console.WriteLine($"blocks of {me}: [{string.Join(", ", Backend?.BlocksOf(me) ?? new List<string>())}]");
+                return true;
+            }
+            if (words[0] == "pref" && words.Length == 3)
+            {
+                PlayerPrefs.SetInt(words[1], int.Parse(words[2]));
                 return true;
             }
             return false;
@@ -180,6 +189,15 @@ namespace Bowser.Example
                 })));
             yield return ("visibility", gameState == null ? null : "visibility: " + string.Join(", ", Object.FindObjectsOfType<ObjectVisibilityData>()
                 .Select(v => $"{v.name}{(v.passVisibilityCheck ? " visible" : "")}{(v.passDistanceCheck ? " near" : "")}{(v.passAllChecks ? " pass" : "")}")));
+            Transform rig = gameState?.MovementManager.GetXrRigTransform();
+            Transform head = Object.FindObjectOfType<CameraManagerData>()?.mainCamera.transform;
+            yield return ("rig", gameState == null ? null : $"rig: {rig.position} yaw {Mathf.RoundToInt(rig.eulerAngles.y) % 360} | camera {head.position} yaw {Mathf.RoundToInt(head.eulerAngles.y) % 360}");
+            LineRenderer beam = GameObject.Find("TeleportBaseObject")?.GetComponentInChildren<LineRenderer>(true);
+            GameObject arrow = GameObject.Find("TeleportArrow(Clone)");
+            yield return ("teleport", gameState == null ? null : "teleport: " + (beam != null && beam.enabled ? $"beam {beam.material?.name}" : "no beam") +
+                (arrow != null ? $" | arrow at {arrow.transform.position} yaw {Mathf.RoundToInt(arrow.transform.eulerAngles.y) % 360}" : ""));
+            yield return ("door", gameState == null ? null : "doors: " + string.Join(", ", Object.FindObjectsOfType<DoorTriggerData>()
+                .Select(d => d.name + (d.highlightGameObject.activeSelf ? " highlighted" : ""))));
             yield return ("grabbables", gameState == null ? null : "grabbables: " + string.Join(", ", Object.FindObjectsOfType<GrabbableData>()
                 .OrderBy(g => g.name).Select(g => $"{g.name} {g.transform.position}" +
                     (g.IsLocallyGrabbed ? $" held by me {g.HeldByHand}" + (g.IsLocalGrabbedWithTwoHands ? " two hands" : "") : "") +

@@ -25,6 +25,10 @@ namespace Bowser {
         public AudioTriggerHandlerData audioTriggerHandlerData;
         public GrabbablePropHandlerData grabbablePropHandlerData;
         public ReturnOnReleaseData[] returnOnReleaseData;
+        public TeleportData teleportData;
+        public SmoothMovementData smoothMovementData;
+        public NavMeshProximityHandler navMeshProximityHandler;
+        public DoorTriggerData[] doorTriggers;
         private NetworkManager networkManager;
         private BowserRouting bowserRouting;
         public IGameState CurrentGameState { get; private set; }
