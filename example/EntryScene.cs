@@ -18,15 +18,13 @@ namespace Bowser.Example
 
             GameObject cameraOffset = new GameObject("CameraOffset");
             Camera mainCamera = Child(cameraOffset, "Main Camera").AddComponent<Camera>();
+            mainCamera.gameObject.AddComponent<UnityEngine.SpatialTracking.TrackedPoseDriver>();
             mainCamera.gameObject.tag = "MainCamera";
             entrypoint.cameraManagerData = new GameObject("CameraManager").AddComponent<CameraManagerData>();
             entrypoint.cameraManagerData.mainCamera = mainCamera;
             entrypoint.cameraManagerData.gameCameraOffset = cameraOffset;
 
-            entrypoint.fadeData = new GameObject("Fade").AddComponent<FadeData>();
-            entrypoint.fadeData.FadePlanePrefab = Prefab("FadePlane");
-            entrypoint.fadeData.FadePlanePrefab.AddComponent<Renderer>();
-            entrypoint.fadeData.localPosition = new Vector3(0, 0, 0.1f);
+            entrypoint.fadeData = NewFadeData();
 
             entrypoint.alertData = new GameObject("Alert").AddComponent<AlertData>();
             GameObject alertMessage = Prefab("AlertMessage");
@@ -77,6 +75,17 @@ namespace Bowser.Example
 
             BuildGrabbables(entrypoint);
             BuildMovement(entrypoint);
+            BuildDebugTools(entrypoint);
+        }
+
+        /// <summary>The fade: its plane (a renderer) 10 cm before the camera.</summary>
+        private static FadeData NewFadeData()
+        {
+            FadeData fadeData = new GameObject("Fade").AddComponent<FadeData>();
+            fadeData.FadePlanePrefab = Prefab("FadePlane");
+            fadeData.FadePlanePrefab.AddComponent<Renderer>();
+            fadeData.localPosition = new Vector3(0, 0, 0.1f);
+            return fadeData;
         }
 
         /// <summary>
@@ -160,34 +169,15 @@ namespace Bowser.Example
             entrypoint.cameraManagerData.gameCameraOffset.transform.SetParent(xrRig.transform, false);
             GameObject mainCamera = entrypoint.cameraManagerData.mainCamera.gameObject;
 
-            entrypoint.teleportData = xrRig.AddComponent<TeleportData>();
-            entrypoint.teleportData.xrRig = xrRig;
-            entrypoint.teleportData.mainCamera = mainCamera;
-            entrypoint.teleportData.arrowPrefab = Prefab("TeleportArrow");
-            entrypoint.teleportData.teleportBeamPrefab = Prefab("TeleportBeam").AddComponent<LineRenderer>();
-            entrypoint.teleportData.beamMaterial = new Material("TeleportBeam");
-            entrypoint.teleportData.badPositionBeamMaterial = new Material("TeleportBeamBadPosition");
-            entrypoint.teleportData.debugRaycastMaterial = new Material("TeleportDebugRaycast");
-            entrypoint.teleportData.angleToHeightCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-            entrypoint.teleportData.bezierCurvePoints = 20;
-            entrypoint.teleportData.teleportTriggersLayerMask = 1 << DoorLayer;
-            entrypoint.layerSettings.teleportBeamLayerMask = (1 << FloorLayer) | (1 << EnvironmentLayer) | (1 << DoorLayer);
+            entrypoint.teleportData = NewTeleportData(xrRig, mainCamera, entrypoint.layerSettings);
 
             entrypoint.smoothMovementData = mainCamera.AddComponent<SmoothMovementData>();
             entrypoint.smoothMovementData.xrRig = xrRig.transform;
             entrypoint.smoothMovementData.mainCamera = mainCamera.transform;
             entrypoint.smoothMovementData.teleportTriggersLayerMask = 1 << DoorLayer;
 
-            entrypoint.navMeshProximityHandler = new GameObject("NavMeshProximityHandler").AddComponent<NavMeshProximityHandler>();
-            typeof(NavMeshProximityHandler).GetField("navMeshDistanceScanOffset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(entrypoint.navMeshProximityHandler, 0.5f);
-
-            GameObject floor = new GameObject("Floor") { layer = FloorLayer };
-            BoxCollider floorCollider = floor.AddComponent<BoxCollider>();
-            floorCollider.center = new Vector3(0, -0.05f, 0);
-            floorCollider.size = new Vector3(10, 0.1f, 10);
-            UnityEngine.AI.NavMesh.ClearAreas();
-            UnityEngine.AI.NavMesh.AddArea(Vector3.zero, 10, 10);
+            entrypoint.navMeshProximityHandler = NewNavMeshProximityHandler();
+            BuildFloor();
 
             DoorTriggerData door = new GameObject("ExitDoor") { layer = DoorLayer }.AddComponent<DoorTriggerData>();
             door.transform.position = new Vector3(-2, 1, 4.5f);
@@ -198,6 +188,44 @@ namespace Bowser.Example
             door.triggerTransform = door.transform;
             door.highlightGameObject = Child(door.gameObject, "Highlight");
             entrypoint.doorTriggers = new[] { door };
+        }
+
+        /// <summary>Teleport on the rig (beam, arrow, the curve of its arc); the beam hits the floor, the walls and the door.</summary>
+        private static TeleportData NewTeleportData(GameObject xrRig, GameObject mainCamera, LayerSettings layerSettings)
+        {
+            TeleportData teleportData = xrRig.AddComponent<TeleportData>();
+            teleportData.xrRig = xrRig;
+            teleportData.mainCamera = mainCamera;
+            teleportData.arrowPrefab = Prefab("TeleportArrow");
+            teleportData.teleportBeamPrefab = Prefab("TeleportBeam").AddComponent<LineRenderer>();
+            teleportData.beamMaterial = new Material("TeleportBeam");
+            teleportData.badPositionBeamMaterial = new Material("TeleportBeamBadPosition");
+            teleportData.debugRaycastMaterial = new Material("TeleportDebugRaycast");
+            teleportData.angleToHeightCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            teleportData.bezierCurvePoints = 20;
+            teleportData.teleportTriggersLayerMask = 1 << DoorLayer;
+            layerSettings.teleportBeamLayerMask = (1 << FloorLayer) | (1 << EnvironmentLayer) | (1 << DoorLayer);
+            return teleportData;
+        }
+
+        /// <summary>The NavMesh scan, starting 0.5 m above the feet.</summary>
+        private static NavMeshProximityHandler NewNavMeshProximityHandler()
+        {
+            NavMeshProximityHandler handler = new GameObject("NavMeshProximityHandler").AddComponent<NavMeshProximityHandler>();
+            typeof(NavMeshProximityHandler).GetField("navMeshDistanceScanOffset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(handler, 0.5f);
+            return handler;
+        }
+
+        /// <summary>A 10×10 m floor around the origin, all of it walkable.</summary>
+        private static void BuildFloor()
+        {
+            GameObject floor = new GameObject("Floor") { layer = FloorLayer };
+            BoxCollider floorCollider = floor.AddComponent<BoxCollider>();
+            floorCollider.center = new Vector3(0, -0.05f, 0);
+            floorCollider.size = new Vector3(10, 0.1f, 10);
+            UnityEngine.AI.NavMesh.ClearAreas();
+            UnityEngine.AI.NavMesh.AddArea(Vector3.zero, 10, 10);
         }
 
         /// <summary>

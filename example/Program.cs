@@ -70,6 +70,7 @@ namespace Bowser.Example
             UnityEngine.XR.XRInput.Reset();
             ClearRecords();
             Scenes.Register();
+            PerformanceWidget = Scenes.NewPerformanceWidget();
             Engine.beforeUpdate += remotePlayers.Service;
             SceneManager.sceneLoaded += (scene, mode) =>
             {
@@ -108,7 +109,7 @@ namespace Bowser.Example
             }
             else if (words[0] == "payload") PrintPayload();
             else if (words[0] == "clearpayload") ((IExitBowserAPI)LobbyApi()).ClearPayloadsForHostGame();
-            else if (!RoomCommand(words) && !Click(words[0]) && !CallApi(words)) Console.WriteLine($"unknown input: {line}");
+            else if (!RoomCommand(words) && !DebugCommand(words) && !Click(words[0]) && !CallApi(words)) Console.WriteLine($"unknown input: {line}");
             Report();
         }
 
@@ -166,7 +167,7 @@ namespace Bowser.Example
                     (routing.enteringBowserInfo.privateRoomCode == null ? "" : $", private code {routing.enteringBowserInfo.privateRoomCode}"));
             }
             lastRouting = routing;
-            foreach ((string key, string text) in RoomLines())
+            foreach ((string key, string text) in RoomLines().Concat(DebugLines()))
             {
                 if (key != "" && lastLines.TryGetValue(key, out string last) && last == text) continue;
                 lastLines[key] = text;

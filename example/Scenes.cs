@@ -23,6 +23,7 @@ namespace Bowser.Example
             Integration.bowserConfig = new BowserConfiguration { bowserDeepLinkDestination = "bowser" };
             SceneManager.RegisterScene(Lobby, BuildLobby);
             SceneManager.RegisterScene(Entrypoint, BuildEntrypoint);
+            SceneManager.RegisterScene(SceneTesterScene, BuildSceneTester);
             SceneManager.RegisterScene(PlayModeTestData.SCENE_NAME, () =>
             {
                 BuildEntrypoint();

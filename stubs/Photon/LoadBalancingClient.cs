@@ -25,6 +25,7 @@ namespace Photon.Realtime
             LocalPlayer = new Player(this, -1, true, new Hashtable());
         }
 
+        public LoadBalancingPeer LoadBalancingPeer { get; } = new LoadBalancingPeer();
         public string AppId { get; set; }
         /// <summary>Clients see each other's rooms when their AppVersion strings are equal.</summary>
         public string AppVersion { get; set; }

@@ -217,6 +217,7 @@ namespace Photon.Realtime
             if (room == null) return false;
             e.Sender = client.session.Actor;
             e.ServerTimestamp = PhotonNetwork.ServerTimestamp;
+            client.LoadBalancingPeer.Count(false, e);
             if (e.Kind == PunEventKind.Instantiate) room.Cached.Add(e);
             else if (e.Kind == PunEventKind.Ownership || e.Kind == PunEventKind.Destroy)
             {
@@ -228,7 +229,12 @@ namespace Photon.Realtime
         }
 
         private static void Deliver(LoadBalancingClient member, ServerRoom room, PunEvent e) =>
-            member.Post(() => { if (member.CurrentRoom?.server == room) member.Receive(e); });
+            member.Post(() =>
+            {
+                if (member.CurrentRoom?.server != room) return;
+                member.LoadBalancingPeer.Count(true, e);
+                member.Receive(e);
+            });
 
         /// <summary>Makes that actor the master; every member, the caller included, gets OnMasterClientSwitched.</summary>
         internal static bool SetMasterClient(LoadBalancingClient client, int actor)

@@ -76,3 +76,45 @@ namespace Photon.Realtime
         public TypedLobby Lobby;
     }
 }
+
+namespace Photon.Realtime
+{
+    using System;
+    using System.Linq;
+    using System.Text;
+    using UnityEngine;
+
+    /// <summary>A client's connection: while its traffic stats are enabled it counts the bytes of the PUN events it sends and gets.</summary>
+    public class LoadBalancingPeer
+    {
+        public bool TrafficStatsEnabled { get; set; }
+        public TrafficStats TrafficStatsIncoming { get; } = new TrafficStats();
+        public TrafficStats TrafficStatsOutgoing { get; } = new TrafficStats();
+
+        internal void Count(bool incoming, Pun.PunEvent e)
+        {
+            if (!TrafficStatsEnabled) return;
+            (incoming ? TrafficStatsIncoming : TrafficStatsOutgoing).TotalPacketBytes += 12 + SizeOf(e.ViewId) + SizeOf(e.Method) + SizeOf(e.Parameters);
+        }
+
+        /// <summary>About the bytes a value takes on the wire (type code and payload).</summary>
+        private static int SizeOf(object value) => value switch
+        {
+            null => 1,
+            bool _ => 2,
+            string s => 3 + Encoding.UTF8.GetByteCount(s),
+            Vector2 _ => 9,
+            Vector3 _ => 13,
+            Quaternion _ => 17,
+            double _ => 9,
+            long _ => 9,
+            Array array => 5 + array.Cast<object>().Sum(SizeOf),
+            _ => 5,
+        };
+    }
+
+    public class TrafficStats
+    {
+        public int TotalPacketBytes { get; internal set; }
+    }
+}

@@ -25,15 +25,16 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
+        /// <summary>With RectTransform among the components, that is the object's transform (as for UI objects).</summary>
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            transform = new Transform();
+            transform = Array.IndexOf(components, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform();
             transform.Attach(this);
             this.components.Add(transform);
             sceneHandle = SceneManagement.SceneManager.ActiveHandle;
             Engine.Register(this);
-            foreach (Type t in components) AddComponent(t);
+            foreach (Type t in components) if (t != typeof(RectTransform)) AddComponent(t);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -75,7 +76,7 @@ namespace UnityEngine
 
         internal GameObject CloneHierarchy(Dictionary<object, object> map)
         {
-            GameObject clone = new GameObject(name) { layer = layer, tag = tag, activeSelfState = activeSelfState };
+            GameObject clone = new GameObject(name, transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]) { layer = layer, tag = tag, activeSelfState = activeSelfState };
             map[this] = clone;
             map[transform] = clone.transform;
             clone.transform.localPosition = transform.localPosition;

@@ -2,10 +2,25 @@
 // Keyboard.current is null unless the host part sets one, whose keys it presses.
 namespace UnityEngine.InputSystem
 {
+    public enum Key { None, Space, A, D, LeftCtrl }
+
     public class KeyControl
     {
-        /// <summary>Host part: whether the key is held.</summary>
-        public bool isPressed { get; set; }
+        private bool pressed;
+        private int pressedInFrame = -1;
+
+        /// <summary>Host part: whether the key is held; pressing it between two frames counts for the next one.</summary>
+        public bool isPressed
+        {
+            get => pressed;
+            set
+            {
+                if (value && !pressed) pressedInFrame = Time.frameCount + 1;
+                pressed = value;
+            }
+        }
+
+        public bool wasPressedThisFrame => pressed && pressedInFrame == Time.frameCount;
     }
 
     public class Keyboard
@@ -16,5 +31,7 @@ namespace UnityEngine.InputSystem
         public KeyControl ctrlKey { get; } = new KeyControl();
         public KeyControl aKey { get; } = new KeyControl();
         public KeyControl dKey { get; } = new KeyControl();
+
+        public KeyControl this[Key key] => key == Key.Space ? spaceKey : key == Key.A ? aKey : key == Key.D ? dKey : key == Key.LeftCtrl ? ctrlKey : null;
     }
 }

@@ -6,8 +6,22 @@ namespace UnityEngine
 {
     public class Material : Object
     {
+        private readonly Dictionary<int, int> integers = new Dictionary<int, int>();
+
         /// <summary>Host part: a material asset of this name.</summary>
         public Material(string name) { this.name = name; }
+
+        public Material(Material source)
+        {
+            name = source.name;
+            shader = source.shader;
+            foreach (KeyValuePair<int, int> pair in source.integers) integers[pair.Key] = pair.Value;
+        }
+
+        public Shader shader { get; set; }
+
+        public void SetInteger(int nameID, int value) => integers[nameID] = value;
+        public int GetInteger(int nameID) => integers.TryGetValue(nameID, out int value) ? value : 0;
     }
 
     public class MeshRenderer : Renderer

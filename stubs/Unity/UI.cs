@@ -32,10 +32,43 @@ namespace UnityEngine
 {
     public class RectTransform : Transform { }
 
+    public enum StereoTargetEyeMask { None, Left, Right, Both }
+
+    public struct Ray
+    {
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            this.origin = origin;
+            this.direction = direction.normalized;
+        }
+
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
+    }
+
+    /// <summary>A pinhole camera looking along its forward, onto a screen of pixelWidth × pixelHeight pixels.</summary>
     public class Camera : Behaviour
     {
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.CompareTag("MainCamera"));
+
+        public float fieldOfView { get; set; } = 60;
+        public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
+        public int pixelWidth => 1920;
+        public int pixelHeight => 1080;
+
+        private float FocalLength => pixelHeight / 2f / (float)System.Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+
+        public Ray ScreenPointToRay(Vector3 position) => new Ray(transform.position,
+            transform.TransformDirection(new Vector3(position.x - pixelWidth / 2f, position.y - pixelHeight / 2f, FocalLength)));
+
+        /// <summary>Screen pixels of a world point; z is its distance in front of the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            if (local.z == 0) return new Vector3(pixelWidth / 2f, pixelHeight / 2f, 0);
+            return new Vector3(pixelWidth / 2f + local.x / local.z * FocalLength, pixelHeight / 2f + local.y / local.z * FocalLength, local.z);
+        }
     }
 
     public class Canvas : Behaviour
@@ -48,9 +81,17 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour { }
 
+    /// <summary>Each frame it has its input module process the input; raycasts over the UI find what its raycasters hit.</summary>
     public class EventSystem : UIBehaviour
     {
         public GameObject currentSelectedGameObject { get; set; }
+        public bool isFocused => Application.isFocused;
+        public bool sendNavigationEvents { get; set; } = true;
+
+        /// <summary>The hits of the scene's raycasters, nearest first (there are no graphic or physics raycasters here).</summary>
+        public void RaycastAll(PointerEventData eventDataCurrentPosition, System.Collections.Generic.List<RaycastResult> raycastResults) => raycastResults.Clear();
+
+        private void Update() => GetComponent<BaseInputModule>()?.Process();
     }
 }
 
@@ -59,15 +100,29 @@ namespace UnityEngine.UI
     using UnityEngine.Events;
     using UnityEngine.EventSystems;
 
+    public struct ColorBlock
+    {
+        public Color normalColor;
+    }
+
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
+        public ColorBlock colors { get; set; }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public float verticalNormalizedPosition { get; set; }
     }
 
     public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        /// <summary>Listeners added at run time are not copied by Instantiate.</summary>
+        internal override void Cloned() => onClick = new ButtonClickedEvent();
     }
 
     public class Toggle : Selectable
@@ -75,6 +130,8 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
         private bool on;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        internal override void Cloned() => onValueChanged = new ToggleEvent();
         public bool isOn
         {
             get => on;
@@ -89,7 +146,12 @@ namespace UnityEngine.UI
 
     public class Graphic : UIBehaviour
     {
+        private static readonly Material defaultMaterial = new Material("Default UI Material");
+        private Material customMaterial;
+
         public Color color { get; set; } = Color.white;
+        public Material material { get => customMaterial ?? defaultMaterial; set => customMaterial = value; }
+        public Material materialForRendering => material;
     }
 
     public class Text : Graphic
@@ -126,8 +188,14 @@ namespace TMPro
         }
 
         public class DropdownEvent : UnityEngine.Events.UnityEvent<int> { }
-        private readonly List<OptionData> options = new List<OptionData>();
+        private List<OptionData> options = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+
+        internal override void Cloned()
+        {
+            options = new List<OptionData>(options);
+            onValueChanged = new DropdownEvent();
+        }
         public void ClearOptions() => options.Clear();
         public void AddOptions(List<OptionData> newOptions) => options.AddRange(newOptions);
     }

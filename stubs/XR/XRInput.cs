@@ -2,6 +2,7 @@
 // connection, tracking, pose, grip/trigger axes and stick the host part sets; connection changes are raised
 // as deviceConnected/deviceDisconnected; haptic impulses sent to a device are recorded. Poses are in the
 // tracking space, whose centre InputTracking.Recenter moves to the headset's place and heading.
+// TrackedPoseDriver (UnityEngine.SpatialTracking) puts a camera at the headset's pose.
 using System;
 using System.Collections.Generic;
 
@@ -122,5 +123,31 @@ namespace UnityEngine.XR
     public static class InputTracking
     {
         public static void Recenter() => XRInput.Recenter();
+    }
+}
+
+namespace UnityEngine.SpatialTracking
+{
+    using UnityEngine.XR;
+
+    /// <summary>
+    /// Stand-in for Unity's tracked pose driver: each frame, before the scripts' Update (as after the input update),
+    /// the headset's tracked pose becomes this object's local pose.
+    /// </summary>
+    public class TrackedPoseDriver : MonoBehaviour
+    {
+        private void OnEnable() => Engine.beforeUpdate += ApplyPose;
+
+        private void OnDisable() => Engine.beforeUpdate -= ApplyPose;
+
+        private void ApplyPose()
+        {
+            InputDevice head = InputDevices.GetDeviceAtXRNode(XRNode.Head);
+            if (!head.TryGetFeatureValue(CommonUsages.isTracked, out bool tracked) || !tracked) return;
+            head.TryGetFeatureValue(CommonUsages.devicePosition, out Vector3 position);
+            head.TryGetFeatureValue(CommonUsages.deviceRotation, out Quaternion rotation);
+            transform.localPosition = position;
+            transform.localRotation = rotation;
+        }
     }
 }

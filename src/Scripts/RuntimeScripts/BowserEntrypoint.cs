@@ -29,6 +29,13 @@ namespace Bowser {
         public SmoothMovementData smoothMovementData;
         public NavMeshProximityHandler navMeshProximityHandler;
         public DoorTriggerData[] doorTriggers;
+        public ProjectSettingsOverrideData projectSettingsOverrideData;
+        public LoadingVisualsData loadingVisualsData;
+        public DebugControllerData debugControllerData;
+        public PerformanceManagerData performanceManagerData;
+        public BowserShaderWarmupData shaderWarmupData;
+        public RoomSignData roomSignData;
+        public GrabSpamDebug grabSpamDebug;
         private NetworkManager networkManager;
         private BowserRouting bowserRouting;
         public IGameState CurrentGameState { get; private set; }

@@ -1,4 +1,5 @@
 using Bowser.Core;
+using Bowser.Platform;
 using BowserAudio;
 using Fidelity.Authentication;
 using Photon.Pun;
@@ -26,7 +27,12 @@ namespace Bowser {
         private readonly BlockManager blockManager;
         private readonly TalkingPlayerHandler talkingPlayerHandler;
         private readonly DoorTriggerHandler doorTriggerHandler;
-        private readonly BowserXR bowserXR;
+        private readonly ProjectSettingsOverride projectSettingsOverride;
+        private readonly LoadingProcessHandler loadingProcessHandler;
+        private readonly DebugController debugController;
+        private readonly PerformanceManager performanceManager;
+        private readonly GrabSpamDebug grabSpamDebug;
+        private readonly string sceneName;
         private bool stopped;
         public PlayerManager PlayerManager { get; }
         public Fade Fade { get; }
@@ -39,6 +45,10 @@ namespace Bowser {
         public IBlockPlayer BlockPlayer { get; }
         public MovementManager MovementManager { get; }
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
+            projectSettingsOverride = new ProjectSettingsOverride(entrypoint.projectSettingsOverrideData);
+            projectSettingsOverride.OverrideHostGameProjectSettings();
+            loadingProcessHandler = new LoadingProcessHandler(networkManager, new LoadingVisualsHandler(entrypoint.loadingVisualsData));
+            sceneName = GetSceneName();
             this.bowserRouting = bowserRouting;
             this.networkManager = networkManager;
             bowserIntegration = entrypoint.bowserIntegration;
@@ -80,12 +90,13 @@ namespace Bowser {
             }
             LocalPlayer = new LocalPlayer(entrypoint.avatarHandlerData.avatarPrefab.gameObject, grabbableHandler, AvatarHandler, Alert,
                 entrypoint.outOfBoundsData, grabbablesLayerMask, networked, entrypoint.spawnPoint);
+            LocalPlayer.AddHandGrabbingBlocker(Handedness.Left, new LoadingProcessHandGrabbingBlocker(loadingProcessHandler));
+            LocalPlayer.AddHandGrabbingBlocker(Handedness.Right, new LoadingProcessHandGrabbingBlocker(loadingProcessHandler));
             objectVisibilityHandler = new ObjectVisibilityHandler(LocalPlayer.PlayerData.headset, entrypoint.objectVisibilityData);
             doorTriggerHandler = new DoorTriggerHandler();
             foreach (DoorTriggerData door in entrypoint.doorTriggers) {
                 doorTriggerHandler.AddInstance(door, () => Exit(IBowserRoomTracking.ExitReason.ExitDoor));
             }
-            bowserXR = new BowserXR(entrypoint.cameraManagerData.mainCamera.transform.parent, entrypoint.cameraManagerData.mainCamera.gameObject);
             Teleport teleport = new Teleport(entrypoint.teleportData, entrypoint.navMeshProximityHandler, doorTriggerHandler, Fade, entrypoint.layerSettings.teleportBeamLayerMask);
             SmoothMovement smoothMovement = new SmoothMovement(entrypoint.smoothMovementData, entrypoint.navMeshProximityHandler, doorTriggerHandler, Fade);
             MovementBlockRequestManager blockRequests = new MovementBlockRequestManager();
@@ -108,7 +119,25 @@ namespace Bowser {
             if (PlayerPrefs.HasKey(MovementManager.SmoothMovementTurnSpeedSettingsKey)) {
                 smoothMovementSettings.SetTurnSpeed((SmoothMovementData.TurnSpeedSetting)PlayerPrefs.GetInt(MovementManager.SmoothMovementTurnSpeedSettingsKey));
             }
+            if (entrypoint.debugControllerData != null) {
+                debugController = new DebugController(entrypoint.debugControllerData, entrypoint.teleportData.xrRig.transform);
+                PlayerManager.AddDebugging(debugController.DebugMenu);
+                Alert.AddDebugging(nameof(Alert), debugController.DebugMenu);
+            }
+            performanceManager = new PerformanceManager();
+            performanceManager.SetPlatform(BowserPlatformUtil.GetPlatformInfo());
+            performanceManager.SetupScene(entrypoint.performanceManagerData, debugController?.DebugMenu, sceneName);
+            new BowserShaderWarmup(entrypoint.shaderWarmupData).WarmupShaders(sceneName);
+            string privateRoomCode = PhotonNetwork.CurrentRoom.CustomProperties[BowserApplication.ROOM_PROP_CODE] as string;
+            new RoomSign(entrypoint.roomSignData, new BowserRoom {
+                photonRoomName = PhotonNetwork.CurrentRoom.Name,
+                privateRoomCode = privateRoomCode,
+                publicRoomNumber = privateRoomCode == null ? PhotonNetwork.CurrentRoom.Name : null
+            });
+            grabSpamDebug = entrypoint.grabSpamDebug;
+            grabSpamDebug.Setup(LocalPlayer);
             networkManager.UnpauseNetworking();
+            loadingProcessHandler.OnSystemsBuilt(LocalPlayer.PlayerData);
         }
         public string GetSceneName() {
             return SceneManager.GetActiveScene().name;
@@ -127,7 +156,9 @@ namespace Bowser {
             highlightHandler.Tick();
             particlePool.Tick();
             objectVisibilityHandler.Tick();
-            bowserXR.Tick();
+            debugController?.Tick();
+            grabSpamDebug.Tick();
+            loadingProcessHandler.Tick();
             MovementManager.Tick();
         }
         public void LateTick() {
@@ -158,6 +189,8 @@ namespace Bowser {
             photonPrefabPool.Stop();
             multiplayerIntegrationManager.Stop();
             PlayerManager.Stop();
+            performanceManager.StopScene(debugController?.DebugMenu, sceneName);
+            projectSettingsOverride.RestoreHostGameProjectSettings();
         }
         public void OnBlockedPlayer(bool blocked) {
             BowserLog.Log(blocked ? "blocked" : "unblocked", this);

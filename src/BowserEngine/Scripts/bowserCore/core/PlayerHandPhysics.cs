@@ -72,7 +72,7 @@ namespace Bowser.Core
         {
             debuggingEnabled = true;
 
-            grabberData.grabbableDebugWidget = grabberData.gameObject.AddComponent<GrabbablesWidget>();
+            grabberData.grabbableDebugWidget = UnityEngine.Object.Instantiate(debugWidgetPrefab);
             grabberData.grabbableDebugWidget.Setup(grabberData);
         }
 

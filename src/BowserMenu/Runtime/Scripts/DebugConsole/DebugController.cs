@@ -1,5 +1,4 @@
 using Bowser;
-using InteractionToolkit;
 
 namespace Bowser
 {

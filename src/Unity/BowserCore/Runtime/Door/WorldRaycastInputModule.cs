@@ -1,4 +1,3 @@
-using VelraZo.XR;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

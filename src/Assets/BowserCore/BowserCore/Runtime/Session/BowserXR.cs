@@ -7,20 +7,26 @@ namespace Bowser {
 
 /// <summary>
 /// Bowser's access to the XR devices: their poses, buttons, sticks and connection, and haptics.
-/// The devices are tracked in the space of the main camera's parent (under the XR rig): an instance
-/// keeps the camera at the headset's pose there, and the poses read here are world poses in that space.
+/// The devices are tracked in the space of the main camera's parent (under the XR rig), or of the tracking
+/// space an instance was made with; the poses read here are world poses. An instance also keeps its camera at
+/// the headset's pose there (as the camera's tracked pose driver does in the entry scene) and can override
+/// the device poses.
 /// </summary>
 public class BowserXR {
     private static readonly Dictionary<XRNode, (Action connected, Action disconnected)> connectionCallbacks = new();
     private static bool listeningForConnections;
     private static Transform trackingSpace;
+    private static IBowserXROverrideDeviceInputs overrideDeviceInputs;
 
     private readonly Transform cameraTransform;
 
-    public BowserXR(Transform trackingSpace, GameObject mainCamera) {
+    public BowserXR(Transform trackingSpace, GameObject mainCamera, IBowserXROverrideDeviceInputs overrideDeviceInputs) {
         BowserXR.trackingSpace = trackingSpace;
+        BowserXR.overrideDeviceInputs = overrideDeviceInputs;
         cameraTransform = mainCamera.transform;
     }
+
+    private static Transform TrackingSpace => trackingSpace != null ? trackingSpace : Camera.main?.transform.parent;
 
     /// <summary>As Unity's tracked pose driver: the camera takes the headset's pose while it is tracked.</summary>
     public void Tick() {
@@ -66,7 +72,8 @@ public class BowserXR {
     /// <summary>The device's world position.</summary>
     public static Vector3 GetDeviceVector3(RGXR_Device device, RGXR_Vector3 kind) {
         Vector3 position = GetFeature(device, CommonUsages.devicePosition);
-        return trackingSpace != null ? trackingSpace.TransformPoint(position) : position;
+        position = TrackingSpace != null ? TrackingSpace.TransformPoint(position) : position;
+        return overrideDeviceInputs?.IsOverrideActive == true ? overrideDeviceInputs.GetDeviceVector3(device, position) : position;
     }
 
     /// <summary>The device's world rotation; identity for no device.</summary>
@@ -75,7 +82,8 @@ public class BowserXR {
             return Quaternion.identity;
         }
         Quaternion rotation = GetFeature(device, CommonUsages.deviceRotation);
-        return trackingSpace != null ? trackingSpace.rotation * rotation : rotation;
+        rotation = TrackingSpace != null ? TrackingSpace.rotation * rotation : rotation;
+        return overrideDeviceInputs?.IsOverrideActive == true ? overrideDeviceInputs.GetDeviceQuaternion(device, rotation) : rotation;
     }
 
     public static Quaternion GetDeviceQuaternion(RGXR_Device device) {

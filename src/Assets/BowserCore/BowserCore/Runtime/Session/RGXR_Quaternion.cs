@@ -2,7 +2,8 @@ namespace Bowser {
 
 public enum RGXR_Quaternion {
     DeviceRotation,
-    Device = DeviceRotation
+    Device = DeviceRotation,
+    PoseRotation = DeviceRotation
 }
 
 }

@@ -2,7 +2,8 @@ namespace Bowser {
 
 public enum RGXR_Vector3 {
     DevicePosition,
-    Device = DevicePosition
+    Device = DevicePosition,
+    PosePosition = DevicePosition
 }
 
 }
