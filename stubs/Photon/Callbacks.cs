@@ -1,5 +1,5 @@
 // Stand-in for Photon Realtime's callback interfaces (connection, lobby, matchmaking, in-room) and PUN's
-// ownership and view callbacks.
+// ownership and view callbacks (controller and owner changes).
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 
@@ -63,5 +63,11 @@ namespace Photon.Pun
     public interface IOnPhotonViewControllerChange : IPhotonViewCallback
     {
         void OnControllerChange(Player newController, Player previousController);
+    }
+
+    /// <summary>Called on a view's callback targets when its owner changes (a scene view's owner is the master client).</summary>
+    public interface IOnPhotonViewOwnerChange : IPhotonViewCallback
+    {
+        void OnOwnerChange(Player newOwner, Player previousOwner);
     }
 }

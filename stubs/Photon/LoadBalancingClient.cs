@@ -41,6 +41,8 @@ namespace Photon.Realtime
         /// <summary>Host side: the PUN events (RPCs, ...) this client received; PhotonNetwork's own client hands them to its views instead.</summary>
         public readonly List<Pun.PunEvent> Received = new List<Pun.PunEvent>();
         internal Action<Pun.PunEvent> receive;
+        /// <summary>PhotonNetwork's own client: its views follow a master switch (new, previous master).</summary>
+        internal Action<Player, Player> masterSwitched;
 
         /// <summary>Host side: the last serialized values this client received for each view.</summary>
         public readonly Dictionary<int, Pun.PunEvent> Serialized = new Dictionary<int, Pun.PunEvent>();
@@ -147,6 +149,13 @@ namespace Photon.Realtime
                 try { call(typed); }
                 catch (Exception e) { Debug.LogException(e); }
             }
+        }
+
+        /// <summary>The room's master switched (its MasterClientId is set): the views are told, then the callback targets.</summary>
+        internal void MasterClientSwitched(Player newMaster, Player previousMaster)
+        {
+            masterSwitched?.Invoke(newMaster, previousMaster);
+            Fire<IInRoomCallbacks>(t => t.OnMasterClientSwitched(newMaster));
         }
 
         internal void PostJoined(Room room, int actorNumber, bool created) => Post(() =>

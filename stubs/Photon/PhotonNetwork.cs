@@ -49,8 +49,9 @@ namespace Photon.Pun
             LoadBalancingClient client = NetworkingClient;
             if (!offlineMode) return PhotonServer.SetMasterClient(client, masterClientPlayer.ActorNumber);
             if (client.CurrentRoom == null) return false;
+            Player previous = client.CurrentRoom.GetPlayer(client.CurrentRoom.MasterClientId);
             client.CurrentRoom.MasterClientId = masterClientPlayer.ActorNumber;
-            client.Post(() => client.Fire<IInRoomCallbacks>(t => t.OnMasterClientSwitched(masterClientPlayer)));
+            client.Post(() => client.MasterClientSwitched(masterClientPlayer, previous));
             return true;
         }
 
@@ -200,7 +201,7 @@ namespace Photon.Pun
         internal static void ResetForHost()
         {
             Engine.beforeUpdate -= Dispatch;
-            NetworkingClient = new LoadBalancingClient(ConnectionProtocol.Udp) { posted = Hook, receive = PhotonView.Receive };
+            NetworkingClient = new LoadBalancingClient(ConnectionProtocol.Udp) { posted = Hook, receive = PhotonView.Receive, masterSwitched = PhotonView.MasterSwitched };
             PhotonServerSettings = ScriptableObject.CreateInstance<ServerSettings>();
             PrefabPool = new DefaultPool();
             offlineMode = false;

@@ -170,7 +170,7 @@ namespace Photon.Realtime
                 member.Fire<IInRoomCallbacks>(t => t.OnPlayerLeftRoom(player));
                 if (!masterSwitched) return;
                 view.MasterClientId = master;
-                member.Fire<IInRoomCallbacks>(t => t.OnMasterClientSwitched(view.GetPlayer(master)));
+                member.MasterClientSwitched(view.GetPlayer(master), player);
             });
             RoomChanged(room);
         }
@@ -238,8 +238,9 @@ namespace Photon.Realtime
             room.MasterClientId = actor;
             ToMembers(room, null, (member, view) =>
             {
+                Player previous = view.GetPlayer(view.MasterClientId);
                 view.MasterClientId = actor;
-                member.Fire<IInRoomCallbacks>(t => t.OnMasterClientSwitched(view.GetPlayer(actor)));
+                member.MasterClientSwitched(view.GetPlayer(actor), previous);
             });
             return true;
         }

@@ -3,7 +3,8 @@
 // and each client applies them when it is serviced: an RPC calls the [PunRPC] method of that name on the
 // view's GameObject (RpcTarget.All runs on the sender at once), an instantiation takes the prefab from
 // PhotonNetwork.PrefabPool, serialized values are read by the observed components of views that are not
-// the client's own, an ownership change calls the ownership and controller callbacks.
+// the client's own, an ownership change calls the ownership, owner and controller callbacks; a master switch
+// calls the owner callbacks of the views that pass to the new master.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,10 +87,29 @@ namespace Photon.Pun
             int previousOwner = ownerActorNr, previousController = ControllerActorNr;
             ownerActorNr = newOwnerId;
             PhotonNetwork.NetworkingClient.Fire<IPunOwnershipCallbacks>(t => t.OnOwnershipTransfered(this, room?.GetPlayer(previousOwner)));
+            if (newOwnerId != previousOwner) OwnerChanged(room?.GetPlayer(newOwnerId), room?.GetPlayer(previousOwner));
             if (ControllerActorNr == previousController) return;
             foreach (IOnPhotonViewControllerChange target in callbackTargets.OfType<IOnPhotonViewControllerChange>().ToArray())
             {
                 target.OnControllerChange(room?.GetPlayer(ControllerActorNr), room?.GetPlayer(previousController));
+            }
+        }
+
+        private void OwnerChanged(Player newOwner, Player previousOwner)
+        {
+            foreach (IOnPhotonViewOwnerChange target in callbackTargets.OfType<IOnPhotonViewOwnerChange>().ToArray())
+            {
+                target.OnOwnerChange(newOwner, previousOwner);
+            }
+        }
+
+        /// <summary>PhotonNetwork's client: the master switched; scene views (owner 0) and views whose owner left are the new master's now.</summary>
+        internal static void MasterSwitched(Player newMaster, Player previousMaster)
+        {
+            if (newMaster == null || newMaster.ActorNumber == previousMaster?.ActorNumber) return;
+            foreach (PhotonView view in Live().Where(v => v.ownerActorNr == 0 || v.Owner == null))
+            {
+                view.OwnerChanged(newMaster, previousMaster);
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's renderers and material property blocks: nothing is drawn; the values a script
-// sets on a renderer are kept so that they can be read back.
+// sets on a renderer are kept so that they can be read back, by name or by Shader.PropertyToID's id.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -33,10 +33,32 @@ namespace UnityEngine
         public void SetInt(string name, int value) => values[name] = value;
         public int GetInt(string name) => values.TryGetValue(name, out object v) && v is int i ? i : 0;
 
+        public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
+        public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
+
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             values.Clear();
             foreach (KeyValuePair<string, object> pair in other.values) values[pair.Key] = pair.Value;
         }
+    }
+
+    /// <summary>Shader property names by the ids Unity gives them (one id a name, the same for the whole run).</summary>
+    public static class Shader
+    {
+        private static readonly List<string> names = new List<string>();
+
+        public static int PropertyToID(string name)
+        {
+            int id = names.IndexOf(name);
+            if (id < 0)
+            {
+                id = names.Count;
+                names.Add(name);
+            }
+            return id;
+        }
+
+        internal static string NameOf(int nameID) => nameID >= 0 && nameID < names.Count ? names[nameID] : "#" + nameID;
     }
 }

@@ -29,6 +29,8 @@ namespace Bowser {
         public SmoothMovementData smoothMovementData;
         public NavMeshProximityHandler navMeshProximityHandler;
         public DoorTriggerData[] doorTriggers;
+        public SeatSystem.SeatingSlotHandlerData seatingSlotHandlerData;
+        public SeatSystem.SlotOwnershipManagerData slotOwnershipManagerData;
         private NetworkManager networkManager;
         private BowserRouting bowserRouting;
         public IGameState CurrentGameState { get; private set; }

@@ -1,4 +1,5 @@
 using Bowser.Core;
+using Bowser.SeatSystem;
 using BowserAudio;
 using Fidelity.Authentication;
 using Photon.Pun;
@@ -38,6 +39,8 @@ namespace Bowser {
         public IMuteManager MuteManager => muteManager;
         public IBlockPlayer BlockPlayer { get; }
         public MovementManager MovementManager { get; }
+        public SeatingSlotHandler SeatingSlotHandler { get; }
+        public SlotOwnershipManager SlotOwnershipManager { get; }
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
             this.bowserRouting = bowserRouting;
             this.networkManager = networkManager;
@@ -72,8 +75,9 @@ namespace Bowser {
             }
             highlightHandler = new HighlightHandler();
             particlePool = new BowserParticlePool(entrypoint.particlePoolData);
+            AudioTriggerHandler audioTriggerHandler = new AudioTriggerHandler(entrypoint.audioTriggerHandlerData);
             grabbableHandler = new GrabbableHandler(AvatarHandler, highlightHandler, particlePool, new GrabbableTracking(), NetworkHeartbeatManager,
-                new AudioTriggerHandler(entrypoint.audioTriggerHandlerData), grabbablesLayerMask, networked);
+                audioTriggerHandler, grabbablesLayerMask, networked);
             new GrabbablePropHandler(entrypoint.grabbablePropHandlerData, grabbableHandler);
             foreach (ReturnOnReleaseData returnOnReleaseData in entrypoint.returnOnReleaseData) {
                 new ReturnOnReleaseLogic(returnOnReleaseData, returnOnReleaseData.GetComponent<GrabbableData>());
@@ -108,6 +112,9 @@ namespace Bowser {
             if (PlayerPrefs.HasKey(MovementManager.SmoothMovementTurnSpeedSettingsKey)) {
                 smoothMovementSettings.SetTurnSpeed((SmoothMovementData.TurnSpeedSetting)PlayerPrefs.GetInt(MovementManager.SmoothMovementTurnSpeedSettingsKey));
             }
+            SeatingSlotHandler = new SeatingSlotHandler(entrypoint.seatingSlotHandlerData, grabbableHandler, MovementManager, CameraManager, audioTriggerHandler, LocalPlayer);
+            SlotOwnershipManager = new SlotOwnershipManager(entrypoint.slotOwnershipManagerData, PlayerManager, SeatingSlotHandler);
+            CameraManager.OnStandingChanged(PlayerPrefs.GetInt(SitStandingSettings.SitStandingSettingsKey, 0) == (int)SitStandingMode.Standing);
             networkManager.UnpauseNetworking();
         }
         public string GetSceneName() {
@@ -129,6 +136,7 @@ namespace Bowser {
             objectVisibilityHandler.Tick();
             bowserXR.Tick();
             MovementManager.Tick();
+            SeatingSlotHandler.Tick();
         }
         public void LateTick() {
             if (stopped) {
@@ -151,6 +159,8 @@ namespace Bowser {
             objectVisibilityHandler.End();
             blockManager?.Stop();
             muteManager.Stop();
+            SlotOwnershipManager.Stop();
+            SeatingSlotHandler.Stop();
             LocalPlayer.Stop();
             doorTriggerHandler.Stop();
             grabbableHandler.Stop();

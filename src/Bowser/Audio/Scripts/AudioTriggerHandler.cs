@@ -1,14 +1,15 @@
 using Bowser;
 using Bowser.Core;
+using Bowser.SeatSystem;
 using UnityEngine;
 
 namespace BowserAudio
 {
     /// <summary>
     /// Plays the sounds of grabbing, of dropped grabbables hitting something (louder the faster they hit), by the
-    /// identifier the object names, at the object.
+    /// identifier the object names, at the object; and the sounds of sitting down on and standing up from a chair.
     /// </summary>
-    public class AudioTriggerHandler : IGrabbableTriggerHandler
+    public class AudioTriggerHandler : IGrabbableTriggerHandler, ISeatingTriggerHandler
     {
         private readonly AudioTriggerHandlerData data;
 
@@ -25,6 +26,16 @@ namespace BowserAudio
         public void OnDroppedGrabbableHitObject(Transform transform, string identifier, Collider hitObject, float grabbableVelocity)
         {
             Play(identifier, transform.position, Mathf.Clamp01(grabbableVelocity / data.fullVolumeHitVelocity));
+        }
+
+        public void OnPlayerSatDown(Transform chairTransform, string identifier)
+        {
+            Play(identifier, chairTransform.position, 1f);
+        }
+
+        public void OnPlayerStoodUp(Transform chairTransform, string identifier)
+        {
+            Play(identifier, chairTransform.position, 1f);
         }
 
         private void Play(string identifier, Vector3 position, float volume)

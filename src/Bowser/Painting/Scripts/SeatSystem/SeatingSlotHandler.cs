@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Bowser.Core;
 using Bowser.Interaction;
 using BowserAudio;
-using BowserXR;
 using TMPro;
 using UnityEngine;
 
@@ -260,7 +259,7 @@ namespace Bowser.SeatSystem
 
             localPlayerSeatedAtSlot = slotIndex;
             localPlayerSeatedAtGroup = groupIndex;
-            this.movementManager.ForceMoveAndTurnDisabled(true);
+            this.movementManager.ForceMoveAndTurnDisabled(true, true);
 
             this.localPlayer.DropAllGrabbables();
             SeatingSlotData seat = seatingGroups[groupIndex].seats[slotIndex];
@@ -292,7 +291,7 @@ namespace Bowser.SeatSystem
 
             Transform exitPosition = seat.exitPosition;
             movementManager.TeleportCameraTo(exitPosition.position, exitPosition.rotation);
-            movementManager.ForceMoveAndTurnDisabled(false);
+            movementManager.ForceMoveAndTurnDisabled(false, false);
 
             SetSeatAbandonButtonEnabledIfNeeded(groupIndex, slotIndex, true);
 

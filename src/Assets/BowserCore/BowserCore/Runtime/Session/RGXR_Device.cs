@@ -15,9 +15,11 @@ public enum RGXR_Device {
     LeftController = 2,
     Left = LeftController,
     LeftHand = LeftController,
+    LEFT_CONTROLLER = LeftController,
     RightController = 3,
     Right = RightController,
     RightHand = RightController,
+    RIGHT_CONTROLLER = RightController,
 }
 
 }

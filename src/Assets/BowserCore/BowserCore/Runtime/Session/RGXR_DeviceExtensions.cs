@@ -12,6 +12,11 @@ public static class RGXR_DeviceExtensions {
                 return device;
         }
     }
+
+    /// <summary>The device's stick, as BowserXR.GetDeviceVector2 reads it.</summary>
+    public static UnityEngine.Vector2 GetDeviceVector2(this RGXR_Device device, RGXR_Vector2 kind) {
+        return BowserXR.GetDeviceVector2(device, kind);
+    }
 }
 
 }

@@ -1,7 +1,8 @@
 namespace Bowser {
 
 public enum RGXR_Vector2 {
-    Stick
+    Stick,
+    JOYSTICK = Stick
 }
 
 }

@@ -1,0 +1,18 @@
+using System;
+using UnityEngine.UI;
+
+namespace Bowser.Interaction
+{
+    /// <summary>
+    /// A button on a world-space canvas that tells its listeners which button was clicked.
+    /// </summary>
+    public class WorldSpaceButton : Button
+    {
+        public event Action<WorldSpaceButton> OnClicked;
+
+        private void Awake()
+        {
+            onClick.AddListener(() => OnClicked?.Invoke(this));
+        }
+    }
+}
