@@ -77,6 +77,7 @@ namespace Bowser.Example
 
             BuildGrabbables(entrypoint);
             BuildMovement(entrypoint);
+            BuildSeats(entrypoint);
         }
 
         /// <summary>
@@ -116,6 +117,7 @@ namespace Bowser.Example
             {
                 new BowserAudio.AudioTriggerHandlerData.IdentifiedClip { identifier = "grab", clip = new AudioClip { name = "grab.wav" } },
                 new BowserAudio.AudioTriggerHandlerData.IdentifiedClip { identifier = "drop", clip = new AudioClip { name = "drop.wav" } },
+                new BowserAudio.AudioTriggerHandlerData.IdentifiedClip { identifier = "sit", clip = new AudioClip { name = "sit.wav" } },
             };
         }
 
@@ -198,6 +200,65 @@ namespace Bowser.Example
             door.triggerTransform = door.transform;
             door.highlightGameObject = Child(door.gameObject, "Highlight");
             entrypoint.doorTriggers = new[] { door };
+        }
+
+        /// <summary>
+        /// Two chairs of one seating group side by side before the table, grabbable on the grabbables layer: chair 0 (left)
+        /// with a nameplate and the abandon button abandonSeat0, chair 1 (right) without; the hold-to-rise bar; standing up
+        /// when the seated head moves over 0.5 m; the seats' scene view (ViewID 3) observing the proxy the slot owners are
+        /// written to, chair hopping allowed.
+        /// </summary>
+        private static void BuildSeats(BowserEntrypoint entrypoint)
+        {
+            Bowser.SeatSystem.SeatingSlotData Chair(string name, float x, bool namePlate)
+            {
+                GameObject chair = new GameObject(name) { layer = GrabbablesLayer };
+                chair.transform.position = new Vector3(x, 0, -1);
+                BoxCollider box = chair.AddComponent<BoxCollider>();
+                box.center = new Vector3(0, 0.5f, 0);
+                box.size = new Vector3(0.5f, 1, 0.5f);
+                Bowser.SeatSystem.SeatingSlotData seat = chair.AddComponent<Bowser.SeatSystem.SeatingSlotData>();
+                seat.slotGrabTrigger = chair.AddComponent<GrabTriggerData>();
+                seat.seatedPosition = Child(chair, "Seated").transform;
+                seat.seatedPosition.localPosition = new Vector3(0, 1.2f, 0);
+                seat.exitPosition = Child(chair, "Exit").transform;
+                seat.exitPosition.localPosition = new Vector3(0, 0, -0.8f);
+                seat.leaveTime = 1;
+                seat.minMagnitudeToLeave = 0.5f;
+                seat.audioIdentifier = "sit";
+                seat.useExitButtonAndNameplate = namePlate;
+                if (namePlate)
+                {
+                    seat.namePlateObject = Child(chair, "NamePlate");
+                    seat.namePlateObject.transform.localPosition = new Vector3(0, 1.8f, 0);
+                    seat.namePlate = Child(seat.namePlateObject, "Name").AddComponent<TextMeshPro>();
+                    seat.abandonSeatButton = Child(chair, "abandonSeat0").AddComponent<Bowser.Interaction.WorldSpaceButton>();
+                }
+                return seat;
+            }
+
+            Bowser.SeatSystem.SeatingSlotHandlerData seats = new GameObject("SeatingSlots").AddComponent<Bowser.SeatSystem.SeatingSlotHandlerData>();
+            seats.seatingGroups = new[]
+            {
+                new Bowser.SeatSystem.SeatingGroup { seats = new[] { Chair("Chair0", -0.6f, true), Chair("Chair1", 0.6f, false) } },
+            };
+            seats.holdToRiseVisuals = new GameObject("HoldToRise").AddComponent<Bowser.SeatSystem.HoldToRiseData>();
+            seats.holdToRiseVisuals.visualRoot = Child(seats.holdToRiseVisuals.gameObject, "Visuals");
+            seats.holdToRiseVisuals.progressBarRenderer = Child(seats.holdToRiseVisuals.visualRoot, "ProgressBar").AddComponent<Renderer>();
+            seats.holdToRiseVisuals.cameraDistance = 0.5f;
+            seats.holdToRiseVisuals.maxSpeed = 0.1f;
+            seats.localAutoExitSeatWhenPlayerMoves = true;
+            seats.localMaxHorisontalPlayerMovement = 0.5f;
+            entrypoint.seatingSlotHandlerData = seats;
+
+            GameObject owners = new GameObject("SeatOwners");
+            Bowser.SeatSystem.SlotOwnershipManagerData ownersData = owners.AddComponent<Bowser.SeatSystem.SlotOwnershipManagerData>();
+            ownersData.photonView = owners.AddComponent<PhotonView>();
+            ownersData.photonView.ViewID = 3;
+            ownersData.observableProxy = owners.AddComponent<PhotonObservableProxy>();
+            ownersData.photonView.ObservedComponents = new System.Collections.Generic.List<Component> { ownersData.observableProxy };
+            ownersData.enableSlotsHopping = true;
+            entrypoint.slotOwnershipManagerData = ownersData;
         }
 
         /// <summary>

@@ -18,6 +18,10 @@
 using System;
 //   xr left|right stick <x> <y>            that controller's stick is held there (0 0: centred)
 //   pref <key> <int>                       PlayerPrefs.SetInt, read when the next room starts (e.g. Bowser.MovementType 2)
+//   player seat|unseat <actor> <group> <slot>   that remote player asks the room's master for that chair / leaves it
+//                                          (its BowserRequestSlotRPC / BowserLeaveSlotRPC to all); abandonSeat0 clicks chair 0's
+//                                          abandon button while it shows; pref Bowser.StandingMode 1 (Sitting) for the next room
+// The seats line shows each chair's owner and what it shows, whether I sit (and movement off), and the hold-to-rise bar.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -70,6 +74,11 @@ namespace Bowser.Example
                 && GameObject.Find(words[3])?.GetComponent<GrabbableData>() is GrabbableData grabbable)
             {
                 remotePlayers.Grabbable(words[1], words[2], grabbable, words.ElementAtOrDefault(4) == "left" ? RGXR_Device.LeftController : RGXR_Device.RightController);
+                return true;
+            }
+            if (words[0] == "player" && (words[1] == "seat" || words[1] == "unseat") && words.Length == 5)
+            {
+                remotePlayers.Seat(words[1] == "seat", words[2], int.Parse(words[3]), int.Parse(words[4]));
                 return true;
             }
             if (GameState is BowserGameState gameState && words.Length >= 2 && Actor(gameState, words[1]) is int actor)
@@ -203,6 +212,7 @@ namespace Bowser.Example
                     (g.IsLocallyGrabbed ? $" held by me {g.HeldByHand}" + (g.IsLocalGrabbedWithTwoHands ? " two hands" : "") : "") +
                     (g.IsRemoteGrabbed ? $" held by #{g.remoteHeldBy} {g.HeldByHand}" : "") +
                     (g.rigidBody.isKinematic ? " kinematic" : "") + (g.highlightData.IsHighlighted ? " highlight" : ""))));
+            yield return ("seats", gameState == null ? null : Seats(gameState));
             foreach (string line in New("sound", AudioSource.PlayedAtPoint.Select(s => $"{s.clip} at {s.position} volume {s.volume:0.00}"))) yield return ("", line);
             foreach (XRNode node in devices.Values)
             {
@@ -210,6 +220,34 @@ namespace Bowser.Example
             }
             foreach (string line in New("telemetry", Fidelity.Telemetry.Tracking.TrackingService.Sent
                 .Select(e => e.Name + string.Concat(e.Parameters.Select(p => $" {p.Key}={p.Value}"))))) yield return ("", line);
+        }
+
+        /// <summary>
+        /// The chairs' owners (name or free) and what each shows (nameplate text, grabbable, abandon button), then whether
+        /// I sit, movement off, and the hold-to-rise bar's progress while it shows.
+        /// </summary>
+        private static string Seats(BowserGameState gameState)
+        {
+            SeatSystem.SeatingSlotHandlerData data = Object.FindObjectOfType<SeatSystem.SeatingSlotHandlerData>();
+            List<string> chairs = new List<string>();
+            string me = "standing";
+            for (int g = 0; g < data.seatingGroups.Length; g++)
+            {
+                for (int i = 0; i < data.seatingGroups[g].seats.Length; i++)
+                {
+                    SeatSystem.SeatingSlotData seat = data.seatingGroups[g].seats[i];
+                    int owner = gameState.SlotOwnershipManager.GetOwnerOfSlot(g, i);
+                    chairs.Add($"{g}.{i} " + (owner == SeatSystem.SlotOwnershipManager.VACANT ? "free" : gameState.PlayerManager.GetPlayerName(owner)) +
+                        (seat.useExitButtonAndNameplate && seat.namePlateObject.activeSelf ? $" plate \"{seat.namePlate.text}\"" : "") +
+                        (seat.slotGrabTrigger.enabled ? " grabbable" : "") +
+                        (seat.useExitButtonAndNameplate && seat.abandonSeatButton.gameObject.activeSelf ? $" {seat.abandonSeatButton.name}" : ""));
+                    if (gameState.SeatingSlotHandler.IsLocalPlayerSeatedAt(g, i)) me = $"seated {g}.{i}";
+                }
+            }
+            MaterialPropertyBlock bar = new MaterialPropertyBlock();
+            data.holdToRiseVisuals.progressBarRenderer.GetPropertyBlock(bar);
+            return $"seats: {string.Join(", ", chairs)} | me: {me}" + (gameState.MovementManager.IsMovementDisabled ? " movement off" : "") +
+                (data.holdToRiseVisuals.visualRoot.activeSelf ? $" | rising {bar.GetFloat("_Progress"):0.0}" : "");
         }
 
         private static readonly Dictionary<string, int> printed = new Dictionary<string, int>();

@@ -5,6 +5,8 @@
 // it owns, it gives it unless it holds it, as a Bowser client does.
 // Told to block or unblock, it sends the entry scene's BlockManager view BowserBlockedPlayerRPC naming the
 // local player; the BowserBlockedPlayerRPCs it receives are printed.
+// Told to take or leave a chair, it sends the seats view's request or leave RPC; the seat owners it receives
+// through that view's stream are printed when they change.
 using System.Collections.Generic;
 using System.Linq;
 using Bowser.Core;
@@ -24,6 +26,7 @@ namespace Bowser.Example
         private readonly HashSet<(LoadBalancingClient, int)> held = new HashSet<(LoadBalancingClient, int)>();
         private readonly Dictionary<LoadBalancingClient, int> answered = new Dictionary<LoadBalancingClient, int>();
         private readonly Dictionary<LoadBalancingClient, int> seenEvents = new Dictionary<LoadBalancingClient, int>();
+        private readonly Dictionary<LoadBalancingClient, string> seenOwners = new Dictionary<LoadBalancingClient, string>();
         private float nextHeartbeat;
         private int joined;
 
@@ -34,6 +37,7 @@ namespace Bowser.Example
                 client.Service();
                 AnswerOwnershipRequests(client);
                 PrintBlockRpcs(client);
+                PrintSeatOwners(client);
             }
             NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
             if (heartbeat == null || Time.time < nextHeartbeat) return;
@@ -122,6 +126,25 @@ namespace Bowser.Example
             object[] Pose(Vector3 offset) => new object[] { position + rotation * offset, Vector3.zero, rotation };
             client.SendSerialized(avatarViews[client], Pose(Vector3.zero), new object[0], Pose(new Vector3(0, 1.6f, 0)),
                 Pose(new Vector3(-0.3f, 1, 0.2f)), Pose(new Vector3(0.3f, 1, 0.2f)));
+        }
+
+        /// <summary>seat: asks the master for that chair (BowserRequestSlotRPC to all, as a Bowser client does); else leaves it.</summary>
+        public void Seat(bool seat, string actor, int group, int slot)
+        {
+            if (!(InOurRoom(actor) is LoadBalancingClient client)) return;
+            SeatSystem.SlotOwnershipManagerData seats = Object.FindObjectOfType<SeatSystem.SlotOwnershipManagerData>();
+            client.SendRpc(seats.photonView.ViewID, seat ? nameof(seats.BowserRequestSlotRPC) : nameof(seats.BowserLeaveSlotRPC), RpcTarget.All, group, slot);
+        }
+
+        /// <summary>Prints the seat owners this remote player last received through the seats view's stream, when they change.</summary>
+        private void PrintSeatOwners(LoadBalancingClient client)
+        {
+            SeatSystem.SlotOwnershipManagerData seats = Object.FindObjectOfType<SeatSystem.SlotOwnershipManagerData>();
+            if (seats == null || !client.Serialized.TryGetValue(seats.photonView.ViewID, out PunEvent e) || !(e.Parameters[0] is object[] owners)) return;
+            string text = string.Join(", ", owners);
+            if (seenOwners.TryGetValue(client, out string seen) && seen == text) return;
+            seenOwners[client] = text;
+            System.Console.WriteLine($"player #{client.LocalPlayer.ActorNumber} got seat owners [{text}] from #{e.Sender}");
         }
 
         private void AnswerOwnershipRequests(LoadBalancingClient client)
