@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public class Shader : Object
     {
-        private static readonly Dictionary<string, int> propertyIds = new Dictionary<string, int>();
+        private static readonly List<string> propertyNames = new List<string>();
 
         /// <summary>Host part: a shader of this name that the device does or does not support.</summary>
         public Shader(string name, bool isSupported = true)
@@ -18,12 +18,19 @@ namespace UnityEngine
 
         public bool isSupported { get; }
 
-        /// <summary>The same number for the same property name, in this process.</summary>
+        /// <summary>The same number for the same property name, for the whole run.</summary>
         public static int PropertyToID(string name)
         {
-            if (!propertyIds.TryGetValue(name, out int id)) propertyIds[name] = id = propertyIds.Count + 1;
+            int id = propertyNames.IndexOf(name);
+            if (id < 0)
+            {
+                id = propertyNames.Count;
+                propertyNames.Add(name);
+            }
             return id;
         }
+
+        internal static string NameOf(int id) => propertyNames[id];
     }
 
     public class Mesh : Object { }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's renderers and material property blocks: nothing is drawn; the values a script
-// sets on a renderer are kept so that they can be read back.
+// sets on a renderer are kept so that they can be read back, by name or by Shader.PropertyToID's id.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -32,6 +32,9 @@ namespace UnityEngine
         public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0;
         public void SetInt(string name, int value) => values[name] = value;
         public int GetInt(string name) => values.TryGetValue(name, out object v) && v is int i ? i : 0;
+
+        public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
+        public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {

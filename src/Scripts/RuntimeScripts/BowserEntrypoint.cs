@@ -36,6 +36,8 @@ namespace Bowser {
         public BowserShaderWarmupData shaderWarmupData;
         public RoomSignData roomSignData;
         public GrabSpamDebug grabSpamDebug;
+        public SeatSystem.SeatingSlotHandlerData seatingSlotHandlerData;
+        public SeatSystem.SlotOwnershipManagerData slotOwnershipManagerData;
         private NetworkManager networkManager;
         private BowserRouting bowserRouting;
         public IGameState CurrentGameState { get; private set; }

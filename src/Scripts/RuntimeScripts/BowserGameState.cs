@@ -1,5 +1,6 @@
 using Bowser.Core;
 using Bowser.Platform;
+using Bowser.SeatSystem;
 using BowserAudio;
 using Fidelity.Authentication;
 using Photon.Pun;
@@ -44,6 +45,8 @@ namespace Bowser {
         public IMuteManager MuteManager => muteManager;
         public IBlockPlayer BlockPlayer { get; }
         public MovementManager MovementManager { get; }
+        public SeatingSlotHandler SeatingSlotHandler { get; }
+        public SlotOwnershipManager SlotOwnershipManager { get; }
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
             projectSettingsOverride = new ProjectSettingsOverride(entrypoint.projectSettingsOverrideData);
             projectSettingsOverride.OverrideHostGameProjectSettings();
@@ -82,8 +85,9 @@ namespace Bowser {
             }
             highlightHandler = new HighlightHandler();
             particlePool = new BowserParticlePool(entrypoint.particlePoolData);
+            AudioTriggerHandler audioTriggerHandler = new AudioTriggerHandler(entrypoint.audioTriggerHandlerData);
             grabbableHandler = new GrabbableHandler(AvatarHandler, highlightHandler, particlePool, new GrabbableTracking(), NetworkHeartbeatManager,
-                new AudioTriggerHandler(entrypoint.audioTriggerHandlerData), grabbablesLayerMask, networked);
+                audioTriggerHandler, grabbablesLayerMask, networked);
             new GrabbablePropHandler(entrypoint.grabbablePropHandlerData, grabbableHandler);
             foreach (ReturnOnReleaseData returnOnReleaseData in entrypoint.returnOnReleaseData) {
                 new ReturnOnReleaseLogic(returnOnReleaseData, returnOnReleaseData.GetComponent<GrabbableData>());
@@ -119,6 +123,9 @@ namespace Bowser {
             if (PlayerPrefs.HasKey(MovementManager.SmoothMovementTurnSpeedSettingsKey)) {
                 smoothMovementSettings.SetTurnSpeed((SmoothMovementData.TurnSpeedSetting)PlayerPrefs.GetInt(MovementManager.SmoothMovementTurnSpeedSettingsKey));
             }
+            SeatingSlotHandler = new SeatingSlotHandler(entrypoint.seatingSlotHandlerData, grabbableHandler, MovementManager, CameraManager, audioTriggerHandler, LocalPlayer);
+            SlotOwnershipManager = new SlotOwnershipManager(entrypoint.slotOwnershipManagerData, PlayerManager, SeatingSlotHandler);
+            CameraManager.OnStandingChanged(PlayerPrefs.GetInt(SitStandingSettings.SitStandingSettingsKey, 0) == (int)SitStandingMode.Standing);
             if (entrypoint.debugControllerData != null) {
                 debugController = new DebugController(entrypoint.debugControllerData, entrypoint.teleportData.xrRig.transform);
                 PlayerManager.AddDebugging(debugController.DebugMenu);
@@ -160,6 +167,7 @@ namespace Bowser {
             grabSpamDebug.Tick();
             loadingProcessHandler.Tick();
             MovementManager.Tick();
+            SeatingSlotHandler.Tick();
         }
         public void LateTick() {
             if (stopped) {
@@ -182,6 +190,8 @@ namespace Bowser {
             objectVisibilityHandler.End();
             blockManager?.Stop();
             muteManager.Stop();
+            SlotOwnershipManager.Stop();
+            SeatingSlotHandler.Stop();
             LocalPlayer.Stop();
             doorTriggerHandler.Stop();
             grabbableHandler.Stop();
