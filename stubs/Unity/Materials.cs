@@ -21,7 +21,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
 
         public void SetInteger(int nameID, int value) => integers[nameID] = value;
-        public int GetInteger(int nameID) => integers.TryGetValue(nameID, out int value) ? value : 0;
     }
 
     public class MeshRenderer : Renderer
