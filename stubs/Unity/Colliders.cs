@@ -106,11 +106,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>What OnCollisionEnter receives: the other collider and how fast the two met.</summary>
+    /// <summary>What OnCollisionEnter receives: the other collider.</summary>
     public class Collision
     {
         public Collider collider { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
-        public Vector3 relativeVelocity { get; internal set; }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for Unity's UI input modules (UnityEngine.EventSystems): the standalone input module's pointer
-// handling for a mouse and for a pointer the project moves (press, move, drag, scroll events to the objects hit),
-// pointer event data and ExecuteEvents. Nothing is hit unless a raycast result names an object.
+// Stand-in for Unity's UI input modules (UnityEngine.EventSystems): the standalone input module's pointer data
+// for a mouse and for a pointer the project moves, pointer event data and ExecuteEvents. The scenes here have no
+// UI raycasters, so a pointer never hits an object: presses, moves and drags reach nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -27,8 +27,6 @@ namespace UnityEngine.EventSystems
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
 
         public void Reset() { }
     }
@@ -40,17 +38,11 @@ namespace UnityEngine.EventSystems
         void OnScroll(PointerEventData eventData);
     }
 
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
     public static class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
         public static EventFunction<IScrollHandler> scrollHandler { get; } = (handler, data) => handler.OnScroll((PointerEventData)data);
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (handler, data) => handler.OnPointerClick((PointerEventData)data);
 
         /// <summary>The object itself or its nearest parent that has a component handling T.</summary>
         public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
@@ -105,9 +97,6 @@ namespace UnityEngine.EventSystems
         {
             public PointerEventData.FramePressState buttonState;
             public PointerEventData buttonData;
-
-            public bool PressedThisFrame() => buttonState == PointerEventData.FramePressState.Pressed || buttonState == PointerEventData.FramePressState.PressedAndReleased;
-            public bool ReleasedThisFrame() => buttonState == PointerEventData.FramePressState.Released || buttonState == PointerEventData.FramePressState.PressedAndReleased;
         }
 
         public class ButtonState
@@ -155,7 +144,6 @@ namespace UnityEngine.EventSystems
             to.delta = from.delta;
             to.scrollDelta = from.scrollDelta;
             to.pointerCurrentRaycast = from.pointerCurrentRaycast;
-            to.pointerEnter = from.pointerEnter;
         }
 
         protected PointerEventData.FramePressState StateForMouseButton(int buttonId)
@@ -166,10 +154,8 @@ namespace UnityEngine.EventSystems
             return released ? PointerEventData.FramePressState.Released : PointerEventData.FramePressState.NotChanged;
         }
 
-        /// <summary>The pointer is over what its raycast hit now.</summary>
-        protected virtual void ProcessMove(PointerEventData pointerEvent) => pointerEvent.pointerEnter = pointerEvent.pointerCurrentRaycast.gameObject;
-
-        /// <summary>Nothing here can be dragged.</summary>
+        /// <summary>No object is ever under the pointer here: there is nothing to enter, leave or drag.</summary>
+        protected virtual void ProcessMove(PointerEventData pointerEvent) { }
         protected virtual void ProcessDrag(PointerEventData pointerEvent) { }
     }
 
@@ -188,19 +174,8 @@ namespace UnityEngine.EventSystems
             ProcessMousePress(mouseState.GetButtonState(PointerEventData.InputButton.Left).eventData);
         }
 
-        /// <summary>A press remembers what it hit; the release clicks it when the pointer is still over it.</summary>
-        protected void ProcessMousePress(MouseButtonEventData data)
-        {
-            PointerEventData pointerEvent = data.buttonData;
-            GameObject current = pointerEvent.pointerCurrentRaycast.gameObject;
-            if (data.PressedThisFrame()) pointerEvent.pointerPress = ExecuteEvents.GetEventHandler<IPointerClickHandler>(current);
-            if (!data.ReleasedThisFrame()) return;
-            if (pointerEvent.pointerPress != null && pointerEvent.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(current))
-            {
-                ExecuteEvents.ExecuteHierarchy(pointerEvent.pointerPress, pointerEvent, ExecuteEvents.pointerClickHandler);
-            }
-            pointerEvent.pointerPress = null;
-        }
+        /// <summary>No object is ever under the pointer here: a press or release reaches nothing.</summary>
+        protected void ProcessMousePress(MouseButtonEventData data) { }
 
         /// <summary>No object is selected to update, move or submit here.</summary>
         protected bool SendUpdateEventToSelectedObject() => false;

@@ -28,7 +28,7 @@ namespace UnityEngine
         private const int DefaultRaycastLayers = ~(1 << 2), AllLayers = -1;
         private static bool[,] ignoredLayerCollisions = new bool[32, 32];
         private static Dictionary<(int, int), (Collider, Collider)> triggerPairs = new Dictionary<(int, int), (Collider, Collider)>();
-        private static Dictionary<(int, int), (Collider, Collider, Vector3)> contactPairs = new Dictionary<(int, int), (Collider, Collider, Vector3)>();
+        private static Dictionary<(int, int), (Collider, Collider)> contactPairs = new Dictionary<(int, int), (Collider, Collider)>();
 
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
@@ -136,7 +136,7 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             Collider[] all = Live().ToArray();
-            var contacts = new Dictionary<(int, int), (Collider, Collider, Vector3)>();
+            var contacts = new Dictionary<(int, int), (Collider, Collider)>();
             foreach (Rigidbody body in Engine.AllGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Rigidbody>()).Where(b => !b.isKinematic).ToArray())
                 body.Simulate(dt, all, contacts);
             var triggers = new Dictionary<(int, int), (Collider, Collider)>();
@@ -156,8 +156,8 @@ namespace UnityEngine
             triggerPairs = triggers;
             foreach (var pair in contacts.Where(p => !previousContacts.ContainsKey(p.Key)).Select(p => p.Value))
             {
-                Send(pair.Item1, "OnCollisionEnter", new Collision { collider = pair.Item2, relativeVelocity = pair.Item3 });
-                Send(pair.Item2, "OnCollisionEnter", new Collision { collider = pair.Item1, relativeVelocity = -pair.Item3 });
+                Send(pair.Item1, "OnCollisionEnter", new Collision { collider = pair.Item2 });
+                Send(pair.Item2, "OnCollisionEnter", new Collision { collider = pair.Item1 });
             }
             foreach (var (a, b) in triggers.Where(p => !previousTriggers.ContainsKey(p.Key)).Select(p => p.Value)) { Send(a, "OnTriggerEnter", b); Send(b, "OnTriggerEnter", a); }
             foreach (var (a, b) in previousTriggers.Where(p => !triggers.ContainsKey(p.Key)).Select(p => p.Value)) { Send(a, "OnTriggerExit", b); Send(b, "OnTriggerExit", a); }

@@ -48,7 +48,7 @@ namespace UnityEngine
 
         /// <summary>Moves the body by dt in short steps; after each it is pushed out of the solid colliders it reaches
         /// (losing the speed into them and some sliding speed to friction). Touched colliders go into contacts.</summary>
-        internal void Simulate(float dt, Collider[] all, Dictionary<(int, int), (Collider, Collider, Vector3)> contacts)
+        internal void Simulate(float dt, Collider[] all, Dictionary<(int, int), (Collider, Collider)> contacts)
         {
             if (useGravity) velocity += Physics.gravity * dt;
             float spin = angularVelocity.magnitude;
@@ -66,9 +66,8 @@ namespace UnityEngine
                         if (o.isTrigger || o.Body == this || Physics.GetIgnoreLayerCollision(c.gameObject.layer, o.gameObject.layer)) continue;
                         float depth = Physics.Penetration(c, o, out Vector3 normal);
                         if (depth <= -Skin) continue;
-                        Rigidbody other = o.Body;
                         var key = Physics.Key(c, o);
-                        if (!contacts.ContainsKey(key)) contacts[key] = (c, o, (other != null ? other.velocity : Vector3.zero) - velocity);
+                        if (!contacts.ContainsKey(key)) contacts[key] = (c, o);
                         if (depth > 0) transform.position += normal * depth;
                         float into = Vector3.Dot(velocity, normal);
                         if (into >= 0) continue;

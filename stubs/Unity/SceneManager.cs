@@ -34,7 +34,6 @@ namespace UnityEngine.SceneManagement
         public int handle { get; }
         public Scene(int handle) { this.handle = handle; }
         public string name => SceneManager.NameOf(handle);
-        public bool IsValid() => handle != 0;
         internal GameObject[] GetRootGameObjects()
         {
             int h = handle;

@@ -17,7 +17,6 @@ namespace UnityEngine
         internal List<Transform> Children => children;
         public Transform parent { get => parentTransform; set => SetParent(value); }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public void SetAsLastSibling()
         {
             if (parentTransform == null) return;

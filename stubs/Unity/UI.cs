@@ -107,7 +107,6 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; }
     }
 

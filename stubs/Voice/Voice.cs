@@ -13,13 +13,12 @@ namespace Bowser.Voice
 
     public class VoiceRecorder : MonoBehaviour
     {
-        public bool microphoneOn = true;
         private bool muted;
 
         public void Mute() => muted = true;
 
         public void UnMute() => muted = false;
 
-        public bool IsRecording() => microphoneOn && !muted && isActiveAndEnabled;
+        public bool IsRecording() => !muted && isActiveAndEnabled;
     }
 }
