@@ -137,7 +137,7 @@ namespace Bowser.Tests
         {
             EnterFromLobby("createPublicRoomButton");
             host.Command("xr head 2.95 1.7 0");
-            RunUntil(() => Screen.Contains("alert: Parea/Alert/OutOfBounds"));
+            RunUntil(() => Screen.Contains("alert: You are out of bounds. Please step back into the room."));
             host.Command("xr head 0 1.7 0");
             RunUntil(() => !Screen.Contains("alert:"));
 
