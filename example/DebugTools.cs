@@ -3,8 +3,9 @@
 //   debug <label>         clicks the menu's button of that label, or flips its toggle
 //   perf                  prints the performance widget (FPS, network bytes, memory)
 //   grabspam on|off       the Cube's GrabSpamDebug grabs and drops it over and over
-// Printed on change: the host settings (fixed step), the debug menu while shown (tab: elements; a toggle with its
-// state), the performance objects, the room sign, and in the SceneTester scene the rig's position.
+// Printed on change: the host settings (fixed step, whether the environment and door layers collide), the debug
+// menu while shown (tab: elements; a toggle with its state), the performance objects, the room sign, and in the
+// SceneTester scene the rig's position.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,7 +66,8 @@ namespace Bowser.Example
 
         private static IEnumerable<(string key, string text)> DebugLines()
         {
-            yield return ("settings", $"host settings: fixed step {Time.fixedDeltaTime:0.0000}");
+            yield return ("settings", $"host settings: fixed step {Time.fixedDeltaTime:0.0000}, environment/door collide " +
+                (Physics.GetIgnoreLayerCollision(Scenes.EnvironmentLayer, Scenes.DoorLayer) ? "no" : "yes"));
             yield return ("menu", !(Object.FindObjectOfType<DebugMenuData>() is DebugMenuData) || !MenuElements().Any() ? null : "debug menu: " + string.Join(" | ",
                 Object.FindObjectsOfType<DebugTabContentData>().Select(tab => tab.HeaderText.text + ": " + string.Join(", ",
                     tab.Content.transform.Cast<Transform>().Select(t => t.GetComponent<Toggle>() is Toggle toggle

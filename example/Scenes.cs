@@ -20,7 +20,13 @@ namespace Bowser.Example
         public static void Register()
         {
             Integration = ScriptableObject.CreateInstance<BowserIntegration>();
-            Integration.bowserConfig = new BowserConfiguration { bowserDeepLinkDestination = "bowser" };
+            Integration.bowserConfig = new BowserConfiguration { bowserDeepLinkDestination = "bowser", useCustomCollisionMatrix = true };
+            for (int i = 0; i < BowserConfiguration.MaxLayersCount; i++)
+            {
+                for (int j = 0; j < BowserConfiguration.MaxLayersCount; j++) Integration.bowserConfig.SetLayerCollisionMatrix(i, j, true);
+            }
+            // Inside Bowser the walls and the exit door do not collide.
+            Integration.bowserConfig.SetLayerCollisionMatrix(EnvironmentLayer, DoorLayer, false);
             SceneManager.RegisterScene(Lobby, BuildLobby);
             SceneManager.RegisterScene(Entrypoint, BuildEntrypoint);
             SceneManager.RegisterScene(SceneTesterScene, BuildSceneTester);

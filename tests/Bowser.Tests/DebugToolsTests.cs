@@ -51,13 +51,16 @@ namespace Bowser.Tests
         }
 
         [Fact]
-        public void TheRoomOverridesTheFixedStepUntilItIsLeft()
+        public void TheRoomOverridesTheFixedStepAndTheHostsCollisionMatrixUntilItIsLeft()
         {
             EnterFromLobby("createPublicRoomButton");
             Assert.Equal(1f / 72f, Time.fixedDeltaTime);
+            Assert.True(Physics.GetIgnoreLayerCollision(Scenes.EnvironmentLayer, Scenes.DoorLayer));
+            Assert.False(Physics.GetIgnoreLayerCollision(Scenes.EnvironmentLayer, Scenes.FloorLayer));
             host.Command("leave ExitDoor");
             RunUntil(() => SceneManager.GetActiveScene().name == Scenes.Lobby);
             Assert.Equal(0.02f, Time.fixedDeltaTime);
+            Assert.False(Physics.GetIgnoreLayerCollision(Scenes.EnvironmentLayer, Scenes.DoorLayer));
         }
 
         [Fact]

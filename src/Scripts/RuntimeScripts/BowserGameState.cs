@@ -50,6 +50,9 @@ namespace Bowser {
         public BowserGameState(BowserEntrypoint entrypoint, NetworkManager networkManager, BowserRouting bowserRouting) {
             projectSettingsOverride = new ProjectSettingsOverride(entrypoint.projectSettingsOverrideData);
             projectSettingsOverride.OverrideHostGameProjectSettings();
+            if (entrypoint.bowserIntegration.bowserConfig.useCustomCollisionMatrix) {
+                entrypoint.bowserIntegration.bowserConfig.SetCurrentCollisionPhysics(true);
+            }
             loadingProcessHandler = new LoadingProcessHandler(networkManager, new LoadingVisualsHandler(entrypoint.loadingVisualsData));
             sceneName = GetSceneName();
             this.bowserRouting = bowserRouting;
@@ -201,6 +204,9 @@ namespace Bowser {
             PlayerManager.Stop();
             performanceManager.StopScene(debugController?.DebugMenu, sceneName);
             projectSettingsOverride.RestoreHostGameProjectSettings();
+            if (bowserIntegration.bowserConfig.useCustomCollisionMatrix) {
+                bowserIntegration.bowserConfig.SetCurrentCollisionPhysics(false);
+            }
         }
         public void OnBlockedPlayer(bool blocked) {
             BowserLog.Log(blocked ? "blocked" : "unblocked", this);

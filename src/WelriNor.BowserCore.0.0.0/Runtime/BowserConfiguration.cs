@@ -102,12 +102,12 @@ namespace Bowser
         {
             for (var i = 0; i < MaxLayersCount; i++)
             {
-                for (var j = 0; j < MaxLayersCount; j++)
+                for (var j = i; j < MaxLayersCount; j++)
                 {
                     if (loadCustomMatrix)
                     {
                         SetLayerCollisionMatrixHost(i, j, UnityEngine.Physics.GetIgnoreLayerCollision(i, j));
-                        UnityEngine.Physics.IgnoreLayerCollision(i, j, GetLayerCollisionMatrix(i, j));
+                        UnityEngine.Physics.IgnoreLayerCollision(i, j, !GetLayerCollisionMatrix(i, j));
                     }
                     else
                     {
