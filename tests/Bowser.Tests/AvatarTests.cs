@@ -33,9 +33,11 @@ namespace Bowser.Tests
             Assert.Equal(new Vector3(0, 0, -2), avatar.transform.position);
             Assert.False(((SampleBowserAvatarVisualsData)avatar.visualsData).namePlateParent.activeSelf);
 
-            PhotonNetwork.Instantiate("Avatar", Vector3.zero, Quaternion.identity);
+            GameObject second = PhotonNetwork.Instantiate("Avatar", Vector3.zero, Quaternion.identity);
             Assert.Contains(log, l => l.StartsWith("[Warning]") && l.Contains("New avatar added for creator which is already registered"));
             Assert.Equal(1, Avatars.ActiveAvatarCount);
+            PhotonNetwork.Destroy(second);
+            Assert.Same(avatar, Avatars.GetLocalAvatar());
         }
 
         [Fact]
@@ -90,6 +92,18 @@ namespace Bowser.Tests
             for (int i = 0; i < 4; i++) host.Command("player join here");
             RunUntil(() => Avatars.ActiveAvatarCount == 5);
             Assert.Contains(log, l => l.Contains("growing pool with 2 instances"));
+        }
+
+        [Fact]
+        public void APoolThatDoesNotGrowStillGivesAnAvatarWhenItRunsOut()
+        {
+            WaitForLobby();
+            host.Command("createPublicRoomButton");
+            RunUntil(() => Object.FindObjectOfType<AvatarHandlerData>() != null);
+            Object.FindObjectOfType<AvatarHandlerData>().growthCount = 0;
+            RunUntil(() => GameState != null && PhotonNetwork.IsMessageQueueRunning);
+            for (int i = 0; i < 4; i++) host.Command("player join here");
+            RunUntil(() => Avatars.ActiveAvatarCount == 5);
         }
 
         [Fact]

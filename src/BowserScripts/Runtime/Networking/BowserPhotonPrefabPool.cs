@@ -80,7 +80,7 @@ namespace Bowser
                 if (data.Count == 0)
                 {
                     var poolData = pooledPrefabs[prefabId];
-                    int growthCount = poolData.growthCount;
+                    int growthCount = Mathf.Max(1, poolData.growthCount);
                     Debug.Log($"[BowserPhotonPrefabPool] Trying to instantiate prefabId {prefabId} but no pooled instances are left of this type, growing pool with {growthCount} instances!");
                     for (int i = 0; i < growthCount; ++i)
                     {

@@ -109,7 +109,7 @@ namespace Bowser
             avatar.visualsInstance.OnAvatarReturnedToPool();
             int creatorActorNumber = avatar.photonView.CreatorActorNr;
 
-            if (activeAvatars.ContainsKey(avatar.photonView.CreatorActorNr))
+            if (activeAvatars.TryGetValue(creatorActorNumber, out PlayerData registered) && registered == avatar)
             {
                 activeAvatars.Remove(creatorActorNumber);
                 activeAvatarList.Remove(avatar);
