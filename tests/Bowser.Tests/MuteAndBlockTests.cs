@@ -44,6 +44,19 @@ namespace Bowser.Tests
             return host.RemotePlayers.InOurRoom("2");
         }
 
+        /// <summary>A player ("remote9") enters our room and has no avatar here yet, as right after it joined.</summary>
+        private LoadBalancingClient PlayerWithoutAvatar()
+        {
+            LoadBalancingClient client = new LoadBalancingClient { AppVersion = PhotonNetwork.AppVersion };
+            client.ConnectToRegionMaster(BowserApplication.FIXED_PHOTON_REGION);
+            client.Service();
+            client.LocalPlayer.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { BowserApplication.PLAYER_ID_KEY, "remote9" } });
+            client.OpJoinOrCreateRoom(new EnterRoomParams { RoomName = PhotonNetwork.CurrentRoom.Name });
+            client.Service();
+            RunUntil(() => Player(2) != null);
+            return client;
+        }
+
         private static IEnumerable<bool> BlockRpcs(LoadBalancingClient client, int blocked) => client.Received
             .Where(e => e.Method == nameof(BlockManagerData.BowserBlockedPlayerRPC) && (int)e.Parameters[0] == blocked).Select(e => (bool)e.Parameters[1]);
 
@@ -203,6 +216,26 @@ namespace Bowser.Tests
             host.Command("player leave " + PhotonNetwork.CurrentRoom.Name);
             RunUntil(() => !GameState.AvatarHandler.HasAvatar(2));
             Assert.False(((IBlockManager)Blocks).IsLocalPlayerBlockedByPlayer("remote1"));
+        }
+
+        [Fact]
+        public void APlayerWithoutAnAvatarYetCanBeUnblockedAndItsBlockHidesItOnArrival()
+        {
+            Wait(async () => { await Service(backend.BaseUrl).BlockUser("exampleId", "remote9"); return 0; });
+            EnterFromLobby("createPublicRoomButton");
+            RunUntil(() => Blocks.HasLoadedBlockedList);
+            LoadBalancingClient late = PlayerWithoutAvatar();
+            host.Command("unblock 2");
+            RunUntil(() => backend.BlocksOf("exampleId").Count == 0);
+            Assert.Contains("[Log] [BowserGameState] unblocked", log);
+
+            late.SendRpc(UnityEngine.Object.FindObjectOfType<BlockManagerData>().photonView.ViewID, nameof(BlockManagerData.BowserBlockedPlayerRPC), RpcTarget.All, 1, true);
+            host.Frames(2);
+            Assert.True(GameState.BlockPlayer.IsLocalPlayerBlockedByPlayer(Player(2)));
+            late.Instantiate("Avatar", Vector3.zero, Quaternion.identity, 1);
+            RunUntil(() => GameState.AvatarHandler.HasAvatar(2));
+            Assert.True(Host.Hidden(Avatar(2)));
+            Assert.True(Avatar(2).speakerAudioSource.mute);
         }
 
         [Fact]

@@ -112,6 +112,11 @@ namespace Bowser.Core
                 {
                     EnforceBlock(player, actorNumber);
                 }
+                else if (blockedBy.Contains(remotePlayerIdentifier))
+                {
+                    avatarHandler.HideLocally(player, AVATAR_HIDING_SOURCE_ID);
+                    muteManager.SetRemotePlayerMutedDueToBlock(actorNumber, true);
+                }
             }
         }
 
@@ -291,7 +296,10 @@ namespace Bowser.Core
 
             int playerCreatorActorNumber = playerActorNumber;
             blockedPlayers.Remove(playerIdentifier);
-            RevertBlock(activeRemotePlayers[playerCreatorActorNumber], playerCreatorActorNumber);
+            if (activeRemotePlayers.TryGetValue(playerCreatorActorNumber, out PlayerData player))
+            {
+                RevertBlock(player, playerCreatorActorNumber);
+            }
             SaveBlockToBackend(playerIdentifier, false);
             tracking.OnBlockedPlayer(false);
         }
@@ -353,10 +361,12 @@ namespace Bowser.Core
 
             if (isBlocked)
             {
-                // Make player hide the avatar of the player who blocked the local player
-                PlayerData player = activeRemotePlayers[remotePlayerCreator.ActorNumber];
-                avatarHandler.HideLocally(player, AVATAR_HIDING_SOURCE_ID);
-                muteManager.SetRemotePlayerMutedDueToBlock(remotePlayerCreator.ActorNumber, true);
+                // Make player hide the avatar of the player who blocked the local player (once it is ready, if it is not yet)
+                if (activeRemotePlayers.TryGetValue(remotePlayerCreator.ActorNumber, out PlayerData player))
+                {
+                    avatarHandler.HideLocally(player, AVATAR_HIDING_SOURCE_ID);
+                    muteManager.SetRemotePlayerMutedDueToBlock(remotePlayerCreator.ActorNumber, true);
+                }
 
                 string remotePlayerIdentity = GetIdentifier(remotePlayerCreator);
                 if (!blockedBy.Contains(remotePlayerIdentity))
@@ -368,10 +378,9 @@ namespace Bowser.Core
             else
             {
                 // If local player has not also blocked this player, we show the avatar again, if we have blocked them, then they should stay hidden
-                if (!blockedPlayers.Contains(GetIdentifier(remotePlayerCreator)))
+                if (!blockedPlayers.Contains(GetIdentifier(remotePlayerCreator)) && activeRemotePlayers.TryGetValue(remotePlayerCreator.ActorNumber, out PlayerData player))
                 {
                     // Make player show the avatar
-                    PlayerData player = activeRemotePlayers[remotePlayerCreator.ActorNumber];
                     avatarHandler.ShowLocally(player, AVATAR_HIDING_SOURCE_ID);
 
                     // Not both players blocked, unhard mute
