@@ -32,7 +32,7 @@ namespace UnityEngine.XR
         private readonly XRNode node;
 
         private XRDeviceState State => XRInput.Device(node);
-        public bool isValid => State.connected;
+        public bool isValid => node != default && State.connected;
 
         /// <summary>False while the device is not connected; a feature the host never set reads as its default.</summary>
         public bool TryGetFeatureValue<T>(InputFeatureUsage<T> usage, out T value)
@@ -58,7 +58,8 @@ namespace UnityEngine.XR
         public static event Action<InputDevice> deviceConnected;
         public static event Action<InputDevice> deviceDisconnected;
 
-        public static InputDevice GetDeviceAtXRNode(XRNode node) => new InputDevice(node);
+        /// <summary>The device connected at the node; an invalid device while none is.</summary>
+        public static InputDevice GetDeviceAtXRNode(XRNode node) => XRInput.Device(node).connected ? new InputDevice(node) : default;
 
         internal static void Raise(XRNode node, bool connected) => (connected ? deviceConnected : deviceDisconnected)?.Invoke(new InputDevice(node));
     }

@@ -14,6 +14,8 @@ namespace Bowser {
 /// </summary>
 public class BowserXR {
     private static readonly Dictionary<XRNode, (Action connected, Action disconnected)> connectionCallbacks = new();
+    /// <summary>The device each node last reported: a disconnected one is no longer at its node.</summary>
+    private static readonly Dictionary<XRNode, InputDevice> nodeDevices = new();
     private static bool listeningForConnections;
     private static Transform trackingSpace;
     private static IBowserXROverrideDeviceInputs overrideDeviceInputs;
@@ -114,6 +116,7 @@ public class BowserXR {
             return;
         }
         connectionCallbacks[node] = (onConnected, onDisconnected);
+        nodeDevices[node] = InputDevices.GetDeviceAtXRNode(node);
         if (!listeningForConnections) {
             listeningForConnections = true;
             InputDevices.deviceConnected += inputDevice => OnConnectionChanged(inputDevice, true);
@@ -123,7 +126,8 @@ public class BowserXR {
 
     private static void OnConnectionChanged(InputDevice inputDevice, bool connected) {
         foreach (var pair in connectionCallbacks) {
-            if (InputDevices.GetDeviceAtXRNode(pair.Key).Equals(inputDevice)) {
+            if ((connected ? InputDevices.GetDeviceAtXRNode(pair.Key) : nodeDevices[pair.Key]).Equals(inputDevice)) {
+                nodeDevices[pair.Key] = inputDevice;
                 (connected ? pair.Value.connected : pair.Value.disconnected)?.Invoke();
                 return;
             }
