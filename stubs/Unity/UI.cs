@@ -79,7 +79,10 @@ namespace UnityEngine
 
 namespace UnityEngine.EventSystems
 {
-    public class UIBehaviour : MonoBehaviour { }
+    public class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+    }
 
     /// <summary>Each frame it has its input module process the input; raycasts over the UI find what its raycasters hit.</summary>
     public class EventSystem : UIBehaviour

@@ -28,7 +28,7 @@ namespace Bowser.Core
             if (listeners is null) return;
             for (int i = 0; i < listeners.Length; i++)
             {
-                (listeners[i] as IBowserPhotonPrefabPoolListener).OnPoolDestroy();
+                (listeners[i] as IBowserPhotonPrefabPoolListener)?.OnPoolDestroy();
             }
         }
         
@@ -37,7 +37,7 @@ namespace Bowser.Core
             if (listeners is null) return;
             for (int i = 0; i < listeners.Length; i++)
             {
-                (listeners[i] as IBowserPhotonPrefabPoolListener).OnPoolUnload();
+                (listeners[i] as IBowserPhotonPrefabPoolListener)?.OnPoolUnload();
             }
         }
 
@@ -46,7 +46,7 @@ namespace Bowser.Core
             if (listeners is null) return;
             for (int i = 0; i < listeners.Length; i++)
             {
-                (listeners[i] as IBowserPhotonPrefabPoolListener).OnPoolInstantiate();
+                (listeners[i] as IBowserPhotonPrefabPoolListener)?.OnPoolInstantiate();
             }
         }
     }

@@ -208,6 +208,13 @@ namespace Bowser {
                 return;
             }
   
+            if (RequestInProgress) {
+                BowserLog.LogWarning("DeepLinkIntoBowser failed. A request is already in progress", this);
+                SendListenerUpdate(delegate (IBowserAPIListener l) {
+                    l.OnRoomRequestError(IBowserAPI.FailureReason.RequestAlreadyInProgress);
+                });
+                return;
+            }
             string firstPublicRoomAvailable = bowserRoomManager.GetFirstPublicRoomAvailable();
             TransitionToBowser(firstPublicRoomAvailable);
         }
@@ -285,7 +292,7 @@ namespace Bowser {
             });
             bowserAPIListeners.Clear();
             roomListUpdater.Stop();
-            cancellationTokenSource.Cancel();
+            cancellationTokenSource?.Cancel();
             bool isLeavingLobbyAndDisconnecting = state != State.TransitioningToRoom;
             EnterState(State.Stopped);
             BowserLog.Log($"Stopping service, current state is {state}, will disconnect {isLeavingLobbyAndDisconnecting}",this);
@@ -316,13 +323,13 @@ namespace Bowser {
                 taskException = exception;
                 Console.WriteLine(exception);
             }
-            if (!task.IsFaulted) {
+            if (task.IsCompletedSuccessfully) {
                 onSuccess?.Invoke(task.Result); 
             } else {
                 onFailed?.Invoke(taskException);
             }
 
-            onComplete?.Invoke(!task.IsFaulted);
+            onComplete?.Invoke(task.IsCompletedSuccessfully);
         } 
     }
 }

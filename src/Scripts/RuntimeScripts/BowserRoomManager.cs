@@ -21,7 +21,7 @@ namespace Bowser {
                 }
             }
             newRoomNumber++;
-            if (newRoomNumber < maxRoomNumberForFloor) {
+            if (newRoomNumber <= maxRoomNumberForFloor) {
                 return newRoomNumber.ToString();
             }
             BowserLog.LogError($"Could not create public room name, all allowed instance names already in use!");

@@ -10,8 +10,9 @@ namespace Bowser.Interaction
     {
         public event Action<WorldSpaceButton> OnClicked;
 
-        private void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             onClick.AddListener(() => OnClicked?.Invoke(this));
         }
     }

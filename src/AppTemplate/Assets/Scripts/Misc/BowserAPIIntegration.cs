@@ -90,6 +90,9 @@ namespace Bowser.GameIntegration
 
         private void Update() {
             bowserAPI.Tick();
+            if (loadingPanel.activeSelf) {
+                loadingSpinner.transform.Rotate(0, 0, spinningVelocity * Time.deltaTime);
+            }
         }
         
         private void SetLoading(bool loading) {

@@ -227,7 +227,7 @@ namespace Bowser.SeatSystem
             }
             else
             {
-                if (oldOwner != VACANT)
+                if (oldOwner != VACANT && oldOwner != localPlayerActorNumber)
                 {
                     for (int i = 0, size = remoteSlotsOwnershipListeners.Count; i < size; i++)
                     {

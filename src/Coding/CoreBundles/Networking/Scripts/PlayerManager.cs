@@ -125,7 +125,7 @@ namespace Bowser
                 Debug.LogWarning($"PlayerManager AddPlayer with actorNumber, but there already is a player with that actorNumber ({actorNumber})");
             }
 
-            playersInRoomByActorNumber.Add(actorNumber, networkedPlayer);
+            playersInRoomByActorNumber[actorNumber] = networkedPlayer;
 
             if (!networkedPlayer.isLocalPlayer)
             {

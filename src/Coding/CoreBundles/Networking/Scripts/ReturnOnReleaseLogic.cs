@@ -39,7 +39,7 @@ namespace Bowser
             else
             {
                 data.transform.localPosition = data.respawnPosition;
-                data.transform.rotation = Quaternion.Euler(data.respawnRotation);
+                data.transform.localRotation = Quaternion.Euler(data.respawnRotation);
             }
         }
     }
