@@ -116,12 +116,12 @@ namespace UnityEngine
             return angle == 0 ? to : Slerp(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
+        /// <summary>As Unity's: the angle is 0..360 (a negative w gives one above 180).</summary>
         public void ToAngleAxis(out float angle, out Vector3 axis)
         {
-            Quaternion q = w < 0 ? new Quaternion(-x, -y, -z, -w) : this;
-            angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1, 1)) * Mathf.Rad2Deg;
-            float s = (float)Math.Sqrt(Math.Max(0, 1 - q.w * q.w));
-            axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
+            angle = 2f * (float)Math.Acos(Mathf.Clamp(w, -1, 1)) * Mathf.Rad2Deg;
+            float s = (float)Math.Sqrt(Math.Max(0, 1 - w * w));
+            axis = s < 1e-6f ? Vector3.right : new Vector3(x / s, y / s, z / s);
         }
 
         public static float Angle(Quaternion a, Quaternion b)
