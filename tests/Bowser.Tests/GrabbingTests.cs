@@ -65,6 +65,19 @@ namespace Bowser.Tests
         }
 
         [Fact]
+        public void AThrowSpinsTheWayTheHandTurnedAlsoPastHalfATurn()
+        {
+            Enter();
+            Press("right", "grip", 0.7f);
+            host.Command("xr right 0 0.95 -0.5 170");
+            host.Frames(6);
+            host.Command("xr right 0 0.95 -0.5 -170");
+            host.Frames(2);
+            Press("right", "grip", 0.3f);
+            Assert.Equal("(0.00, 4.19, 0.00)", TrackingService.Sent.Last().Parameters["angular_throw_force"]);
+        }
+
+        [Fact]
         public void TheObjectAHandWouldTakeIsHighlightedUntilOutOfRangeOrTaken()
         {
             Enter();

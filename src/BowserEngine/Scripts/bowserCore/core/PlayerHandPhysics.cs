@@ -342,6 +342,7 @@ namespace Bowser.Core
         Vector3 ToAngularVelocity(Quaternion quaternion)
         {
             quaternion.ToAngleAxis(out var angle, out var axis);
+            if (angle > 180) angle -= 360;
             axis = axis * (angle * Mathf.Deg2Rad);
             return axis;
         }
