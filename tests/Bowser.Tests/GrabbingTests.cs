@@ -100,6 +100,23 @@ namespace Bowser.Tests
         }
 
         [Fact]
+        public void AMissingHighlightRendererIsSkippedAndTheRestIsHighlighted()
+        {
+            WaitForLobby();
+            host.Command("createPublicRoomButton");
+            RunUntil(() => Grabbable("Cube") != null);
+            Assert.Null(GameState);
+            HighlightData highlight = Grabbable("Cube").highlightData;
+            highlight.renderers.Add(null);
+            RunUntil(() => GameState != null);
+            host.Frames(30);
+            Hand("right", 0, 0.95f, -0.5f);
+            host.Frames(1);
+            Assert.Contains(log, l => l.Contains("highlight renderers is missing from Cube"));
+            Assert.True(highlight.toggleOnHighlight.activeSelf);
+        }
+
+        [Fact]
         public void GrabbingARoomObjectTakesItsOwnershipAndOthersSeeItHeld()
         {
             Enter("remote");

@@ -98,6 +98,11 @@ namespace Bowser.Core
 
 		void UpdateHighlightRenderer(HighlightData instance, bool highlighted, Renderer renderer)
 		{
+			if (renderer == null)
+			{
+				return;
+			}
+
 			renderer.GetPropertyBlock(materialPropertyBlock);
 			
 			if (instance.onlyChangeColor)
