@@ -231,7 +231,7 @@ namespace Bowser.Tests
         }
 
         [Fact]
-        public void AGameSpeedSettingOverridesThePresetAndFullControlMovesWhereTheStickPoints()
+        public void AGameSpeedSettingOverridesThePresetAndFullControlMovesWhereTheStickPointsAlsoWithTheDirectionLocked()
         {
             EnterRoom("Bowser.MovementType 2");
             SmoothMovementData data = Object.FindObjectOfType<SmoothMovementData>();
@@ -247,6 +247,11 @@ namespace Bowser.Tests
             data.moveDirectionMode = SmoothMovementData.MoveDirectionMode.FullControl;
             Stick("left", "1 0", 60);
             Assert.Equal(1.5f, Camera.position.x, 1);
+            Assert.Equal(0, Camera.position.z, 2);
+            data.moveDirectionLockedWhileActive = true;
+            Stick("left", "0 0");
+            Stick("left", "1 0", 60);
+            Assert.Equal(3, Camera.position.x, 1);
             Assert.Equal(0, Camera.position.z, 2);
         }
     }

@@ -111,6 +111,7 @@ namespace Bowser
             bool moveFailed = false;
 
             float moveDistance = 0f;
+            Vector3 keptMoveDirection = moveDirection;
 
             // Desktop and VR shared
             float moveDeltaTime = Time.deltaTime;
@@ -119,7 +120,7 @@ namespace Bowser
                 if (data.moveDirectionLockedWhileActive && previousMoveDirection.sqrMagnitude > 0.1f)
                 {
                     // Maintain the same move direction if input is held
-                    moveDirection = previousMoveDirection;
+                    moveDirection = keptMoveDirection = previousMoveDirection;
                 }
 
                 wantsToMove = true;
@@ -144,8 +145,8 @@ namespace Bowser
                 }
             }
 
-            // Expose the local-space shift
-            moveData.moveDirection = moveDirection;
+            // Expose the local-space shift (its direction before the stick's turn, as kept for the next frame)
+            moveData.moveDirection = keptMoveDirection;
             moveData.signedMoveDistance = moveDistance;
 
             // The rest of the behaviour is optional
