@@ -307,6 +307,21 @@ namespace Bowser.Tests
         }
 
         [Fact]
+        public void AHasChildConditionShowsWhatItHoldsOnceTheWatchedTransformGainsChildren()
+        {
+            Transform watched = new GameObject("Watched").transform;
+            HasChildActiveCondition condition = new GameObject("Condition").AddComponent<HasChildActiveCondition>();
+            typeof(HasChildActiveCondition).GetField("conditionObject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(condition, watched);
+            GameObject shown = new GameObject("Shown");
+            shown.transform.SetParent(condition.transform);
+            host.Frames(1);
+            Assert.False(shown.activeInHierarchy);
+            new GameObject("Child").transform.SetParent(watched);
+            host.Frames(1);
+            Assert.True(shown.activeInHierarchy);
+        }
+
+        [Fact]
         public void TheGrabbablesWidgetListsTargetsBestFirstAndHidesUnusedCells()
         {
             GrabbablesWidget widget = new GameObject("Widget").AddComponent<GrabbablesWidget>();

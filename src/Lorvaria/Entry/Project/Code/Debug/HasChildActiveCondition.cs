@@ -9,10 +9,14 @@ namespace Bowser
 
         private void LateUpdate()
         {
+            // Shows or hides its children: this object stays active, or it would stop checking
             bool hasChildren = conditionObject.childCount > 0;
-            if (gameObject.activeSelf != hasChildren)
+            foreach (Transform child in transform)
             {
-                gameObject.SetActive(hasChildren);
+                if (child.gameObject.activeSelf != hasChildren)
+                {
+                    child.gameObject.SetActive(hasChildren);
+                }
             }
         }
     }
