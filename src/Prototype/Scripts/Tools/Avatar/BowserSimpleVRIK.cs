@@ -69,7 +69,7 @@ namespace Bowser
             Vector3 expectedChestPosition = head.TransformPoint(chestRelativeToHeadRestPosition);
             Vector3 currentChestPosition = chestAnchor.position;
 
-            Vector3 chestPositionToUse = Vector3.Slerp(currentChestPosition, expectedChestPosition, 0.5f);
+            Vector3 chestPositionToUse = Vector3.Lerp(currentChestPosition, expectedChestPosition, 0.5f);
 
             Vector3 forwardToUse = lastValidForward;
             forwardToUse.y = 0f;
