@@ -108,6 +108,8 @@ namespace Bowser.Core
 
         public void Stop()
         {
+            PhotonNetwork.RemoveCallbackTarget(this);
+
             for (int i = 0; i < allGrabbableInstances.Count; i++)
             {
                 var instance = allGrabbableInstances[i];
