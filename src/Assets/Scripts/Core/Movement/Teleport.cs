@@ -309,7 +309,7 @@ namespace Bowser
                     2 * (1 - t) * t * beamBezierTransitionMiddle +
                     t * t * endPoint;
                 beamRenderer.SetPosition(i, b);
-                t += (1 / (float)(beamRenderer.positionCount));
+                t += (1 / (float)(beamRenderer.positionCount - 1));
             }
         }
 
