@@ -88,7 +88,6 @@ namespace Bowser
             TickEnvironmentTriggers(input, moveData);
 
             // Remember the last point on the NavMesh
-            MovedThisFrame = !Mathf.Approximately(moveData.signedMoveDistance, 0f);
             if (navMeshProximityHandler.GetPointOnNavMesh(GetFeetPosition(), 0.2f, out Vector3 pointOnNavMesh))
             {
                 lastPointOnNavMesh = pointOnNavMesh;
@@ -229,6 +228,7 @@ namespace Bowser
             {
                 // Apply as relative movement, since we may have also moved the players HEAD (VR)
                 data.xrRig.position += localMove - feetPosition;
+                MovedThisFrame = localMove != feetPosition;
             }
 
             // Save state
