@@ -91,7 +91,7 @@ namespace Bowser
             data.lastHitScreenPosition = camera.WorldToScreenPoint(hitPoint.point);
             line.SetPosition(0, rayOrigin);
             line.SetPosition(1, hitPoint.point);
-            pointer.forward = camera.transform.position - hitPoint.point;
+            reticle.forward = camera.transform.position - hitPoint.point;
             reticle.position = hitPoint.point;
         }
     }
