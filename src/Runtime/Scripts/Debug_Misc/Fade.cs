@@ -76,6 +76,7 @@ namespace Bowser
 			if (NewFadeAllowed(fadePriority))
 			{
 				StopOngoingFade();
+				currentPriority = fadePriority;
 				fadeCoroutine = fadeData.StartCoroutine(FadeFromToRoutine(GetFadePlaneAlpha(), 0f, time, OnFadedIn, true, delay));
 			}
 		}
