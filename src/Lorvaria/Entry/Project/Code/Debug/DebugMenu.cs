@@ -273,11 +273,11 @@ namespace Bowser
                 }
                 
                 Tab tab = GetOrCreateTab(path.Substring(0, index));
-                if (parent == null)
+                if (parent == null && !roots.Contains(tab))
                 {
                     roots.Add(tab);
                 }
-                else
+                else if (parent != null && !parent.Children.Contains(tab))
                 {
                     parent.Children.Add(tab);
                 }
