@@ -85,6 +85,7 @@ namespace Bowser
                 {
                     Object.Destroy(elements[i]);
                 }
+                elements.Clear();
             }
 
             if (tickActions.ContainsKey(creatorId))
