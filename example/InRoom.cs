@@ -65,18 +65,18 @@ namespace Bowser.Example
                 else return false;
                 return true;
             }
-            if (words[0] == "player" && words[1] == "move" && words.Length >= 6)
+            if (words[0] == "player" && words.Length >= 6 && words[1] == "move")
             {
                 remotePlayers.Move(words[2], new Vector3(Number(words[3]), Number(words[4]), Number(words[5])), words.Length > 6 ? Number(words[6]) : 0);
                 return true;
             }
-            if (words[0] == "player" && (words[1] == "grab" || words[1] == "drop" || words[1] == "ask") && words.Length >= 4
+            if (words[0] == "player" && words.Length >= 4 && (words[1] == "grab" || words[1] == "drop" || words[1] == "ask")
                 && GameObject.Find(words[3])?.GetComponent<GrabbableData>() is GrabbableData grabbable)
             {
                 remotePlayers.Grabbable(words[1], words[2], grabbable, words.ElementAtOrDefault(4) == "left" ? RGXR_Device.LeftController : RGXR_Device.RightController);
                 return true;
             }
-            if (words[0] == "player" && (words[1] == "seat" || words[1] == "unseat") && words.Length == 5)
+            if (words[0] == "player" && words.Length == 5 && (words[1] == "seat" || words[1] == "unseat"))
             {
                 remotePlayers.Seat(words[1] == "seat", words[2], int.Parse(words[3]), int.Parse(words[4]));
                 return true;
