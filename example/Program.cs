@@ -103,9 +103,9 @@ namespace Bowser.Example
             {
                 Object.FindObjectOfType<MultiplayerIntegrationData>()?.DebugDeepLink(new DeepLinkData(words.ElementAtOrDefault(2), words.ElementAtOrDefault(3), null));
             }
-            else if (words[0] == "leave" && words.Length == 2)
+            else if (words[0] == "leave" && words.Length == 2 && Enum.TryParse(words[1], out IBowserRoomTracking.ExitReason reason))
             {
-                Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState?.Exit(Enum.Parse<IBowserRoomTracking.ExitReason>(words[1]));
+                Object.FindObjectOfType<BowserEntrypoint>()?.CurrentGameState?.Exit(reason);
             }
             else if (words[0] == "payload") PrintPayload();
             else if (words[0] == "clearpayload") ((IExitBowserAPI)LobbyApi()).ClearPayloadsForHostGame();
