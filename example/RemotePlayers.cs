@@ -73,7 +73,7 @@ namespace Bowser.Example
                 else if (what == "away")
                 {
                     NetworkHeartbeatManagerData heartbeat = Object.FindObjectOfType<NetworkHeartbeatManagerData>();
-                    client.SendRpc(heartbeat.photonView.ViewID, nameof(heartbeat.BowserForcePlayerNetworkInactiveRPC), RpcTarget.Others);
+                    if (heartbeat != null) client.SendRpc(heartbeat.photonView.ViewID, nameof(heartbeat.BowserForcePlayerNetworkInactiveRPC), RpcTarget.Others);
                 }
                 else if (what == "block" || what == "unblock")
                 {
@@ -133,7 +133,7 @@ namespace Bowser.Example
         {
             if (!(InOurRoom(actor) is LoadBalancingClient client)) return;
             SeatSystem.SlotOwnershipManagerData seats = Object.FindObjectOfType<SeatSystem.SlotOwnershipManagerData>();
-            client.SendRpc(seats.photonView.ViewID, seat ? nameof(seats.BowserRequestSlotRPC) : nameof(seats.BowserLeaveSlotRPC), RpcTarget.All, group, slot);
+            if (seats != null) client.SendRpc(seats.photonView.ViewID, seat ? nameof(seats.BowserRequestSlotRPC) : nameof(seats.BowserLeaveSlotRPC), RpcTarget.All, group, slot);
         }
 
         /// <summary>Prints the seat owners this remote player last received through the seats view's stream, when they change.</summary>
