@@ -65,6 +65,19 @@ namespace Bowser.Tests
         }
 
         [Fact]
+        public void AThrowSpinsTheWayTheHandTurnedAlsoPastHalfATurn()
+        {
+            Enter();
+            Press("right", "grip", 0.7f);
+            host.Command("xr right 0 0.95 -0.5 170");
+            host.Frames(6);
+            host.Command("xr right 0 0.95 -0.5 -170");
+            host.Frames(2);
+            Press("right", "grip", 0.3f);
+            Assert.Equal("(0.00, 4.19, 0.00)", TrackingService.Sent.Last().Parameters["angular_throw_force"]);
+        }
+
+        [Fact]
         public void TheObjectAHandWouldTakeIsHighlightedUntilOutOfRangeOrTaken()
         {
             Enter();
@@ -84,6 +97,23 @@ namespace Bowser.Tests
             Assert.True(highlight.IsHighlighted);
             Press("right", "grip", 0.7f);
             Assert.False(highlight.IsHighlighted);
+        }
+
+        [Fact]
+        public void AMissingHighlightRendererIsSkippedAndTheRestIsHighlighted()
+        {
+            WaitForLobby();
+            host.Command("createPublicRoomButton");
+            RunUntil(() => Grabbable("Cube") != null);
+            Assert.Null(GameState);
+            HighlightData highlight = Grabbable("Cube").highlightData;
+            highlight.renderers.Add(null);
+            RunUntil(() => GameState != null);
+            host.Frames(30);
+            Hand("right", 0, 0.95f, -0.5f);
+            host.Frames(1);
+            Assert.Contains(log, l => l.Contains("highlight renderers is missing from Cube"));
+            Assert.True(highlight.toggleOnHighlight.activeSelf);
         }
 
         [Fact]

@@ -88,7 +88,6 @@ namespace Bowser
             TickEnvironmentTriggers(input, moveData);
 
             // Remember the last point on the NavMesh
-            MovedThisFrame = !Mathf.Approximately(moveData.signedMoveDistance, 0f);
             if (navMeshProximityHandler.GetPointOnNavMesh(GetFeetPosition(), 0.2f, out Vector3 pointOnNavMesh))
             {
                 lastPointOnNavMesh = pointOnNavMesh;
@@ -111,6 +110,7 @@ namespace Bowser
             bool moveFailed = false;
 
             float moveDistance = 0f;
+            Vector3 keptMoveDirection = moveDirection;
 
             // Desktop and VR shared
             float moveDeltaTime = Time.deltaTime;
@@ -119,7 +119,7 @@ namespace Bowser
                 if (data.moveDirectionLockedWhileActive && previousMoveDirection.sqrMagnitude > 0.1f)
                 {
                     // Maintain the same move direction if input is held
-                    moveDirection = previousMoveDirection;
+                    moveDirection = keptMoveDirection = previousMoveDirection;
                 }
 
                 wantsToMove = true;
@@ -144,8 +144,8 @@ namespace Bowser
                 }
             }
 
-            // Expose the local-space shift
-            moveData.moveDirection = moveDirection;
+            // Expose the local-space shift (its direction before the stick's turn, as kept for the next frame)
+            moveData.moveDirection = keptMoveDirection;
             moveData.signedMoveDistance = moveDistance;
 
             // The rest of the behaviour is optional
@@ -228,6 +228,7 @@ namespace Bowser
             {
                 // Apply as relative movement, since we may have also moved the players HEAD (VR)
                 data.xrRig.position += localMove - feetPosition;
+                MovedThisFrame = localMove != feetPosition;
             }
 
             // Save state

@@ -85,6 +85,7 @@ namespace Bowser
                 {
                     Object.Destroy(elements[i]);
                 }
+                elements.Clear();
             }
 
             if (tickActions.ContainsKey(creatorId))
@@ -273,11 +274,11 @@ namespace Bowser
                 }
                 
                 Tab tab = GetOrCreateTab(path.Substring(0, index));
-                if (parent == null)
+                if (parent == null && !roots.Contains(tab))
                 {
                     roots.Add(tab);
                 }
-                else
+                else if (parent != null && !parent.Children.Contains(tab))
                 {
                     parent.Children.Add(tab);
                 }
