@@ -30,12 +30,12 @@ namespace Bowser
         /// <summary>
         /// The custom matrix is saved in one long list
         /// </summary>
-        public bool[] layerCollisionMatrixData = new bool[32*32];
+        public bool[] layerCollisionMatrixData = new bool[MaxLayersCount*MaxLayersCount];
         
         /// <summary>
         /// Caches the sate of matrix for the Host (e.g. the previous Unity scene) as the combination of up to two sets of custom layers could be used in a single Bowser session.
         /// </summary>
-        public bool[] hostGameLayerCollisionMatrixCacheData= new bool[32*32];
+        public bool[] hostGameLayerCollisionMatrixCacheData= new bool[MaxLayersCount*MaxLayersCount];
 
         /// <summary>
         /// The max number of custom layers allowed for Bowser
@@ -50,9 +50,9 @@ namespace Bowser
         /// <returns>Whether or not the two layers should collide</returns>
         public bool GetLayerCollisionMatrix(int i, int j)
         {
-            if (layerCollisionMatrixData.Length < 32*32)
+            if (layerCollisionMatrixData.Length < MaxLayersCount*MaxLayersCount)
             {
-                layerCollisionMatrixData = new bool[32*32];
+                layerCollisionMatrixData = new bool[MaxLayersCount*MaxLayersCount];
             }
             return layerCollisionMatrixData [i*MaxLayersCount+j];
         }

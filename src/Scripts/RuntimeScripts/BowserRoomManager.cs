@@ -29,7 +29,7 @@ namespace Bowser {
         }
         private int GetFullRoomNumberFromIndex(int index, int floor) {
             floor = Math.Max(floor, 1);
-            return (1000 * floor) + index;
+            return (BowserApplication.MAX_PUBLIC_ROOM_INSTANCES_PER_FLOOR * floor) + index;
         }
         public List<RoomDisplayInfo> CheckForRoomListUpdate(List<NetworkRoomInfo> roomList) {
             for (int i = 0; i < roomList.Count; i++) {
@@ -66,11 +66,11 @@ namespace Bowser {
             }
 
             if (roomsToDisplay.Count == 0) {
-                roomsToDisplay.Add(new RoomDisplayInfo() {roomNumber = 1000.ToString(), playerCount = 0,  maxPlayers = 12});
+                roomsToDisplay.Add(new RoomDisplayInfo() {roomNumber = 1000.ToString(), playerCount = 0,  maxPlayers = BowserApplication.ROOM_MAX_PLAYER_COUNT});
             } else if (!anyRoomHasSpace) {
                 string nextAvailableRoomNumber = GetNewPublicRoomName();
                 if (!nextAvailableRoomNumber.IsNullOrEmpty()) {
-                    roomsToDisplay.Add(new RoomDisplayInfo() {roomNumber = nextAvailableRoomNumber, playerCount = 0, maxPlayers = 12});
+                    roomsToDisplay.Add(new RoomDisplayInfo() {roomNumber = nextAvailableRoomNumber, playerCount = 0, maxPlayers = BowserApplication.ROOM_MAX_PLAYER_COUNT});
                 }
             }
 
@@ -91,10 +91,10 @@ namespace Bowser {
         }
 
         public int ExtractFloorFromPublicRoomNumber(int roomNumber) {
-            return roomNumber / 1000;
+            return roomNumber / BowserApplication.MAX_PUBLIC_ROOM_INSTANCES_PER_FLOOR;
         }
         public bool IsValidPrivateRoomCode(string code) {
-            if (code.Length == 5) {
+            if (code.Length == BowserApplication.PRIVATE_ROOM_CODE_LENGTH) {
                 return true;
             }
             return false;

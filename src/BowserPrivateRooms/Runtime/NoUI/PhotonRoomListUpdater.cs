@@ -65,7 +65,7 @@ namespace Bowser
             client = new LoadBalancingClient(ConnectionProtocol.Udp);
             client.AddCallbackTarget(this);
             client.AppId = PhotonNetwork.PhotonServerSettings.AppSettings.AppIdRealtime;
-            client.AppVersion = appVersion + "_2.33.3";
+            client.AppVersion = appVersion + "_" + PhotonNetwork.PunVersion;
             client.EnableLobbyStatistics = true;
             
             retryAttemptCount = 0;

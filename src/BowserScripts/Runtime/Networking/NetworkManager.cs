@@ -114,7 +114,7 @@ namespace Bowser
                         var appSettings = new AppSettings();
                         PhotonNetwork.PhotonServerSettings.AppSettings.CopyTo(appSettings);
                         appSettings.AppVersion = appVersionToConnect;
-                        appSettings.FixedRegion = "us";
+                        appSettings.FixedRegion = BowserApplication.FIXED_PHOTON_REGION;
                         PhotonNetwork.ConnectUsingSettings(appSettings);
                         PhotonNetwork.KeepAliveInBackground = 60;
                         connectionState = ConnectionState.Connecting;
@@ -162,12 +162,12 @@ namespace Bowser
             {
                 var roomOptions = new RoomOptions();
 
-                roomOptions.MaxPlayers = 12;
+                roomOptions.MaxPlayers = BowserApplication.ROOM_MAX_PLAYER_COUNT;
                 if (!string.IsNullOrEmpty(privateRoomCode))
                 {
                     roomOptions.IsVisible = false;
                     roomOptions.CustomRoomProperties = new ExitGames.Client.Photon.Hashtable();
-                    roomOptions.CustomRoomProperties.Add("code", privateRoomCode);
+                    roomOptions.CustomRoomProperties.Add(BowserApplication.ROOM_PROP_CODE, privateRoomCode);
                 }
                 onCreatedOrJoinedRoomCallback = onConnectedToRoom;
                 return PhotonNetwork.JoinOrCreateRoom(roomName, roomOptions, null);
