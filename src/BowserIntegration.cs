@@ -198,7 +198,6 @@ namespace Bowser
             }
 
             var playerCustomPropsHashtable = new Hashtable();
-            playerCustomPropsHashtable = new Hashtable();
             playerCustomPropsHashtable.Add(BowserApplication.PLAYER_ID_KEY,
                 gameProperties?.bowserPlayerParameters?.GetPlayerParameters().playerId ?? "DefaultId");
             playerCustomPropsHashtable.Add(BowserApplication.PLAYER_AVATAR_KEY,

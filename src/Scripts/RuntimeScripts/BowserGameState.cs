@@ -11,7 +11,7 @@ namespace Bowser {
     /// The game state of a Bowser room: builds the in-room systems from the entry scene's Data components,
     /// ticks them, and leaves the room back to the host game.
     /// </summary>
-    public class BowserGameState : Core.IGameState, IMultiplayerIntegrationListener, IBlockTracking {
+    public class BowserGameState : IGameState, IMultiplayerIntegrationListener, IBlockTracking {
         private readonly BowserRouting bowserRouting;
         private readonly BowserIntegration bowserIntegration;
         private readonly MultiplayerIntegrationData multiplayerIntegrationData;

@@ -60,8 +60,7 @@ namespace Bowser {
         }
         private void OnConnected() {
             networkManager.SetPlayerTimeToLive(1);
-            BowserGameProperties gameProperties = bowserIntegration.gameProperties;
-            bowserIntegration.SetGameProperties(gameProperties);
+            bowserIntegration.SetGameProperties(bowserIntegration.gameProperties);
             networkManager.PauseNetworking();
             switchToGameStateAction?.Invoke();
             switchToGameStateAction = null;

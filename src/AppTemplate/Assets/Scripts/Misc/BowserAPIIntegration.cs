@@ -112,21 +112,19 @@ namespace Bowser.GameIntegration
                     roomButton.gameObject.SetActive(false);
                 }
                 
-                var roomList = roomDisplayInfos;
-                
-                joinPublicRoomLabel.SetActive(roomList.Count > 0);
+                joinPublicRoomLabel.SetActive(roomDisplayInfos.Count > 0);
               
-                for (int i = 0; i < roomList.Count; i++) {
+                for (int i = 0; i < roomDisplayInfos.Count; i++) {
                     if (i < joinPublicRoomButtons.Length) {
                         var roomButton = joinPublicRoomButtons[i];
-                        var room = roomList[i];
+                        var room = roomDisplayInfos[i];
                         roomButton.onClick.RemoveAllListeners();
                         SetupButton(roomButton, () => {
                             bowserAPI.CreateOrJoinPublicRoom(room.roomNumber);
                         }, room.roomNumber);
                         roomButton.gameObject.SetActive(true);
                     } else {
-                        Debug.Log($"Room limit for UI reached. Showing {joinPublicRoomButtons.Length} out of {roomList.Count} rooms");
+                        Debug.Log($"Room limit for UI reached. Showing {joinPublicRoomButtons.Length} out of {roomDisplayInfos.Count} rooms");
                         break;
                     }
                 }
