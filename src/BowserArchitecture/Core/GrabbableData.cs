@@ -212,14 +212,14 @@ namespace Bowser.Core
         [NonSerialized]
         public LocalPlayer locallyGrabbedBy;
         [NonSerialized]
-        public TELDEREX_Device localInputDevice = TELDEREX_Device.Invalid;
+        public RGXR_Device localInputDevice = RGXR_Device.Invalid;
         [NonSerialized]
-        public TELDEREX_Device localInputSecondHandDevice = TELDEREX_Device.Invalid;
+        public RGXR_Device localInputSecondHandDevice = RGXR_Device.Invalid;
         [NonSerialized]
         public int remoteHeldBy = -1;
 
         [NonSerialized]
-        public TELDEREX_Device remoteInputDevice = TELDEREX_Device.Invalid;
+        public RGXR_Device remoteInputDevice = RGXR_Device.Invalid;
 
         [NonSerialized]
         public bool shouldTriggerDropSound;
@@ -240,9 +240,9 @@ namespace Bowser.Core
             get
             {
                 if (IsLocallyGrabbed)
-                    return localInputDevice == TELDEREX_Device.Left;
+                    return localInputDevice == RGXR_Device.Left;
                 else if (IsRemoteGrabbed)
-                    return remoteInputDevice == TELDEREX_Device.Left;
+                    return remoteInputDevice == RGXR_Device.Left;
                 else
                     return false;
             }
@@ -261,7 +261,7 @@ namespace Bowser.Core
             }
         }
 
-        public bool IsLocalGrabbedWithTwoHands => localInputDevice != TELDEREX_Device.Invalid && localInputSecondHandDevice != TELDEREX_Device.Invalid;
+        public bool IsLocalGrabbedWithTwoHands => localInputDevice != RGXR_Device.Invalid && localInputSecondHandDevice != RGXR_Device.Invalid;
 
         [NonSerialized]
         public System.Action<GrabbableData> onPoolDestroy;
@@ -312,7 +312,7 @@ namespace Bowser.Core
             this.onControllerChanged = onControllerChanged;
         }
 
-        public delegate void OnRemoteGrabBeginHandler(PlayerData remotePlayer, TELDEREX_Device playerInputDevice);
+        public delegate void OnRemoteGrabBeginHandler(PlayerData remotePlayer, RGXR_Device playerInputDevice);
         public delegate void OnRemoteGrabEndHandler();
         public delegate void OnTwoHandGrabBeginHandler();
         public delegate void OnTwoHandGrabEndHandler();
@@ -337,7 +337,7 @@ namespace Bowser.Core
             OnTwoHandGrabEnd?.Invoke();
         }
 
-        public void TriggerOnRemoteGrabBegin(PlayerData remotePlayer, TELDEREX_Device inputDevice)
+        public void TriggerOnRemoteGrabBegin(PlayerData remotePlayer, RGXR_Device inputDevice)
         {
             OnRemoteGrabBegin?.Invoke(remotePlayer, inputDevice);
         }

@@ -9,21 +9,21 @@ namespace Bowser
 
         private class HapticClip
         {
-            public TELDEREX_Device device;
+            public RGXR_Device device;
             public float amplitude;
             public float intervalTimer;
             public float maxDurationTimer;
         }
 
         private List<HapticClip> activeHaptics = new List<HapticClip>();
-        private Dictionary<TELDEREX_Device, HapticClip> deviceLookup = new Dictionary<TELDEREX_Device, HapticClip>();
+        private Dictionary<RGXR_Device, HapticClip> deviceLookup = new Dictionary<RGXR_Device, HapticClip>();
 
-        public void StartHaptic(float amplitude, TELDEREX_Device device = TELDEREX_Device.None, float maxDuration = 5.0f, bool bothHands = false)
+        public void StartHaptic(float amplitude, RGXR_Device device = RGXR_Device.None, float maxDuration = 5.0f, bool bothHands = false)
         {
             if (bothHands)
             {
-                StartHaptic(amplitude, TELDEREX_Device.LeftHand, maxDuration, false);
-                StartHaptic(amplitude, TELDEREX_Device.RightHand, maxDuration, false);
+                StartHaptic(amplitude, RGXR_Device.LeftHand, maxDuration, false);
+                StartHaptic(amplitude, RGXR_Device.RightHand, maxDuration, false);
                 return;
             }
 
@@ -41,19 +41,19 @@ namespace Bowser
             deviceLookup.Add(clip.device, clip);
         }
 
-        public void StopHaptic(TELDEREX_Device device = TELDEREX_Device.None, bool bothHands = false)
+        public void StopHaptic(RGXR_Device device = RGXR_Device.None, bool bothHands = false)
         {
             if (bothHands)
             {
-                StopHaptic(TELDEREX_Device.LeftHand, false);
-                StopHaptic(TELDEREX_Device.RightHand, false);
+                StopHaptic(RGXR_Device.LeftHand, false);
+                StopHaptic(RGXR_Device.RightHand, false);
                 return;
             }
 
             RemoveClipForDevice(device);
         }
 
-        private void RemoveClipForDevice(TELDEREX_Device device)
+        private void RemoveClipForDevice(RGXR_Device device)
         {
             int index = activeHaptics.FindIndex(clip => clip.device == device);
             if (index != -1)
@@ -84,7 +84,7 @@ namespace Bowser
             }
         }
 
-        public bool IsPlayingHaptics(TELDEREX_Device device)
+        public bool IsPlayingHaptics(RGXR_Device device)
         {
             return deviceLookup.ContainsKey(device);
         }

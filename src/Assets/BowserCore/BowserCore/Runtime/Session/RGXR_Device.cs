@@ -1,5 +1,3 @@
-global using TELDEREX_Device = Bowser.RGXR_Device;
-
 namespace Bowser {
 
 /// <summary>

@@ -4,7 +4,7 @@ namespace Bowser.Core
 {
     public interface ILocalGrabEvents
     {
-        public delegate void OnGrabBeginHandler(LocalPlayer localPlayer, TELDEREX_Device playerInputDevice);
+        public delegate void OnGrabBeginHandler(LocalPlayer localPlayer, RGXR_Device playerInputDevice);
         public delegate void OnGrabEndHandler(Vector3 throwForce);
 
         event OnGrabBeginHandler OnGrabBegin;
