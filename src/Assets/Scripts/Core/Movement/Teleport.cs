@@ -98,7 +98,7 @@ namespace Bowser
 
         private Quaternion GetHMDPlaneRotation()
         {
-            var forward = (Quaternion)BowserXR.GetDeviceQuaternion(RGXR_Device.Hmd, RGXR_Quaternion.Device) * Vector3.forward;
+            var forward = BowserXR.GetDeviceQuaternion(RGXR_Device.Hmd, RGXR_Quaternion.Device) * Vector3.forward;
             forward.y = 0;
             return Quaternion.LookRotation(forward);
         }

@@ -194,9 +194,9 @@ namespace Bowser.SeatSystem
             {
                 for (int i = 0, length = seatingSlotHandler.GetSeatingGroupsCount(); i < length; i++)
                 {
-                    for (int _ = 0, size = slotOwners[i].Length; _ < size; _++)
+                    for (int j = 0, size = slotOwners[i].Length; j < size; j++)
                     {
-                        stream.SendNext(slotOwners[i][_]); // Owners array
+                        stream.SendNext(slotOwners[i][j]); // Owners array
                     }
                 }
             }
@@ -204,14 +204,14 @@ namespace Bowser.SeatSystem
             {
                 for (int i = 0, length = seatingSlotHandler.GetSeatingGroupsCount(); i < length; i++)
                 {
-                    for (int _ = 0, size = slotOwners[i].Length; _ < size; _++)
+                    for (int j = 0, size = slotOwners[i].Length; j < size; j++)
                     {
-                        int oldOwner = slotOwners[i][_];
+                        int oldOwner = slotOwners[i][j];
                         int newOwner = (int)stream.ReceiveNext();
-                        slotOwners[i][_] = newOwner;
+                        slotOwners[i][j] = newOwner;
                         if (oldOwner != newOwner)
                         {
-                            OnSlotOwnerChanged(i, _, oldOwner, newOwner);
+                            OnSlotOwnerChanged(i, j, oldOwner, newOwner);
                         }
                     }
                 }
@@ -251,29 +251,29 @@ namespace Bowser.SeatSystem
             bool localPlayerHasSlot = localPlayerOwnedSlot != NO_SLOT;
             for (int i = 0, length = seatingSlotHandler.GetSeatingGroupsCount(); i < length; i++)
             {
-                for (int _ = 0, size = slotOwners[i].Length; _ < size; _++)
+                for (int j = 0, size = slotOwners[i].Length; j < size; j++)
                 {
-                    int seatOwner = slotOwners[i][_];
+                    int seatOwner = slotOwners[i][j];
                     bool slotVacant = seatOwner == VACANT;
                     if (slotVacant && !localPlayerHasSlot)
                     {
-                        seatingSlotHandler.SetSeatGrabbableLocally(i, _, true);
-                        seatingSlotHandler.SetSeatAbandonButtonEnabledIfNeeded(i, _, false);
+                        seatingSlotHandler.SetSeatGrabbableLocally(i, j, true);
+                        seatingSlotHandler.SetSeatAbandonButtonEnabledIfNeeded(i, j, false);
                     }
-                    else if (i != localPlayerGroup || _ != localPlayerOwnedSlot)
+                    else if (i != localPlayerGroup || j != localPlayerOwnedSlot)
                     {
-                        seatingSlotHandler.SetSeatGrabbableLocally(i, _, slotVacant && data.EnableSlotsHopping);
-                        seatingSlotHandler.SetSeatAbandonButtonEnabledIfNeeded(i, _, false);
+                        seatingSlotHandler.SetSeatGrabbableLocally(i, j, slotVacant && data.EnableSlotsHopping);
+                        seatingSlotHandler.SetSeatAbandonButtonEnabledIfNeeded(i, j, false);
                     }
-                    else if (i == localPlayerGroup && _ == localPlayerOwnedSlot)
+                    else if (i == localPlayerGroup && j == localPlayerOwnedSlot)
                     {
-                        bool isSeated = seatingSlotHandler.IsLocalPlayerSeatedAt(i, _);
-                        seatingSlotHandler.SetSeatGrabbableLocally(i, _, !isSeated);
-                        seatingSlotHandler.SetSeatAbandonButtonEnabledIfNeeded(i, _, !isSeated);
+                        bool isSeated = seatingSlotHandler.IsLocalPlayerSeatedAt(i, j);
+                        seatingSlotHandler.SetSeatGrabbableLocally(i, j, !isSeated);
+                        seatingSlotHandler.SetSeatAbandonButtonEnabledIfNeeded(i, j, !isSeated);
                     }
 
                     string playerName = slotVacant ? string.Empty : playerManager.GetPlayerName(seatOwner);
-                    seatingSlotHandler.UpdateSeatNamePlateIfNeeded(i, _, playerName, slotVacant);
+                    seatingSlotHandler.UpdateSeatNamePlateIfNeeded(i, j, playerName, slotVacant);
                 }
             }
         }

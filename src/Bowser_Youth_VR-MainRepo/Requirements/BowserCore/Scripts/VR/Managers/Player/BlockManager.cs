@@ -277,9 +277,8 @@ namespace Bowser.Core
 
             if (activeRemotePlayers.ContainsKey(playerActorNumber))
             {
-                int playerCreatorActorNumber = playerActorNumber;
                 blockedPlayers.Add(playerIdentifier);
-                EnforceBlock(activeRemotePlayers[playerCreatorActorNumber], playerCreatorActorNumber);
+                EnforceBlock(activeRemotePlayers[playerActorNumber], playerActorNumber);
                 SaveBlockToBackend(playerIdentifier, true);
                 tracking.OnBlockedPlayer(true);
             }
@@ -294,11 +293,10 @@ namespace Bowser.Core
                 return;
             }
 
-            int playerCreatorActorNumber = playerActorNumber;
             blockedPlayers.Remove(playerIdentifier);
-            if (activeRemotePlayers.TryGetValue(playerCreatorActorNumber, out PlayerData player))
+            if (activeRemotePlayers.TryGetValue(playerActorNumber, out PlayerData player))
             {
-                RevertBlock(player, playerCreatorActorNumber);
+                RevertBlock(player, playerActorNumber);
             }
             SaveBlockToBackend(playerIdentifier, false);
             tracking.OnBlockedPlayer(false);
