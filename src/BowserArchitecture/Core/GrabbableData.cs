@@ -198,7 +198,7 @@ namespace Bowser.Core
         public HideRequestsManager hider;
 
         [System.NonSerialized]
-        public int ownershipRequestInFlight = -1;
+        public int ownershipRequestInFlight = GrabbableHandler.NO_REQUEST_IN_FLIGHT;
         [System.NonSerialized]
         public Action pendingOnGrabDenied;
 
@@ -216,7 +216,7 @@ namespace Bowser.Core
         [NonSerialized]
         public RGXR_Device localInputSecondHandDevice = RGXR_Device.Invalid;
         [NonSerialized]
-        public int remoteHeldBy = -1;
+        public int remoteHeldBy = GrabbableHandler.NO_HOLDER;
 
         [NonSerialized]
         public RGXR_Device remoteInputDevice = RGXR_Device.Invalid;
@@ -232,7 +232,7 @@ namespace Bowser.Core
         public event OnTwoHandGrabEndHandler OnTwoHandGrabEnd;
 
         public bool IsLocallyGrabbed => locallyGrabbedBy != null;
-        public bool IsRemoteGrabbed => remoteHeldBy != -1;
+        public bool IsRemoteGrabbed => remoteHeldBy != GrabbableHandler.NO_HOLDER;
         public bool IsGrabbed => IsLocallyGrabbed || IsRemoteGrabbed;
 
         public bool IsHeldInLeft

@@ -630,11 +630,11 @@ namespace Bowser.Core
             {
                 if (grabbable.localOnlyGrabbable)
                 {
-                    stream.SendNext((int)-1);
+                    stream.SendNext(NO_HOLDER);
                 }
                 else
                 {
-                    int grabbingActor = -1;
+                    int grabbingActor = NO_HOLDER;
                     if (grabbable.locallyGrabbedBy != null)
                     {
                         grabbingActor = grabbable.photonView.ControllerActorNr;
