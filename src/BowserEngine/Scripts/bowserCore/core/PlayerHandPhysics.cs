@@ -276,13 +276,13 @@ namespace Bowser.Core
         public GrabbableData TryGrabbingClosest(bool isGripInput, System.Action onGrabDenied)
         {
             if (closestGrabTarget is null) return null;
-            var ct = closestGrabTarget.Value;
+            var grabTarget = closestGrabTarget.Value;
             var firstMatch = isGripInput;
 
-            if (ct.grabbableData != null && ct.grabbableData.grabInput == GrabInputType.GripAndTrigger)
+            if (grabTarget.grabbableData != null && grabTarget.grabbableData.grabInput == GrabInputType.GripAndTrigger)
             {
                 firstMatch = true;
-            } else if (ct.grabTrigger != null && ct.grabTrigger.grabInput == GrabInputType.GripAndTrigger)
+            } else if (grabTarget.grabTrigger != null && grabTarget.grabTrigger.grabInput == GrabInputType.GripAndTrigger)
             {
                 firstMatch = true;
             }
@@ -290,7 +290,7 @@ namespace Bowser.Core
             if (firstMatch) {
                 var playerObj = localPlayer.PlayerData;
                 var grabAnchorTransform = playerObj.GetHandReferences(handedness).grabber.attachPoint;
-                return Grab(ct, grabAnchorTransform, onGrabDenied);
+                return Grab(grabTarget, grabAnchorTransform, onGrabDenied);
             }
 
             return null;

@@ -389,9 +389,9 @@ namespace Bowser
                 if (forceUseHeadDirection)
                     device = RGXR_Device.Headset;
 
-                Quaternion q = BowserXR.GetDeviceQuaternion(device);
-                rotation = q * Vector3.forward;
-                up = q * WORLD_UP;
+                Quaternion deviceRotation = BowserXR.GetDeviceQuaternion(device);
+                rotation = deviceRotation * Vector3.forward;
+                up = deviceRotation * WORLD_UP;
             }
             else
             {

@@ -79,11 +79,11 @@ namespace Bowser
         protected MouseState GetVrPointerEventData()
         {
             PointerEventData eventData;
-            var bDirectionForced = GetPointerData(kMouseLeftId, out eventData, create: true);
+            var created = GetPointerData(kMouseLeftId, out eventData, create: true);
 
             eventData.Reset();
 
-            if (bDirectionForced)
+            if (created)
             {
                 eventData.position = pointerData.lastHitScreenPosition;
             }
