@@ -7,7 +7,7 @@ namespace Bowser.Tests
     public class RoomRulesTests
     {
         private static NetworkRoomInfo Room(string name, int players = 1, bool removed = false) =>
-            new NetworkRoomInfo { Name = name, PlayerCount = players, MaxPlayers = 12, IsOpen = true, RemovedFromList = removed };
+            new NetworkRoomInfo { Name = name, PlayerCount = players, MaxPlayers = BowserApplication.ROOM_MAX_PLAYER_COUNT, IsOpen = true, RemovedFromList = removed };
 
         private static string[] Shown(List<RoomDisplayInfo> rooms) => rooms.Select(r => r.roomNumber).ToArray();
 

@@ -24,7 +24,7 @@ namespace Bowser
         private Dictionary<int, NetworkedPlayer> playersInRoomByActorNumber; // actorNumber as the key
         public int PlayerCount => playersInRoomByActorNumber.Count;
 
-        public int MaxPlayerCount => 12;
+        public int MaxPlayerCount => BowserApplication.ROOM_MAX_PLAYER_COUNT;
 
         /// <summary>
         /// List of players in the room. Reflects playersInRoomByActorNumber.
@@ -214,9 +214,9 @@ namespace Bowser
             {
                 Photon.Realtime.Player photonPlayer = PhotonNetwork.CurrentRoom.GetPlayer(networkedPlayer.actorNumber, true);
                 Hashtable hashtable = photonPlayer?.CustomProperties;
-                if (photonPlayer != null && hashtable != null && hashtable["b_player_title"] != null)
+                if (photonPlayer != null && hashtable != null && hashtable[BowserApplication.PLAYER_TITLE_KEY] != null)
                 {
-                    playerTitle = hashtable["b_player_title"].ToString();
+                    playerTitle = hashtable[BowserApplication.PLAYER_TITLE_KEY].ToString();
                 }
             }
 
@@ -228,7 +228,7 @@ namespace Bowser
             if (playersInRoomByActorNumber.TryGetValue(actorNumber, out NetworkedPlayer networkedPlayer))
             {
                 Hashtable userProperties = new Hashtable();
-                userProperties.Add("b_player_title", titleKey);
+                userProperties.Add(BowserApplication.PLAYER_TITLE_KEY, titleKey);
                 PhotonNetwork.LocalPlayer?.SetCustomProperties(userProperties);
 
                 networkedPlayer.playerTitleKey = titleKey;
@@ -285,20 +285,20 @@ namespace Bowser
             {
                 Hashtable userProperties = photonPlayer.CustomProperties;
 
-                playerId = (string)userProperties["b_player_id"];
-                playerName = (string)userProperties["b_player_name"];
+                playerId = (string)userProperties[BowserApplication.PLAYER_ID_KEY];
+                playerName = (string)userProperties[BowserApplication.PLAYER_NAME_KEY];
                 rank = 0;
-                if (userProperties.TryGetValue("b_player_rank", out object playerRank))
+                if (userProperties.TryGetValue(BowserApplication.PLAYER_RANK_KEY, out object playerRank))
                 {
                     rank = (int)playerRank;
                 }
                 playerTitleKey = string.Empty;
-                if (userProperties.TryGetValue("b_player_title", out object titleKey))
+                if (userProperties.TryGetValue(BowserApplication.PLAYER_TITLE_KEY, out object titleKey))
                 {
                     playerTitleKey = titleKey.ToString();
                 }
                 actorNumber = photonPlayer.ActorNumber;
-                avatarCustomizationOptions = (int[])userProperties["b_player_avatar"];
+                avatarCustomizationOptions = (int[])userProperties[BowserApplication.PLAYER_AVATAR_KEY];
                 isLocalPlayer = photonPlayer.IsLocal;
             }
 

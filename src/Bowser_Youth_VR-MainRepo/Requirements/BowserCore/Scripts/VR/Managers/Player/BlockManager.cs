@@ -397,7 +397,7 @@ namespace Bowser.Core
 
         private string GetIdentifier(Player player)
         {
-            if (player?.CustomProperties != null && player.CustomProperties.TryGetValue("b_player_id", out object playerIdObject))
+            if (player?.CustomProperties != null && player.CustomProperties.TryGetValue(BowserApplication.PLAYER_ID_KEY, out object playerIdObject))
             {
                 return playerIdObject.ToString();
             }
