@@ -4,13 +4,13 @@ namespace Bowser
 {
     public class RaycastPointer
     {
-        private global::RaycastPointerData data;
+        private RaycastPointerData data;
         private Camera camera;
         private bool vrEnabled;
         
         private RaycastHit[] raycastHit = new RaycastHit[16];
 
-        public RaycastPointer(bool vrEnabled, global::RaycastPointerData pointerData, Camera mainCamera)
+        public RaycastPointer(bool vrEnabled, RaycastPointerData pointerData, Camera mainCamera)
         {
             this.vrEnabled = vrEnabled;    
             data = pointerData;

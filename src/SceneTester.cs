@@ -7,7 +7,7 @@ namespace Bowser
     public class SceneTester : MonoBehaviour
     {
         public TeleportData teleportData;
-        public global::FadeData fadeData;
+        public FadeData fadeData;
         public NavMeshProximityHandler navMeshProximityHandler;
 
         public DebugControllerData debugControllerData;

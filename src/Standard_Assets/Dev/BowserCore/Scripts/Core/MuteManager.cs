@@ -148,8 +148,7 @@ namespace Bowser.Core
                 return IsMutedSelf;
             }
 
-            bool foundPlayerAndPlayerIsMuted = muteLookup.TryGetValue(actorNumber, out PlayerMuteData data) && data.muted;
-            return foundPlayerAndPlayerIsMuted;
+            return muteLookup.TryGetValue(actorNumber, out PlayerMuteData data) && data.muted;
         }
 
         public void RefreshSpeakerMuteSetting(int actorNumber)

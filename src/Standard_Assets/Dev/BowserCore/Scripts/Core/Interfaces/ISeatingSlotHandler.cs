@@ -10,7 +10,7 @@ namespace Bowser.SeatSystem
         void SetSeatGrabbableLocally(int groupIndex, int slotIndex, bool enabled);
         void UpdateSeatNamePlateIfNeeded(int groupIndex, int slotIndex, string playerName, bool slotVacant);
         void SetSeatAbandonButtonEnabledIfNeeded(int groupIndex, int slotIndex, bool enabled);
-        void ChangeLocalPlayerSeat(int fromgGroupIndex, int toGroupIndex, int fromSlotIndex, int toSlotIndex);
+        void ChangeLocalPlayerSeat(int fromGroupIndex, int toGroupIndex, int fromSlotIndex, int toSlotIndex);
         int GetSeatingGroupsCount();
         int GetSeatsCount(int groupIndex);
     }
